@@ -72,6 +72,7 @@ namespace UnityEngine
 			Time.s_Time = Time.s_UnscaledTime = Time.s_DeltaTime = s_FixedTime = 0f;
 			Time.s_FrameCount = 0;
 			Time.timeScale = 1f;
+			PlayerPrefs.Forget();
 		}
 
 		internal static void Register(GameObject go) { s_Objects.Add(go); }
@@ -477,6 +478,32 @@ namespace UnityEngine
 			if (!condition)
 				LogError("Assertion failed");
 		}
+	}
+
+	/// <summary>Keys and values kept in one file under the persistent data folder, as the engine keeps them on a device.</summary>
+	public static class PlayerPrefs
+	{
+		static Dictionary<string, string> s_Values;
+
+		static string FilePath { get { return System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+
+		static Dictionary<string, string> Values {
+			get {
+				if (s_Values == null)
+					s_Values = System.IO.File.Exists(FilePath)
+						? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(System.IO.File.ReadAllText(FilePath))
+						: new Dictionary<string, string>();
+				return s_Values;
+			}
+		}
+
+		public static bool HasKey(string key) { return Values.ContainsKey(key); }
+		public static string GetString(string key) { return Values.TryGetValue(key, out string v) ? v : ""; }
+		public static void SetString(string key, string value) { Values[key] = value; }
+		public static void DeleteKey(string key) { Values.Remove(key); }
+		public static void Save() { System.IO.File.WriteAllText(FilePath, System.Text.Json.JsonSerializer.Serialize(Values)); }
+
+		internal static void Forget() { s_Values = null; }
 	}
 
 	public static class Resources

@@ -1,0 +1,95 @@
+/*
+ * Stand-in for the native half of the platform SDK's Unity bridge (libNDKPlugin): NDK_Init and every
+ * *PingBack function that the game's NDKPlugin.cs imports. Each ping-back hands its own name and the
+ * token to one dispatcher, registered by the managed Mobage stand-in through NDK_SetDispatcher.
+ * The ping-back list below was generated from the [DllImport] lines of src/NDKPlugin.cs.
+ * Built into libNDKPlugin.so by the BuildNDKPlugin target of stubs/Stubs.csproj.
+ */
+
+#define NDK_EXPORT __attribute__((visibility("default")))
+
+typedef void (*ndk_dispatcher)(const char *name, const char *token);
+
+static ndk_dispatcher s_dispatcher = 0;
+
+/* Registers the function every ping-back calls; a null dispatcher drops the calls. */
+NDK_EXPORT void NDK_SetDispatcher(ndk_dispatcher dispatcher)
+{
+	s_dispatcher = dispatcher;
+}
+
+/* Always succeeds; an int 1 is what a 4-byte BOOL return reads as true. */
+NDK_EXPORT int NDK_Init(void)
+{
+	return 1;
+}
+
+#define NDK_PINGBACK(fn) \
+	NDK_EXPORT void fn(const char *token) \
+	{ \
+		if (s_dispatcher) \
+			s_dispatcher(#fn, token); \
+	}
+
+NDK_PINGBACK(MBCAppdata_deleteEntriesForKeysCallbackPingBack)
+NDK_PINGBACK(MBCAppdata_getEntriesForKeysCallbackPingBack)
+NDK_PINGBACK(MBCAppdata_updateEntriesCallbackPingBack)
+NDK_PINGBACK(MBCAuth_authorizeTokenCallbackPingBack)
+NDK_PINGBACK(MBCAuth_executeUserUpgradeCallbackPingBack)
+NDK_PINGBACK(MBCAuth_executeUserUpgradeWithParamsCallbackPingBack)
+NDK_PINGBACK(MBUserSessionReestablishedNotificationPingBack)
+NDK_PINGBACK(MBUserLoginNotificationPingBack)
+NDK_PINGBACK(MBUserLogoutNotificationPingBack)
+NDK_PINGBACK(MBUserGradeUpgradeNotificationPingBack)
+NDK_PINGBACK(MBCBankDebit_createTransactionForItemCallbackPingBack)
+NDK_PINGBACK(MBCBankDebit_openTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankDebit_closeTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankDebit_continueTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankDebit_cancelTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankDebit_getTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankDebit_authorizeTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankInventory_getItemForIdCallbackPingBack)
+NDK_PINGBACK(MBCBankInventory_getItemsForIdsCallbackPingBack)
+NDK_PINGBACK(MBCBankPurchase_createTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankPurchase_closeTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankPurchase_continueTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankPurchase_cancelTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankPurchase_getTransactionCallbackPingBack)
+NDK_PINGBACK(MBCBankPurchase_getUnfinishedItemTransactionsCallbackPingBack)
+NDK_PINGBACK(MBCGameLeaderboard_getLeaderboardForIdCallbackPingBack)
+NDK_PINGBACK(MBCGameLeaderboard_getLeaderboardsForIdsCallbackPingBack)
+NDK_PINGBACK(MBCGameLeaderboard_getAllLeaderboardsCallbackPingBack)
+NDK_PINGBACK(MBCGameLeaderboard_getScoresForLeaderboardCallbackPingBack)
+NDK_PINGBACK(MBCGameLeaderboard_getScoreForLeaderboardCallbackPingBack)
+NDK_PINGBACK(MBCGameLeaderboard_updateCurrentUserScoreForLeaderboardCallbackPingBack)
+NDK_PINGBACK(MBCGameLeaderboard_deleteCurrentUserScoreForLeaderboardCallbackPingBack)
+NDK_PINGBACK(MBCMobage_getMobageVendorIdCallbackPingBack)
+NDK_PINGBACK(MBCMobage_getSDKVersionCallbackPingBack)
+NDK_PINGBACK(MBMobageUIVisibleNotificationPingBack)
+NDK_PINGBACK(MBRemoteMessageNotificationPingBack)
+NDK_PINGBACK(MBCPeople_getCurrentUserCallbackPingBack)
+NDK_PINGBACK(MBCPeople_getUserForIdCallbackPingBack)
+NDK_PINGBACK(MBCPeople_getUsersForIdsCallbackPingBack)
+NDK_PINGBACK(MBCProfanity_checkProfanityCallbackPingBack)
+NDK_PINGBACK(MBCRemoteNotification_sendToUserCallbackPingBack)
+NDK_PINGBACK(MBCRemoteNotification_getRemoteNotificationsEnabledCallbackPingBack)
+NDK_PINGBACK(MBCRemoteNotification_setRemoteNotificationsEnabledCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_executeLoginCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_executeLoginWithParamsCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_executeLogoutCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_showBalanceButtonCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_getCurrentBalanceCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_getCurrentBalanceDetailsCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_showPromotionsCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_checkFacebookStatusCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_syncSocialAccountWithParamsCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_getFacebookIdCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_getSocialAccountCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_getASCItemsCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_purchaseASCItemCallbackPingBack)
+NDK_PINGBACK(MBCSocialService_giftASCCallbackPingBack)
+NDK_PINGBACK(MBBalanceUpdateNotificationPingBack)
+NDK_PINGBACK(MBCTextdata_createEntryForGroupNameCallbackPingBack)
+NDK_PINGBACK(MBCTextdata_getEntriesForGroupNameCallbackPingBack)
+NDK_PINGBACK(MBCTextdata_updateEntryForGroupNameCallbackPingBack)
+NDK_PINGBACK(MBCTextdata_deleteEntryForGroupNameCallbackPingBack)
