@@ -40,6 +40,7 @@ namespace UnityEngine
 		{
 			Time.s_FrameCount++;
 			Time.s_UnscaledTime += deltaTime;
+			Time.s_UnscaledDeltaTime = deltaTime;
 			Time.s_DeltaTime = deltaTime * Time.timeScale;
 			Time.s_Time += Time.s_DeltaTime;
 			CallStarts();
@@ -69,7 +70,7 @@ namespace UnityEngine
 			s_PendingAdditive.Clear();
 			s_PendingLevel = null;
 			Application.s_LoadedLevelName = "";
-			Time.s_Time = Time.s_UnscaledTime = Time.s_DeltaTime = s_FixedTime = 0f;
+			Time.s_Time = Time.s_UnscaledTime = Time.s_DeltaTime = Time.s_UnscaledDeltaTime = s_FixedTime = 0f;
 			Time.s_FrameCount = 0;
 			Time.timeScale = 1f;
 			PlayerPrefs.Forget();
@@ -420,10 +421,11 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		internal static float s_Time, s_DeltaTime, s_UnscaledTime;
+		internal static float s_Time, s_DeltaTime, s_UnscaledTime, s_UnscaledDeltaTime;
 		internal static int s_FrameCount;
 		public static float time { get { return s_Time; } }
 		public static float deltaTime { get { return s_DeltaTime; } }
+		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
 		public static float fixedDeltaTime { get { return 0.02f; } }
 		public static float realtimeSinceStartup { get { return s_UnscaledTime; } }
 		public static int frameCount { get { return s_FrameCount; } }
@@ -445,6 +447,9 @@ namespace UnityEngine
 				return EngineLoop.PersistentDataPath;
 			}
 		}
+
+		/// <summary>The StreamingAssets folder beside the program, as the engine keeps it in the data folder.</summary>
+		public static string streamingAssetsPath { get { return System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 
 		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 

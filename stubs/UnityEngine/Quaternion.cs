@@ -81,6 +81,24 @@ namespace UnityEngine
 			return new Quaternion(-q.x * inv, -q.y * inv, -q.z * inv, q.w * inv);
 		}
 
+		// Spherical interpolation along the shorter arc; t is clamped to 0..1.
+		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			float d = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+			if (d < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); d = -d; }
+			double wa = 1.0 - t, wb = t;
+			if (d < 0.9995f)
+			{
+				double angle = Math.Acos(d), s = Math.Sin(angle);
+				wa = Math.Sin((1.0 - t) * angle) / s;
+				wb = Math.Sin(t * angle) / s;
+			}
+			Quaternion q = new Quaternion((float)(a.x * wa + b.x * wb), (float)(a.y * wa + b.y * wb), (float)(a.z * wa + b.z * wb), (float)(a.w * wa + b.w * wb));
+			float n = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+			return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
+		}
+
 		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
 		{
