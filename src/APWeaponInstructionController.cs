@@ -438,7 +438,7 @@ public class APWeaponInstructionController : Singleton<APWeaponInstructionContro
 
 		// Game camera control is given back only outside the menu scene. Touch input is always
 		// restored.
-		if (Singleton<SceneFlowManager>.Instance.CurrentScene != Scene.MENU && Singleton<SeldeTorCamera>.Instance != null)
+		if (Singleton<SceneFlowManager>.Instance.CurrentScene != SceneFlowManager.Scene.FrontEnd && Singleton<SeldeTorCamera>.Instance != null)
 			{
 				Singleton<SeldeTorCamera>.Instance.stopGameCamera = false;
 				Singleton<SeldeTorCamera>.Instance.DisableInput = false;

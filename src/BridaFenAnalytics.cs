@@ -2,7 +2,7 @@ using UnityEngine;
 using MiniJSON;
 using Mobage;
 
-using BridaFenInterface;
+using static BridaFenInterface;
 
 /// <summary>
 /// Thin wrapper over Mobage Analytics, created on first access and kept alive across scene loads.

@@ -245,11 +245,11 @@ public class BridaFenGift : MonoBehaviour
         // Waits until the request is done or 32 seconds have passed, whichever is first.
         yield return BridaFenGiftObject.StartCoroutine(CheckTimeout(www, 32f));
 
-		// This status is also what GiftStatus reports once inProgress is cleared. Only SUCCEEDED
+		// This status is also what GiftStatus reports once inProgress is cleared. Only SUCCESS
 		// passes the body on; otherwise the callback gets an empty string and error set.
 		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.text, www.error);
 
-		if (mLastError == BridaFenManager.StatusCode.SUCCEEDED) {
+		if (mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack(www.text, false);
 		} else {
 			callBack(string.Empty, true);

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using BridaFenInterface;
+using static BridaFenInterface;
 using CyreRia;
 
 /// <summary>

@@ -389,7 +389,7 @@ public class BridaFenItem : MonoBehaviour {
 		
 		// On failure the callback receives an empty string with error set to true, never a partial
 		// body.
-		if (mLastError == BridaFenManager.StatusCode.SUCCEEDED) {
+		if (mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack( www.text, false );
 		} else {
 			callBack( string.Empty, true );

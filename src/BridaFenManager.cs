@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using CyreRia;
+using BridaFenDeck = DeNADeck;
 
 public class BridaFenManager : MonoBehaviour 
 {
@@ -87,11 +88,12 @@ public class BridaFenManager : MonoBehaviour
     };
 
     /// <summary>
-    /// This indexes mServerList with the value chosen in Awake: 0 dev, 1 QA, 2 pre-prod, 3 prod.
+    /// The GAME_SERVER_URL setting when given, else mServerList indexed with the value chosen in
+    /// Awake: 0 dev, 1 QA, 2 pre-prod, 3 prod.
     /// </summary>
     public string ServerURL
     {
-        get{return mServerList[mServerUrlIndex];}
+        get{return System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? mServerList[mServerUrlIndex];}
     }
     
     /// <summary>
@@ -1149,7 +1151,7 @@ public class BridaFenManager : MonoBehaviour
         if (mUseBridaFen)
         {
             mFinalCallback = callback;
-            BridaFenGacha.BridaFenGachaObject.RequestGachaList();
+            DeNAGacha.DeNAGachaObject.RequestGachaList();
         }
     }
 
@@ -1164,7 +1166,7 @@ public class BridaFenManager : MonoBehaviour
             mGachaSpinCallback = callback;
             mInGachaProcess = true;
             mFinalCallback = callback;
-            BridaFenGacha.BridaFenGachaObject.CreateTransaction(id, count);
+            DeNAGacha.DeNAGachaObject.CreateTransaction(id, count);
         }
     }
 
@@ -1172,7 +1174,7 @@ public class BridaFenManager : MonoBehaviour
     {
         if (mUseBridaFen)
         {
-            return BridaFenGacha.BridaFenGachaObject.IsResultReady();
+            return DeNAGacha.DeNAGachaObject.IsResultReady();
         }
         
         return true;
@@ -1182,7 +1184,7 @@ public class BridaFenManager : MonoBehaviour
     {
         if (mUseBridaFen)
         {
-            return BridaFenGacha.BridaFenGachaObject.GachaTransactionStatus;
+            return DeNAGacha.DeNAGachaObject.GachaTransactionStatus;
         }
         
         return BridaFenManager.StatusCode.SUCCESS;
@@ -1192,7 +1194,7 @@ public class BridaFenManager : MonoBehaviour
     {
         if (mUseBridaFen)
         {
-            return BridaFenGacha.BridaFenGachaObject.SpinResult;
+            return DeNAGacha.DeNAGachaObject.SpinResult;
         }
         
         return null;
@@ -1203,7 +1205,7 @@ public class BridaFenManager : MonoBehaviour
         if (mUseBridaFen)
         {   
             mFinalCallback = callback;
-            BridaFenGacha.BridaFenGachaObject.NonCostSpin(id, count);
+            DeNAGacha.DeNAGachaObject.NonCostSpin(id, count);
         }
     }
 
@@ -1556,7 +1558,7 @@ public class BridaFenManager : MonoBehaviour
         if (mUseBridaFen)
         {   
             mFinalCallback = callback;
-            BridaFenBonusStage.BridaFenBonusObject.BonusStageStart(startJson);
+            DeNABonusStage.DeNABonusObject.BonusStageStart(startJson);
         }
     }
 
@@ -1565,7 +1567,7 @@ public class BridaFenManager : MonoBehaviour
         if (mUseBridaFen)
         {   
             mFinalCallback = callback;
-            BridaFenBonusStage.BridaFenBonusObject.BonusStageEnd(endJson);
+            DeNABonusStage.DeNABonusObject.BonusStageEnd(endJson);
         }
     }
 
@@ -1574,7 +1576,7 @@ public class BridaFenManager : MonoBehaviour
         if (mUseBridaFen)
         {   
             mFinalCallback = callback;
-            BridaFenBonusStage.BridaFenBonusObject.SendHelpRequest(helpJson);
+            DeNABonusStage.DeNABonusObject.SendHelpRequest(helpJson);
         }
     }
 
@@ -1583,7 +1585,7 @@ public class BridaFenManager : MonoBehaviour
         if (mUseBridaFen)
         {   
             mFinalCallback = callback;
-            BridaFenBonusStage.BridaFenBonusObject.SendPendingHelpRequest(helpJson);
+            DeNABonusStage.DeNABonusObject.SendPendingHelpRequest(helpJson);
         }
     }
 

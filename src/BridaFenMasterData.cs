@@ -268,7 +268,7 @@ public class BridaFenMasterData : MonoBehaviour
         
         // The version number is put into the base folder, for example version 12 gives
         // ".../build_12_client/"; the three file names are appended to this base.
-        mUri = "https://files.cdn.example/files/client/build_VERSION_client/".Replace("VERSION", mMasterVersion.ToString());
+        mUri = (Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "https://files.cdn.example/") + "files/client/build_VERSION_client/".Replace("VERSION", mMasterVersion.ToString());
 
 		string uri = mUri + BridaFenMasterData.MANIFEST;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using ThreadManager;
+using static ThreadManager;
 using CyreRia;
 using Facebook;
 using MiniJSON;

@@ -349,8 +349,8 @@ public class BridaFenStore : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// An empty response means the request failed. For the tutorial store type a TransactionResult
-	/// is published, otherwise a PurchaseShipResult, so callers can cast by type.
+	/// An empty response means the request failed. For store type 4 (a coin purchase) a
+	/// TransactionResult is published, otherwise a PurchaseShipResult, so callers can cast by type.
 	/// </summary>
 	void CreateTransactionCB (string res)
 	{
@@ -360,7 +360,7 @@ public class BridaFenStore : MonoBehaviour
 			mStoreState.proceedToNext = false;
 			BridaFenManager.GetInstance().StoreProcessFlag = false;
 
-			if(BridaFenManager.GetInstance().StoreType == BridaFenManager.STORE_TYPE.TUTORIAL)
+			if(BridaFenManager.GetInstance().StoreType == 4)
 			{
 				BridaFenInterface.TransactionResult result = new BridaFenInterface.TransactionResult();
 				result.mResult= BridaFenInterface.ServerResultCode.ConnectionError;

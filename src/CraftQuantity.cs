@@ -36,7 +36,7 @@ public class CraftQuantity : object
 	{
 		string kffid = (string)dict["DataID"];
 		this.CraftItem = CraftItemDataManager.Instance.GetData(kffid);
-		// A direct unbox to int throws if the parser gave a long. A missing key throws as well.
-		this.Amount = (int)dict["Amount"];
+		// A missing key throws.
+		this.Amount = System.Convert.ToInt32(dict["Amount"]);
 	}
 }

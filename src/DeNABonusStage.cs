@@ -2,7 +2,11 @@ using UnityEngine;
 using Boomlagoon.JSON;
 using MiniJSON;
 using CyreRia;
-using DeNAInterface;
+using static BridaFenInterface;
+using DeNAInterface = BridaFenInterface;
+using DeNAManager = BridaFenManager;
+using DeNAWebApi = CyreRia.BridaFenWebApi;
+using DeNAInterfaceUtil = BridaFenInterfaceUtil;
 using AOTModelBridge;
 
 /// <summary>
@@ -124,7 +128,7 @@ public class DeNABonusStage : MonoBehaviour
 			// BonusStageNotAvailable instead of taking the parsed value.
 			if(DeNAWebApi.gAccessResultCode == ServerResultCode.Success)
 			{
-				DeNAWebApi.gResultCode = ((BeginBonusStageResult)DeNAWebApi.gResultData).mResult;
+				DeNAWebApi.gResultCode = ((BonusStageBeginResult)DeNAWebApi.gResultData).mResult;
 			}
 			else {
 				DeNAWebApi.gResultCode = ServerResultCode.BonusStageNotAvailable;	
@@ -165,7 +169,7 @@ public class DeNABonusStage : MonoBehaviour
 			DeNAWebApi.gResultData = DeNAInterfaceUtil.ProcessEndBonusStageData(res);
 			if(DeNAWebApi.gAccessResultCode == ServerResultCode.Success)
 			{
-				DeNAWebApi.gResultCode = ((EndBonusStageResult)DeNAWebApi.gResultData).mResult;
+				DeNAWebApi.gResultCode = ((BonusStageEndResult)DeNAWebApi.gResultData).mResult;
 			}
 		}
 		

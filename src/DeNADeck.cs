@@ -3,7 +3,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CyreRia;
-using DeNAInterface;
+using static BridaFenInterface;
+using DeNAManager = BridaFenManager;
 using AOTModelBridge;
 
 /// <summary>

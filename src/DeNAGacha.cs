@@ -3,7 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using MiniJSON;
 using CyreRia;
-using DeNAInterface;
+using static BridaFenInterface;
+using DeNAInterface = BridaFenInterface;
+using DeNAManager = BridaFenManager;
+using DeNAWebApi = CyreRia.BridaFenWebApi;
+using DeNAInterfaceUtil = BridaFenInterfaceUtil;
+using DeNAInterfaceList = BridaFenInterfaceList;
 using AOTModelBridge;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using BridaFenInterface;
+using static BridaFenInterface;
 
 /// <summary>
 /// Runs the chest-opening reveal as coroutines. The chest sequence and the result-screen variant

@@ -1,4 +1,4 @@
-using BridaFenInterface;
+using static BridaFenInterface;
 
 public class GameStateData : object
 {

@@ -192,7 +192,7 @@ public class SceneFlowManager : Singleton<SceneFlowManager>
 			QuestMapController.Instance.ResetMap();
 		}
 		
-		DeNAInterface.ResetServerLists();
+		BridaFenInterface.ResetServerLists();
 		// Remove any resources still loaded.
 		LoadingManager.Instance.UnloadAll();
 	}

@@ -1,5 +1,7 @@
 using UnityEngine;
 using System;
+using DeNAInterface = BridaFenInterface;
+using DeNAManager = BridaFenManager;
 
 /// <summary>
 /// One row of a store grid. Each row is populated as a ship, a battle energy refill or a bank item,

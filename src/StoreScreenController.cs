@@ -36,7 +36,7 @@ public class StoreScreenController : Singleton<StoreScreenController>
 		{
 			UnityExtensions.DestroyAllChildren(BattleEnergyGrid.transform);
 
-			DeNAInterface.StoreOffer entry = DeNAInterface.GetBattleEnergyRefillCostEntry();
+			BridaFenInterface.StoreOffer entry = BridaFenInterface.GetBattleEnergyRefillCostEntry();
 			Transform gridItem = BattleEnergyGrid.transform.InstantiateAsChild(ListItemPrefab) as Transform;
 			StoreListItem newItem = gridItem.GetComponent<StoreListItem>();
 			newItem.PopulateBattleEnergy(entry);
@@ -79,7 +79,7 @@ public class StoreScreenController : Singleton<StoreScreenController>
         // And the bank...
         UnityExtensions.DestroyAllChildren(BankGrid.transform);
         int itemIndex = 0;
-        foreach (DeNAInterface.ASCItem item in DeNAInterface.mASCItemList)
+        foreach (BridaFenInterface.ASCItem item in BridaFenInterface.mASCItemList)
         {
             Transform gridItem = BankGrid.transform.InstantiateAsChild(ListItemPrefab) as Transform;
             StoreListItem newItem = gridItem.GetComponent<StoreListItem>();

@@ -5,7 +5,7 @@ using System.Net.Security;
 using System.IO;
 using System.IO.Compression;
 using System.Collections.Generic;
-using BridaFenInterface;
+using static BridaFenInterface;
 
 namespace CyreRia
 {

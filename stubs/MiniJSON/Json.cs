@@ -26,7 +26,7 @@ namespace MiniJSON {
 				return null;
 			}
 			try {
-				using (JsonDocument doc = JsonDocument.Parse(json)) {
+				using (JsonDocument doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true })) {
 					return ToValue(doc.RootElement);
 				}
 			} catch (JsonException) {

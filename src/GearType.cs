@@ -1,0 +1,9 @@
+/// <summary>
+/// The three gear slots of a pirate.
+/// </summary>
+public enum GearType
+{
+	Weapon,
+	Armor,
+	Accessory
+}
