@@ -258,6 +258,8 @@ namespace UnityEngine
 
 		public AnimationState this[string name] {
 			get {
+				if (name == null)
+					return null;
 				if (!m_States.TryGetValue(name, out AnimationState state))
 					m_States[name] = state = new AnimationState();
 				return state;

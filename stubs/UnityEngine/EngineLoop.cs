@@ -25,6 +25,10 @@ namespace UnityEngine
 		public static string PersistentDataPath = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH")
 			?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-persistent-data");
 
+		/// <summary>Called when a scene's objects are built, before they wake, for the host to wire what a scene file holds
+		/// beyond the placeholders.</summary>
+		public static Action<string, Component[]> SceneBuilt;
+
 		public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		/// <summary>Exceptions thrown by game code during frames, logged and kept here as the engine would go on.</summary>
@@ -74,6 +78,7 @@ namespace UnityEngine
 			Time.s_FrameCount = 0;
 			Time.timeScale = 1f;
 			PlayerPrefs.Forget();
+			Exceptions.Clear();
 		}
 
 		internal static void Register(GameObject go) { s_Objects.Add(go); }
@@ -358,64 +363,76 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Creates the scene's root objects, gives each null public engine-object field a blank placeholder
-		/// (or the scene's own object of that type), as a scene file would have wired it, then wakes them.</summary>
+		/// <summary>Creates the scene's root objects, gives each null public engine-object field (and each empty slot of
+		/// such an array) the scene's own object of that type or a blank placeholder, as a scene file would have wired
+		/// it, then wakes them.</summary>
 		static void BuildScene(string name)
 		{
 			if (!Scenes.TryGetValue(name, out Type[] types)) {
 				Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
 				return;
 			}
-			List<GameObject> roots = new List<GameObject>();
+			List<Component> roots = new List<Component>();
 			foreach (Type type in types) {
 				GameObject go = new GameObject(type.Name);
 				go.m_ActiveSelf = false;
-				go.AddComponentRaw(type);
-				roots.Add(go);
+				roots.Add(go.AddComponentRaw(type));
 			}
-			foreach (GameObject go in roots)
-				foreach (Component c in go.m_Components.ToArray())
-					FillPlaceholders(c, roots);
-			foreach (GameObject go in roots)
-				go.SetActive(true);
+			foreach (Component root in roots)
+				FillPlaceholders(root, roots, 0);
+			SceneBuilt?.Invoke(name, roots.ToArray());
+			foreach (Component root in roots)
+				root.gameObject.m_ActiveSelf = true;
+			foreach (Component root in roots)
+				root.gameObject.RefreshState();
 		}
 
-		static void FillPlaceholders(Component c, List<GameObject> scene)
+		/// <summary>A prefab as a scene file refers to it: an object holding the component, its fields given placeholders,
+		/// kept asleep under an inactive holder so that only its clones run.</summary>
+		public static GameObject Prefab(Type componentType, string name)
 		{
-			if (c is Transform)
+			GameObject holder = new GameObject("Prefab " + name) { m_Persistent = true };
+			holder.m_ActiveSelf = false;
+			return ((Component)Placeholder(componentType, name, holder, new List<Component>(), 0)).gameObject;
+		}
+
+		static void FillPlaceholders(Component c, List<Component> scene, int depth)
+		{
+			if (depth > 2)
 				return;
 			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)) {
 				Type t = f.FieldType;
-				if (!typeof(Object).IsAssignableFrom(t) || f.GetValue(c) is Object)
-					continue;
-				f.SetValue(c, Placeholder(t, f.Name, c.gameObject, scene));
+				object value = f.GetValue(c);
+				if (typeof(Object).IsAssignableFrom(t) && !(value is Object))
+					f.SetValue(c, Placeholder(t, f.Name, c.gameObject, scene, depth));
+				else if (value is Array array && typeof(Object).IsAssignableFrom(t.GetElementType()))
+					for (int i = 0; i < array.Length; i++)
+						if (!(array.GetValue(i) is Object))
+							array.SetValue(Placeholder(t.GetElementType(), f.Name + i, c.gameObject, scene, depth), i);
 			}
 		}
 
-		internal static Object Placeholder(Type t, string name, GameObject holder, List<GameObject> scene)
+		static Object Placeholder(Type t, string name, GameObject holder, List<Component> scene, int depth)
 		{
-			if (t == typeof(GameObject) || t == typeof(Transform)) {
-				GameObject blank = new GameObject(name);
-				blank.m_ActiveSelf = false;
-				blank.transform.SetParentRaw(holder.transform);
-				blank.m_ActiveSelf = true;
-				return t == typeof(Transform) ? (Object)blank.transform : blank;
-			}
-			if (typeof(Component).IsAssignableFrom(t)) {
-				foreach (GameObject go in scene)
-					if (go.GetComponent(t) is Component existing)
-						return existing;
-				if (t.IsAbstract || !IsStandInType(t))
-					return null;
-				GameObject blank = new GameObject(name);
-				blank.transform.SetParentRaw(holder.transform);
-				return blank.AddComponentRaw(t);
-			}
 			if (t.IsAbstract)
 				return null;
-			Object asset = (Object)Activator.CreateInstance(t, true);
-			asset.name = name;
-			return asset;
+			Component existing = IsStandInType(t) ? null : scene.FirstOrDefault(root => t.IsInstanceOfType(root));
+			if (existing != null)
+				return existing;
+			if (t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t)) {
+				Object asset = (Object)Activator.CreateInstance(t, true);
+				asset.name = name;
+				return asset;
+			}
+			GameObject blank = new GameObject(name);
+			blank.transform.SetParentRaw(holder.transform);
+			if (t == typeof(GameObject))
+				return blank;
+			if (t == typeof(Transform))
+				return blank.transform;
+			Component placeholder = blank.AddComponentRaw(t);
+			FillPlaceholders(placeholder, scene, depth + 1);
+			return placeholder;
 		}
 	}
 

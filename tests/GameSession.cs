@@ -1,0 +1,58 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The jobs' tests share one run of the program, as the host starts it: the game server stand-in on a free port,
+/// the scene table, the front end loaded and booted up to the quest map.</summary>
+[CollectionDefinition("Jobs")]
+public class JobsCollection : ICollectionFixture<GameSession> {}
+
+public class GameSession : IDisposable
+{
+	readonly Process mServer;
+
+	public GameSession()
+	{
+		EngineLoop.Reset();
+		EngineLoop.Exceptions.Clear();
+		EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "job-tests-" + Guid.NewGuid().ToString("N"));
+		mServer = Scenes.StartServer(false);
+		Scenes.Fill();
+		Application.LoadLevel(Scenes.FrontEnd);
+		RunUntil(() => PlayerInfoScript.GetInstance().isInitialized && HomeScreenController.Instance != null
+			&& !HomeScreenController.Instance.LoadScreen.activeSelf, 60f);
+	}
+
+	/// <summary>Runs frames of 1/30 s until the condition holds; the server answers in real time.</summary>
+	public void RunUntil(Func<bool> done, float seconds = 20f)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!done()) {
+			if (clock.Elapsed.TotalSeconds > seconds)
+				throw new TimeoutException("the game did not get there in " + seconds + " s");
+			EngineLoop.RunFrame(1f / 30f);
+			Thread.Sleep(1);
+		}
+	}
+
+	public void Frames(int count)
+	{
+		for (int i = 0; i < count; i++)
+			EngineLoop.RunFrame(1f / 30f);
+	}
+
+	/// <summary>A tap, as the host takes it: the handler sent to the object holding the component.</summary>
+	public void Tap(string component, string handler, int index = 0)
+	{
+		Program.Tap(new[] { component, handler, index.ToString() });
+	}
+
+	public void Dispose()
+	{
+		mServer.Kill();
+		EngineLoop.Reset();
+	}
+}
