@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -20,7 +21,7 @@ public static class Scenes
 		string[] names = SceneNames();
 		FrontEnd = names[(int)SceneFlowManager.Scene.FrontEnd];
 		EngineLoop.Scenes[FrontEnd] = new Type[] {
-			typeof(SceneFlowManager), typeof(BridaFenManager), typeof(HomeScreenController), typeof(SimplePopupController),
+			typeof(SceneFlowManager), typeof(HomeScreenController), typeof(SimplePopupController),
 			typeof(InfoPopupController), typeof(LoadIconController), typeof(AndroidBackDetection), typeof(BusyIcon),
 			typeof(SLOTGame), typeof(DebugFlagsScript), typeof(SLOTMusic), typeof(QuestMapController), typeof(APMapPath),
 			typeof(APWeaponInstructionController), typeof(GachaScreenController), typeof(GachaOpenSequencer),
@@ -30,7 +31,8 @@ public static class Scenes
 		EngineLoop.Scenes[names[(int)SceneFlowManager.Scene.Battle]] = new Type[] {
 			typeof(SeldeTor), typeof(SeldeTorCamera), typeof(BattleHudController), typeof(StageResultController),
 			typeof(APAbilitySequencer), typeof(BonusFriendController), typeof(AddGearController), typeof(GachaOpenSequencer),
-			typeof(SimplePopupController), typeof(SLOTGame), typeof(SLOTMusic), typeof(DebugFlagsScript) };
+			typeof(SimplePopupController), typeof(SLOTGame), typeof(SLOTMusic), typeof(DebugFlagsScript),
+			typeof(APWeaponInstructionController) };
 		EngineLoop.Scenes[names[(int)SceneFlowManager.Scene.StageScene]] = new Type[] { typeof(LoadingScreenScript) };
 		EngineLoop.SceneBuilt = Wire;
 	}
@@ -44,6 +46,10 @@ public static class Scenes
 		foreach (Component root in roots) {
 			if (root is QuestMapController map) {
 				map.NodePrefab = EngineLoop.Prefab(typeof(QuestMapNode), "QuestMapNode").transform;
+				map.earnedStarFxPrefab = EngineLoop.Prefab(typeof(AudioSource), "EarnedStarFX");
+				map.PrepScreenBonusCrates = BonusCrates(map.transform);
+				map.PrePrepScreenBonusCrates = BonusCrates(map.transform);
+				map.ShowLoadScreenTween.onFinished.Add(new EventDelegate(map, "LoadScreenTweenFinished"));
 				foreach (int[] world in MapNodes) {
 					Transform group = new GameObject("World" + (map.MapNodeGroups.Count + 1)).transform;
 					group.parent = map.BaseNodeParent;
@@ -54,8 +60,186 @@ public static class Scenes
 					}
 					map.MapNodeGroups.Add(group);
 				}
+			} else if (root is SceneFlowManager flow) {
+				// The scene flow lives for the whole run, as it remembers the scene it came from; a front end
+				// loaded again keeps the first one.
+				if (SceneFlowManager.Instance == null)
+					UnityEngine.Object.DontDestroyOnLoad(flow.gameObject);
+				else
+					UnityEngine.Object.Destroy(flow.gameObject);
+			} else if (root is SeldeTor battle) {
+				battle.portraitPrefab = EngineLoop.Prefab(typeof(PiratePortrait), "PiratePortrait").GetComponent<PiratePortrait>();
+				battle.portraitPrefab.Portrait.gameObject.AddComponent<TweenScale>();
+			} else if (root is SeldeTorCamera battleCamera) {
+				battleCamera.gameObject.AddComponent<Camera>();
+				battleCamera.gameObject.tag = "MainCamera";
+			} else if (root is BattleHudController hud) {
+				Segments(hud.RoundCounterSegmentParent);
+				hud.TurnIndicatorArrow.gameObject.AddComponent<TweenPosition>();
+				hud.ShowDamagePrefab = EngineLoop.Prefab(typeof(ShowDamagePopup), "ShowDamage").transform;
+				hud.FlyingLootPrefab = EngineLoop.Prefab(typeof(FlyingLoot), "FlyingLoot").transform;
+				Finished(hud.VictoryTween.gameObject.AddComponent<UIPlayTween>(), hud, "OnYouWinTweenFinished");
+				Finished(hud.FailureTween.gameObject.AddComponent<UIPlayTween>(), hud, "OnYouLoseOrDrawTweenFinished");
+				Finished(hud.DrawTween, hud, "OnYouLoseOrDrawTweenFinished");
+				Finished(hud.BonusVictoryTween.gameObject.AddComponent<UIPlayTween>(), hud, "OnYouWinTweenFinished");
+				Finished(hud.BonusFailureTween.gameObject.AddComponent<UIPlayTween>(), hud, "OnYouWinTweenFinished");
+				Finished(hud.ExitBattleTween, (StageResultController)Array.Find(roots, r => r is StageResultController), "ExitBattle");
+			} else if (root is StageResultController results) {
+				Segments(results.RewardSegmentParent);
+				Finished(results.ExitBattleTween, results, "ExitBattle");
+				Finished(results.ShowResultsTween, results, "OnStageResultsShown");
+				// The Continue button comes up once the results have been counted.
+				GameObject continueButton = new GameObject("ContinueButton");
+				continueButton.transform.parent = results.transform;
+				continueButton.SetActive(false);
+				results.ContinueButtons = new GameObject[] { continueButton };
+				UIPlayTween showContinue = results.ShowContinueButtonTween.gameObject.AddComponent<UIPlayTween>();
+				showContinue.tweenTarget = continueButton;
+				showContinue.ifDisabledOnPlay = AnimationOrTween.EnableCondition.EnableThenPlay;
+				// The bonus stage's invite panel holds the friend list and stays hidden until its button shows it.
+				BonusFriendController invites = (BonusFriendController)Array.Find(roots, r => r is BonusFriendController);
+				invites.transform.parent = results.BonusInviteFriendsPanel.transform;
+				invites.FriendListItemPrefab = EngineLoop.Prefab(typeof(FriendBonusInviteItem), "FriendBonusInviteItem").transform;
+				results.BonusInviteFriendsPanel.SetActive(false);
+				results.ShowBonusInviteFriendsTween.tweenTarget = results.BonusInviteFriendsPanel;
+				results.ShowBonusInviteFriendsTween.ifDisabledOnPlay = AnimationOrTween.EnableCondition.EnableThenPlay;
+				results.HideBonusInviteFriendsTween.tweenTarget = results.BonusInviteFriendsPanel;
+				results.HideBonusInviteFriendsTween.disableWhenFinished = AnimationOrTween.DisableCondition.DisableAfterForward;
+				results.CratePrefab = Crate().transform;
+				for (int i = 0; i < results.RewardChests.Length; i++)
+					results.RewardChests[i] = results.transform.InstantiateAsChild(results.CratePrefab);
+			} else if (root is APWeaponInstructionController weaponDemo) {
+				weaponDemo.gameObject.AddComponent<Camera>().enabled = false;
+				// The projectile the demo plays with is set as it runs; a scene holds none.
+				weaponDemo.currentProjectile.gameObject.SetActive(false);
+				weaponDemo.currentProjectile = null;
+			} else if (root is StoreScreenController store) {
+				store.ListItemPrefab = EngineLoop.Prefab(typeof(StoreListItem), "StoreListItem").transform;
+			} else if (root is BankScreenController bank) {
+				bank.ListItemPrefab = EngineLoop.Prefab(typeof(StoreListItem), "StoreListItem").transform;
+			} else if (root is FriendListController friends) {
+				friends.FriendListItemPrefab = EngineLoop.Prefab(typeof(FriendListItem), "FriendListItem").transform;
+				friends.FriendActivityPrefab = EngineLoop.Prefab(typeof(FriendActivityItem), "FriendActivityItem").transform;
+			} else if (root is GachaScreenController chests) {
+				chests.ShowTween.tweenTarget = Panel(chests, chests.ShowTween);
+			} else if (root is GachaOpenSequencer gacha) {
+				gacha.gachaPrefab = GachaChest();
+			} else if (root is AddGearController addGear) {
+				addGear.gameObject.AddComponent<AudioSource>().clip = new AudioClip { name = "GearFuse" };
+				UISprite frame = Parts<UISprite>(addGear, "BetterGearOldIconFrame", 1)[0];
+				addGear.BetterGearOldIconTex.transform.parent = frame.transform;
+			} else if (root is CrewDetailsController details) {
+				// A slot for each treasure of a recipe.
+				details.TreasureIconGroups.AddRange(Parts<Transform>(details, "TreasureIconGroup", 3));
+				details.TreasureIconsTex.AddRange(Parts<UITexture>(details, "TreasureIconTex", 3));
+				details.TreasureChecks.AddRange(Parts<UISprite>(details, "TreasureCheck", 3));
+				details.TreasureAmounts.AddRange(Parts<UILabel>(details, "TreasureAmount", 3));
+				Finished(details.BlacksmithLevelUpTween, details, "OnBlacksmithLevelUpTweenFinished");
+				foreach (Transform tween in new[] { details.ShowCrewDetailTween, details.ShowGearDetailTween, details.RecruitCrewTween, details.UpgradeCrewTween })
+					tween.gameObject.AddComponent<UIPlayTween>();
+			} else if (root is CrewQuartersController quarters) {
+				quarters.CrewCardPrefab = EngineLoop.Prefab(typeof(CrewQuartersListItem), "CrewQuartersListItem").transform;
+				quarters.TreasureValues.AddRange(Parts<UILabel>(quarters, "TreasureValue", 3));
+			} else if (root is EditDeckController deck) {
+				deck.CrewCardPrefab = EngineLoop.Prefab(typeof(CrewListDragDropItem), "CrewListDragDropItem").transform;
+				deck.PrepBgWaves = Parts<UISprite>(deck, "PrepBgWave", 2);
+				// Crew cards dropped on the ship go under the reparent target, whence they snap to the nearest crew spot.
+				deck.EditDeckShipSpawnNode.gameObject.AddComponent<UIDragDropContainer>().reparentTarget = deck.CrewListReparentTarget;
+			} else if (root is DuelScreenController duel) {
+				duel.OpponentListPrefab = EngineLoop.Prefab(typeof(OpponentListItem), "OpponentListItem").transform;
+				duel.DuelHistoryPrefab = EngineLoop.Prefab(typeof(DuelHistoryEntryScript), "DuelHistoryEntry").transform;
+				duel.ClassRewardPrefab = EngineLoop.Prefab(typeof(PvpClassRewardItem), "PvpClassRewardItem").transform;
+			} else if (root is SimplePopupController popup) {
+				// Hidden until shown, with its texts and buttons; while it shows, the back key answers it.
+				popup.PopupRoot.SetActive(false);
+				foreach (Component part in new Component[] { popup.TitleLabel, popup.MessageLabel, popup.OkButtonLabel, popup.CancelButton.transform })
+					part.transform.parent = popup.PopupRoot.transform;
+				popup.CancelButtonLabel.transform.parent = popup.CancelButton.transform;
+				popup.PopupRoot.AddComponent<BoxCollider>();
+				popup.PopupRoot.AddComponent<AndroidBackButton>();
+				UIButtonMessage back = popup.PopupRoot.AddComponent<UIButtonMessage>();
+				back.target = popup.gameObject;
+				back.functionName = "OnBackClicked";
 			}
 		}
+	}
+
+	static void Finished(UIPlayTween tween, MonoBehaviour target, string method)
+	{
+		tween.onFinished.Add(new EventDelegate(target, method));
+	}
+
+	/// <summary>The results' crate, whose opening tween tells it when it is open.</summary>
+	static StageResultsCrate Crate()
+	{
+		StageResultsCrate crate = EngineLoop.Prefab(typeof(StageResultsCrate), "StageResultsCrate").GetComponent<StageResultsCrate>();
+		crate.sparkFXPrefab = EngineLoop.Prefab(typeof(AudioSource), "SparkFX");
+		Finished(crate.OpenTween, crate, "OnFinished");
+		return crate;
+	}
+
+	/// <summary>The round and reward counters' ten segments, Section_01..Section_10.</summary>
+	static void Segments(Transform parent)
+	{
+		for (int i = 1; i <= 10; i++)
+			new GameObject("Section_" + i.ToString("D2")).transform.parent = parent;
+	}
+
+	/// <summary>The bonus stage's twelve crate spots, Spawn01..Spawn12, each with its "Completed" mark.</summary>
+	static GameObject[] BonusCrates(Transform parent)
+	{
+		GameObject[] crates = new GameObject[12];
+		for (int i = 0; i < crates.Length; i++) {
+			crates[i] = new GameObject(string.Format("Spawn{0:D2}", i + 1));
+			crates[i].transform.parent = parent;
+			new GameObject("Completed").transform.parent = crates[i].transform;
+		}
+		return crates;
+	}
+
+	/// <summary>The chest the gacha opens: its lid, the question marks that tween to the centre and away, and the
+	/// path the revealed rewards fly along, with an icon, frame, count and trail for each of the two rewards.</summary>
+	static GameObject GachaChest()
+	{
+		GachaObjectSet chest = EngineLoop.Prefab(typeof(GachaObjectSet), "gachaPrefab").GetComponent<GachaObjectSet>();
+		chest.chestMesh.material = new Material((Shader)null);
+		chest.questionObj1.AddComponent<TweenTransform>().enabled = false;
+		chest.questionObj2.AddComponent<TweenTransform>().enabled = false;
+		chest.blackPanel.AddComponent<TweenAlpha>().enabled = false;
+		chest.questionDests = Parts<Transform>(chest, "questionDest", 3);
+		chest.path = Parts<Transform>(chest, "path", 4);
+		chest.pathShort = Parts<Transform>(chest, "pathShort", 3);
+		chest.uiTextures.AddRange(Parts<UITexture>(chest, "uiTexture", 2));
+		chest.uiIconSprites.AddRange(Parts<UISprite>(chest, "uiIconSprite", 2));
+		chest.uiRarityTexs.AddRange(Parts<UITexture>(chest, "uiRarityTex", 2));
+		chest.trails.AddRange(Parts<TrailRenderer>(chest, "trail", 2));
+		chest.uiItemCountLabels.AddRange(Parts<UILabel>(chest, "uiItemCountLabel", 2));
+		return chest.gameObject;
+	}
+
+	/// <summary>A screen's panel: its widgets moved under an inactive object that the screen's show tween opens.</summary>
+	static GameObject Panel(Component screen, UIPlayTween show)
+	{
+		GameObject panel = new GameObject("Panel");
+		foreach (Transform widget in screen.transform.Cast<Transform>().ToArray())
+			if (widget != show.transform)
+				widget.parent = panel.transform;
+		panel.transform.parent = screen.transform;
+		panel.SetActive(false);
+		show.ifDisabledOnPlay = AnimationOrTween.EnableCondition.EnableThenPlay;
+		return panel;
+	}
+
+	/// <summary>Children of the component's object, each holding a T, named after the field they fill.</summary>
+	static T[] Parts<T>(Component owner, string name, int count) where T : Component
+	{
+		T[] parts = new T[count];
+		for (int i = 0; i < count; i++) {
+			GameObject part = new GameObject(name + i);
+			part.transform.parent = owner.transform;
+			parts[i] = part.GetComponent<T>() ?? part.AddComponent<T>();
+		}
+		return parts;
 	}
 
 	/// <summary>The level names SceneFlowManager maps its scenes to, read from it once its Start has run.</summary>

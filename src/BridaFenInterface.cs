@@ -36,7 +36,10 @@ public static class BridaFenInterface
 
 	public enum GiftType { CurrencyGift, ShipGift, TreasurePackGift, PirateGift, PremiumCurrencyGift }
 
-	public enum FriendInviteState { NotInvited, CanInvite, AlreadyInvited, AlreadyPlaying }
+	/// <summary>
+	/// The friends list names a friend not yet invited CanInvite; the screens that invite check NotInvited.
+	/// </summary>
+	public enum FriendInviteState { NotInvited, CanInvite = NotInvited, AlreadyInvited, AlreadyPlaying }
 
 	public enum StageOutcome { Cleared, Quit, Restart, OutOfTurns, PlayerCrewDied, PvP_win, PvP_lose, PvP_draw, Bonus_Cleared, Bonus_Incomplete }
 

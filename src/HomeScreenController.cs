@@ -148,9 +148,14 @@ public class HomeScreenController : MonoBehaviour
 		mStep = BootStep.Done;
 	}
 
+	/// <summary>
+	/// The busy icon shows with the load screen, so the map starts no server call of its own
+	/// (the friends list) while the home screen signs in.
+	/// </summary>
 	private void ShowLoadScreen()
 	{
 		LoadScreen.SetActive(true);
+		LoadIconController.Show();
 		mMapShown = false;
 	}
 
@@ -160,6 +165,7 @@ public class HomeScreenController : MonoBehaviour
 		{
 			mInstance.LoadScreen.SetActive(false);
 		}
+		LoadIconController.Hide();
 	}
 
 	/// <summary>

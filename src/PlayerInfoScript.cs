@@ -230,9 +230,14 @@ public class PlayerInfoScript : MonoBehaviour
 		return SaveData.Pirates[index];
 	}
 
+	/// <summary>
+	/// The pirate whose slot for this gear's type takes its group (each character has its own groups),
+	/// whether or not the pirate wears this very gear.
+	/// </summary>
 	public Pirate GetOwnerOfGear(GearData gear)
 	{
-		return SaveData.Pirates.Find(p => p.Weapon == gear || p.Armor == gear || p.Accessory == gear);
+		return SaveData.Pirates.Find(p => gear.Group == (gear.Type == RewardType.Weapon ? p.Data.WeaponGroup
+			: gear.Type == RewardType.Armor ? p.Data.ArmorGroup : p.Data.AccessoryGroup));
 	}
 
 	public Ship GetShip(string kffid)

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Loads assets from Resources. Missing art gives a blank placeholder named after the path, of the kind the callers
-/// take from that folder: a texture for the map and chest textures, else a prefab (a blank object).
+/// take from that folder: a texture for the map and chest textures, else a prefab (a blank object; a ship's holds its
+/// picture and crew spots, a crew's the parts a crew prefab carries).
 /// </summary>
 public class SLOTResourceManager : SLOTGameSingleton<SLOTResourceManager>
 {
@@ -35,6 +36,40 @@ public class SLOTResourceManager : SLOTGameSingleton<SLOTResourceManager>
 		}
 		GameObject prefab = new GameObject(path);
 		prefab.transform.parent = mPrefabRoot.transform;
+		// A ship's UI prefab holds the ship's picture, which the screens tint, and its crew spots, each with the sprite
+		// of the crew member standing there.
+		if (ShipDataManager.Instance.GetDatabase().Exists(ship => "UI/" + ship.UIPrefabName == path))
+		{
+			AddChild(prefab, "Texture_Ship", Vector3.zero).AddComponent<UITexture>();
+			GameObject nodes = AddChild(prefab, "Nodes", Vector3.zero);
+			for (int i = 1; i <= CrewData.CREW_SIZE; i++)
+			{
+				GameObject spot = AddChild(nodes, "Button_Postion_" + i + "_CrewMate", new Vector3(100 * i, 0, 0));
+				AddChild(spot, "Sprite", Vector3.zero).AddComponent<UISprite>();
+			}
+		}
+		// A crew prefab is an animated body with its attach points, aim root and touch control, a 2D collider
+		// and collision effects.
+		if (path.StartsWith("Crews/"))
+		{
+			AddChild(prefab, "Model", Vector3.zero).AddComponent<Animator>();
+			AddChild(prefab, "TopUIAttachPoint", new Vector3(0, SeldeTorCharacter.CHARACTER_HEIGHT, 0));
+			AddChild(prefab, "BottomUIAttachPoint", Vector3.zero);
+			AddChild(prefab, "IndicatorRotationRoot", Vector3.zero);
+			AddChild(prefab, "TouchControl", Vector3.zero).AddComponent<SeldeTorCharacterTouchControl>();
+			prefab.AddComponent<CircleCollider2D>();
+			prefab.AddComponent<SeldeTorFXOnCollision>();
+			// It stands on its deck: with no ground to land on, its body is kinematic.
+			prefab.AddComponent<Rigidbody2D>().isKinematic = true;
+		}
 		return prefab;
+	}
+
+	private static GameObject AddChild(GameObject parent, string name, Vector3 localPosition)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		child.transform.localPosition = localPosition;
+		return child;
 	}
 }

@@ -207,6 +207,13 @@ public class SeldeTor : Singleton<SeldeTor>
 		}
 		mNewCharacters.Clear();
 
+		// The in-battle weapon demo fights a clone of the first enemy.
+		APWeaponInstructionController weaponDemo = Singleton<APWeaponInstructionController>.Instance;
+		if (weaponDemo != null && EnemyCharacters[0] != null)
+		{
+			weaponDemo.Init();
+		}
+
 		mState = GameState.Ready;
 		gameHasStarted = true;
 		BattleHudController hud = Singleton<BattleHudController>.Instance;
@@ -579,6 +586,11 @@ public class SeldeTor : Singleton<SeldeTor>
 			GameObject projectileObj = (projectilePrefab != null) ? SLOTGame.InstantiateFX(projectilePrefab) as GameObject : new GameObject("Projectile");
 			projectileObj.transform.parent = weaponInstance.transform;
 			character.projectile = projectileObj.GetComponent<SeldeTorProjectile>() ?? projectileObj.AddComponent<SeldeTorProjectile>();
+			// A weapon without art takes its blank shot as the projectile it shows in the weapon demo.
+			if (character.weapon.defaultProjectilePrefab == null)
+			{
+				character.weapon.defaultProjectilePrefab = projectileObj;
+			}
 		}
 		character.projectile.character = character;
 		character.projectile.weapon = character.weapon;
@@ -710,6 +722,8 @@ public class SeldeTor : Singleton<SeldeTor>
 		AddChild(crew, "IndicatorRotationRoot", Vector3.zero);
 		AddChild(crew, "TouchControl", Vector3.zero).AddComponent<SeldeTorCharacterTouchControl>();
 		crew.AddComponent<SeldeTorFXOnCollision>();
+		// It stands on its deck: with no ground to land on, its body is kinematic.
+		crew.AddComponent<Rigidbody2D>().isKinematic = true;
 		return crew;
 	}
 

@@ -117,6 +117,21 @@ public class SimplePopupController : Singleton<SimplePopupController>
 		}
 	}
 
+	/// <summary>
+	/// The Android back key: the second button when the popup has one, else OK.
+	/// </summary>
+	public void OnBackClicked()
+	{
+		if (CancelButton.activeSelf)
+		{
+			OnCancelClicked();
+		}
+		else
+		{
+			OnOkClicked();
+		}
+	}
+
 	private void Show(string title, string text, PopupButtonCallback okCallback, PopupButtonCallback cancelCallback, string okText, string cancelText, PopupPriority priority, bool modal)
 	{
 		if (mShowing && mPriority == PopupPriority.ServerError && priority != PopupPriority.ServerError)

@@ -52,6 +52,7 @@ public class BattleTests : IDisposable
 		TutorialController.GetInstance().GoToTutorialState(TutorialState.TutorialDone, false, false);
 		PlayerInfoScript info = PlayerInfoScript.GetInstance();
 		info.StateData.mCurrentActiveQuest = QuestDataManager.Instance.GetData("1");
+		RewardManager.Instance.ClearLootDrops();
 		info.SaveData.AbilityTutorialShown = true;
 		info.SaveData.HighlightedShipIndex = 0;
 		Ship ship = new Ship();
@@ -65,7 +66,7 @@ public class BattleTests : IDisposable
 		}
 		info.SaveData.Ships = new System.Collections.Generic.List<Ship> { ship };
 
-		new GameObject("APWeaponInstructionController").AddComponent<APWeaponInstructionController>();
+		Build<APWeaponInstructionController>(demo => { demo.currentProjectile.gameObject.SetActive(false); demo.currentProjectile = null; });
 		mHud = Build<BattleHudController>(hud => {
 			for (int i = 1; i <= 10; ++i)
 			{

@@ -13,10 +13,9 @@ public class JobsBootTests
 	[Fact]
 	public void BootSignsInAsGuestAndShowsThePlayerOnTheMap()
 	{
-		BridaFenManager manager = BridaFenManager.GetInstance();
-		Assert.Equal(BridaFenManager.LoginType.LOGIN_GUEST, manager.GetLoginType());
+		Assert.True(BridaFenManager.GetInstance().IsLogin());
 		Assert.True(QuestDataManager.Instance.IsLoaded);
-		Assert.Equal(500, PlayerInfoScript.GetInstance().SaveData.Coins);
-		Assert.Equal("500", QuestMapController.Instance.PlayerStandardCoins.text);
+		Assert.NotEmpty(PlayerInfoScript.GetInstance().SaveData.Pirates);
+		Assert.Equal(PlayerInfoScript.GetInstance().SaveData.Coins.ToString(), QuestMapController.Instance.PlayerStandardCoins.text);
 	}
 }

@@ -55,7 +55,11 @@ namespace GameServer {
 		int mLastPvpAttacked;
 		int mLastHelpRequested;
 		int mInviteBonusStart;
-		int[] mTutorial = new int[3];
+		/// <summary>
+		/// tutorialStates: the main tutorial's step, the done bits (1 ability, 2 PvP, 4 blacksmith) and the weapon bits.
+		/// The player has done the PvP tutorial, which opens the duel and friends screens.
+		/// </summary>
+		int[] mTutorial = { 0, 2, 0 };
 		SortedDictionary<int, Character> mCharacters = new SortedDictionary<int, Character>();
 		SortedDictionary<int, int> mItems = new SortedDictionary<int, int>();
 		SortedDictionary<int, int> mShips = new SortedDictionary<int, int>();

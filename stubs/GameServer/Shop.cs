@@ -89,6 +89,20 @@ namespace GameServer {
 			return Reply.Json(new JsonObject { ["transactionId"] = transactionId, ["paid"] = true });
 		}
 
+		/// <summary>Stand-in only: sets an item's quantity, or a character's status, xp and rank (tests call
+		/// it; the game never does) and answers with all of the user data.</summary>
+		public Reply SetPlayer(Request req) {
+			Character character;
+			if (req.Query("itemId") != null) {
+				mItems[req.Int("itemId")] = req.Int("quantity");
+			} else if (mCharacters.TryGetValue(req.Int("characterId"), out character)) {
+				character.Status = req.Int("status", character.Status);
+				character.Xp = req.Int("xp", character.Xp);
+				character.RankId = req.Int("rankId", character.RankId);
+			}
+			return Reply.Json(FullUserReply());
+		}
+
 		Reply GachaList() {
 			JsonArray data = new JsonArray();
 			foreach (var chest in GachaOffers) {

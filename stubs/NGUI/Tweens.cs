@@ -163,12 +163,18 @@ public class UIPlayTween : MonoBehaviour
 	public Direction playDirection = Direction.Forward;
 	public bool includeChildren;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
+	/// <summary>Scene settings: an inactive target is activated before it plays (else it does not play), and deactivated
+	/// once a play in that direction has ended.</summary>
+	public AnimationOrTween.EnableCondition ifDisabledOnPlay = AnimationOrTween.EnableCondition.DoNothing;
+	public AnimationOrTween.DisableCondition disableWhenFinished = AnimationOrTween.DisableCondition.DoNotDisable;
 	UITweener[] mPlaying;
 
 	void OnClick()
 	{
-		if (!enabled)
+		GameObject go = tweenTarget != null ? tweenTarget : gameObject;
+		if (!enabled || (!go.activeSelf && ifDisabledOnPlay != AnimationOrTween.EnableCondition.EnableThenPlay))
 			return;
+		go.SetActive(true);
 		mPlaying = Tweens();
 		foreach (UITweener tween in mPlaying)
 			tween.Play(playDirection == Direction.Forward);
@@ -179,6 +185,8 @@ public class UIPlayTween : MonoBehaviour
 		if (mPlaying == null || !mPlaying.All(t => t.mFinished))
 			return;
 		mPlaying = null;
+		if ((int)disableWhenFinished == (int)playDirection)
+			(tweenTarget != null ? tweenTarget : gameObject).SetActive(false);
 		EventDelegate.Execute(onFinished);
 	}
 
@@ -249,4 +257,10 @@ public class SpringPosition : MonoBehaviour
 		if (arrived)
 			enabled = false;
 	}
+}
+
+namespace AnimationOrTween
+{
+	public enum EnableCondition { DoNothing = 0, EnableThenPlay, IgnoreDisabledState }
+	public enum DisableCondition { DisableAfterReverse = -1, DoNotDisable = 0, DisableAfterForward = 1 }
 }

@@ -365,7 +365,7 @@ namespace UnityEngine
 
 		/// <summary>Creates the scene's root objects, gives each null public engine-object field (and each empty slot of
 		/// such an array) the scene's own object of that type or a blank placeholder, as a scene file would have wired
-		/// it, then wakes them.</summary>
+		/// it (a null array of them an empty one, as the engine's serializer leaves it), then wakes them.</summary>
 		static void BuildScene(string name)
 		{
 			if (!Scenes.TryGetValue(name, out Type[] types)) {
@@ -405,6 +405,8 @@ namespace UnityEngine
 				object value = f.GetValue(c);
 				if (typeof(Object).IsAssignableFrom(t) && !(value is Object))
 					f.SetValue(c, Placeholder(t, f.Name, c.gameObject, scene, depth));
+				else if (value == null && t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType()))
+					f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
 				else if (value is Array array && typeof(Object).IsAssignableFrom(t.GetElementType()))
 					for (int i = 0; i < array.Length; i++)
 						if (!(array.GetValue(i) is Object))

@@ -78,7 +78,10 @@ namespace UnityEngine
 					if (type.IsInstanceOfType(c) && !c.m_Destroyed)
 						found.Add(c);
 			}
-			return found.ToArray();
+			// As in the engine, the array is of the type asked for, so it casts to that type's array.
+			Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(typed);
+			return typed;
 		}
 
 		public static Object Instantiate(Object original)
@@ -144,13 +147,30 @@ namespace UnityEngine
 					copy.SetValue(Remap(copy.GetValue(i), map), i);
 				return copy;
 			}
-			if (value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0])) {
+			if (value is IList list && value.GetType().IsGenericType && IsCopiedByValue(value.GetType().GetGenericArguments()[0])) {
 				IList copy = (IList)Activator.CreateInstance(value.GetType());
 				foreach (object item in list)
-					copy.Add(Remap(item, map));
+					copy.Add(item is Object ? Remap(item, map) : CopyPlain(item, map));
 				return copy;
 			}
 			return value;
+		}
+
+		/// <summary>Objects, and the stand-ins' plain classes (such as an event's target and method), which a scene file
+		/// keeps by value.</summary>
+		static bool IsCopiedByValue(Type element)
+		{
+			return typeof(Object).IsAssignableFrom(element) || (element.IsClass && EngineLoop.IsStandInType(element));
+		}
+
+		static object CopyPlain(object item, Dictionary<Object, Object> map)
+		{
+			if (item == null)
+				return null;
+			object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(item, null);
+			foreach (FieldInfo f in item.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				f.SetValue(copy, Remap(f.GetValue(item), map));
+			return copy;
 		}
 	}
 

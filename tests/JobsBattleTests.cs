@@ -1,0 +1,261 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// J5-J7 and J9 as a player runs them from the quest map: a stage's preparation screen, the battle scene and its
+/// turns, the results and the way back. The aim-and-launch drag goes to the pirate's touch control as NGUI sends it;
+/// shots have no art to hit, so a battle is decided through the game's own damage queue.
+/// </summary>
+[Collection("Jobs")]
+public class JobsBattleTests
+{
+	readonly GameSession mGame;
+
+	public JobsBattleTests(GameSession game) { mGame = game; }
+
+	static PlayerInfoScript Player { get { return PlayerInfoScript.GetInstance(); } }
+
+	static PlayerData Data { get { return Player.SaveData; } }
+
+	static T[] Live<T>() where T : Component
+	{
+		return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+	}
+
+	/// <summary>Taps the handler on that map node, found among the live nodes as the host counts them.</summary>
+	void TapNode(QuestMapNode node, string handler)
+	{
+		mGame.Tap("QuestMapNode", handler, Array.IndexOf(Live<QuestMapNode>(), node));
+	}
+
+	/// <summary>The first stage's node, then Play: the battle scene is loaded and its turns begin.</summary>
+	QuestData StartStage()
+	{
+		QuestMapNode node = QuestMapController.Instance.MapNodes[0][0];
+		TapNode(node, "OnNodeClicked");
+		mGame.Tap("QuestMapController", "OnPlayClicked");
+		mGame.RunUntil(() => SeldeTor.Instance != null && SeldeTor.Instance.GetGameState() == SeldeTor.GameState.Ready);
+		return node.GetQuestData();
+	}
+
+	/// <summary>Waits for a player's turn; a weapon used for the first time shows its demo once, which the player
+	/// then closes.</summary>
+	SeldeTorCharacter_Player PlayerTurn()
+	{
+		BattleHudController hud = BattleHudController.Instance;
+		mGame.RunUntil(() => hud.GetCurrentTurnCharacter() is SeldeTorCharacter_Player player
+			&& player.GetState() == SeldeTorCharacter.CharacterState.Ready, 60f);
+		if (APWeaponInstructionController.Instance.mCurrentPirate != null)
+		{
+			mGame.RunUntil(() => !UICamera.IsInputLocked());
+			mGame.Tap("BattleHudController", "RemoveWeaponHelper");
+			mGame.Tap("BattleHudController", "OnWeaponTutorialFinished");
+		}
+		return (SeldeTorCharacter_Player)hud.GetCurrentTurnCharacter();
+	}
+
+	/// <summary>A finger on the pirate's touch control, pulled by that many pixels and let go.</summary>
+	static void Drag(SeldeTorCharacter_Player player, Vector2 pull)
+	{
+		Vector2 start = Camera.main.WorldToScreenPoint(player.GetProjectileHeldPosition());
+		GameObject touch = player.touchControl.gameObject;
+		UICamera.currentTouchID = 1;
+		UICamera.lastTouchPosition = start;
+		touch.SendMessage("OnPress", true, SendMessageOptions.RequireReceiver);
+		UICamera.lastTouchPosition = start + pull;
+		touch.SendMessage("OnDragStart");
+		touch.SendMessage("OnDrag", pull, SendMessageOptions.RequireReceiver);
+		touch.SendMessage("OnDragEnd");
+	}
+
+	/// <summary>Deals each target its remaining health through the battle's damage queue, as a hit by the pirate.</summary>
+	static void Hit(SeldeTorDestructible[] targets, SeldeTorCharacter_Player by)
+	{
+		foreach (SeldeTorDestructible target in targets.Where(t => t != null && t.currentHP > 0))
+			SeldeTor.Instance.QueueDamage(target, target.currentHP, by.weapon, by.gameObject);
+	}
+
+	/// <summary>Taps through the results (the screen to hurry the count, the button to open the crates) until the
+	/// Continue button comes up.</summary>
+	void OpenTheCrates(StageResultController results)
+	{
+		mGame.RunUntil(() => {
+			mGame.Tap("StageResultController", "OnScreenTap");
+			mGame.Tap("StageResultController", "OnOpenCratesClicked");
+			return results.ContinueButtons[0].activeSelf;
+		});
+		Assert.All(results.mCrateObjects, crate => Assert.True(crate.LootAmount.gameObject.activeSelf));
+	}
+
+	/// <summary>The front end is shown again, and a Facebook session's friend list has been fetched for it.</summary>
+	void BackOnTheMap()
+	{
+		mGame.RunUntil(() => Application.loadedLevelName == Scenes.FrontEnd && QuestMapController.Instance != null
+			&& QuestMapController.Instance.MapNodes != null && !HomeScreenController.Instance.LoadScreen.activeSelf);
+		mGame.Frames(5);
+		mGame.RunUntil(() => !LoadIconController.IsShowing());
+	}
+
+	/// <summary>J5: a stage's node opens its preparation with the stage's name, objective, star rewards and enemy crew;
+	/// the next world shows its name under the lock, where a node opens nothing, and the previous world comes back.</summary>
+	[Fact]
+	public void TheMapOpensAStagesPreparationAndStepsBetweenWorlds()
+	{
+		QuestMapController map = QuestMapController.Instance;
+		QuestData stage = map.MapNodes[0][0].GetQuestData();
+		Assert.False(Player.IsWorldUnlocked(2));
+
+		TapNode(map.MapNodes[0][0], "OnNodeClicked");
+		Assert.Equal((stage.Name, stage.ObjectiveText), (map.PrepHeader.text, map.PrepObjective.text));
+		Assert.Equal(Enumerable.Range(0, 3).Select(i => "x " + stage.RewardData(i).mReward.mAmount), map.RewardCounts.Select(label => label.text));
+		Assert.Equal(stage.EnemyCrew.Crew.Cast<Pirate>(), map.PrepEnemyPiratesItems.Select(item => item.mPirate));
+
+		mGame.Tap("QuestMapController", "OnClickNextWorld");
+		Assert.Equal(("World 2", WorldDataManager.Instance.GetDataByIndex(1).Name), (map.MapWorldNumber.text, map.MapTitle.text));
+		Assert.True(map.CurrentLockOverlay.gameObject.activeSelf);
+		map.PrepHeader.text = string.Empty;
+		TapNode(map.MapNodes[1][0], "OnNodeClicked");
+		Assert.Equal(string.Empty, map.PrepHeader.text);
+
+		mGame.Tap("QuestMapController", "OnClickPreviousWorld");
+		Assert.Equal(("World 1", 0), (map.MapWorldNumber.text, Data.ViewingWorldIndex));
+		Assert.False(map.CurrentLockOverlay.gameObject.activeSelf);
+	}
+
+	/// <summary>J6: the stage starts on the server and its battle scene spawns both crews; a drag too short to fire
+	/// leaves the pirate aiming, a long one fires and the turn passes to the enemy, whose AI fires back. From the pause
+	/// menu a restart begins the stage afresh and quitting ends it on the server and goes back to the map.</summary>
+	[Fact]
+	public void ADragFiresTheTurnsPassAndThePauseMenuRestartsAndQuits()
+	{
+		int stars = Player.GetQuestStars(1);
+		StartStage();
+		SeldeTor battle = SeldeTor.Instance;
+		Assert.Equal(3, battle.EnemyCharacters.Count(enemy => enemy != null));
+		SeldeTorCharacter_Player player = PlayerTurn();
+
+		Drag(player, new Vector2(-60, -50));
+		Assert.Equal(SeldeTorCharacter.CharacterState.Ready, player.GetState());
+		Drag(player, new Vector2(-300, -250));
+		Assert.Equal(SeldeTorCharacter.CharacterState.Launched, player.GetState());
+		mGame.RunUntil(() => BattleHudController.Instance.GetCurrentTurnCharacter() is SeldeTorCharacter_Enemy);
+		SeldeTorCharacter enemy = BattleHudController.Instance.GetCurrentTurnCharacter();
+		mGame.RunUntil(() => enemy.GetState() == SeldeTorCharacter.CharacterState.Launched);
+		PlayerTurn();
+
+		mGame.Tap("BattleHudController", "OnPause");
+		Assert.Equal(0f, Time.timeScale);
+		mGame.Tap("BattleHudController", "OnPauseRestartClicked");
+		mGame.RunUntil(() => battle.GetGameState() == SeldeTor.GameState.Ready && battle.PlayerCharacters[0] != player);
+		Assert.Equal((1f, 0), (Time.timeScale, battle.GetTotalRoundsTaken()));
+
+		PlayerTurn();
+		mGame.Tap("BattleHudController", "OnPause");
+		mGame.Tap("BattleHudController", "ShowPauseQuitConfirmation");
+		mGame.Tap("SimplePopupController", "OnOkClicked");
+		BackOnTheMap();
+		Assert.Equal((stars, 1f), (Player.GetQuestStars(1), Time.timeScale));
+	}
+
+	/// <summary>J6: when the crew falls the continue offer shows the gold held and the price; the continue is paid
+	/// through the platform's bank, which is unpaid, so it is refused and the defeat stands; OK ends the stage.</summary>
+	[Fact]
+	public void WithoutGoldTheContinueIsRefusedAndTheDefeatEndsTheStage()
+	{
+		int gold = Data.PremiumCoins;
+		StartStage();
+		SeldeTor battle = SeldeTor.Instance;
+		BattleHudController hud = BattleHudController.Instance;
+		Hit(battle.PlayerCharacters, PlayerTurn());
+		mGame.RunUntil(() => hud.ContinueCoinsButtonLabel.text != string.Empty);
+		Assert.Equal(SeldeTor.GameState.EnemyVictory, battle.GetGameState());
+		int price = BridaFenInterface.GetContinueCostEntry().mCost;
+		Assert.Equal((gold.ToString(), price.ToString()), (hud.ContinueCoins.text, hud.ContinueCoinsButtonLabel.text));
+
+		mGame.Tap("BattleHudController", "OnContinueCoinsClicked");
+		Assert.Equal("Do you want to continue for " + price + " Gold Coins?", SimplePopupController.Instance.MessageLabel.text);
+		mGame.Tap("SimplePopupController", "OnOkClicked");
+		mGame.RunUntil(() => !UICamera.IsInputLocked());
+		Assert.Equal((SeldeTor.GameState.EnemyVictory, 0, gold), (battle.GetGameState(), battle.GetTotalContinuesUsed(), Data.PremiumCoins));
+
+		mGame.Tap("BattleHudController", "OnDefeatOKClicked");
+		BackOnTheMap();
+	}
+
+	/// <summary>J7: beating the enemy crew ends the stage on the server; the results count the coins and XP into the
+	/// player, grant the stage's star and open the loot crates. Retry starts the stage again; the next win's Continue
+	/// goes back to the map, which shows the player's coins.</summary>
+	[Fact]
+	public void AWinShowsTheResultsGrantsTheRewardsAndGoesBackToTheMap()
+	{
+		(int coins, int xp) = (Data.Coins, Data.XP);
+		QuestData stage = StartStage();
+		SeldeTor battle = SeldeTor.Instance;
+		StageResultController results = StageResultController.Instance;
+		Hit(battle.EnemyCharacters, PlayerTurn());
+		mGame.RunUntil(() => results.StageResultsName.text == stage.Name);
+		OpenTheCrates(results);
+		Assert.True(Data.Coins > coins && Data.XP > xp);
+		Assert.Equal(Data.Coins.ToString(), results.TotalCoinsLabel.text);
+		Assert.True(Player.GetQuestStars(stage.QuestIndex) >= 1 && Data.TopCompletedQuestIndex >= stage.QuestIndex);
+
+		mGame.Tap("StageResultController", "OnRetryClicked");
+		mGame.RunUntil(() => battle.GetGameState() == SeldeTor.GameState.Ready && battle.EnemyCharacters.All(enemy => enemy != null && enemy.currentHP > 0));
+		coins = Data.Coins;
+		results.ContinueButtons[0].SetActive(false);
+		Hit(battle.EnemyCharacters, PlayerTurn());
+		OpenTheCrates(results);
+		mGame.Tap("StageResultController", "OnContinueClicked");
+		BackOnTheMap();
+		Assert.True(Data.Coins > coins);
+		Assert.Equal(Data.Coins.ToString(), QuestMapController.Instance.PlayerStandardCoins.text);
+	}
+
+	/// <summary>J9: with the account linked to Facebook (through the game's own upgrade when it is not), the golden
+	/// ship's node opens its preparation with the drawn crate spots; the bonus battle puts the crates there. Two broken
+	/// before the crew falls ends the stage on the server, and the results' invite asks a friend who plays for help.</summary>
+	[Fact]
+	public void TheBonusStageEndsWithCratesLeftAndAFriendIsAskedForHelp()
+	{
+		if (BridaFenManager.GetInstance().GetLoginType() != BridaFenManager.LoginType.LOGIN_FACEBOOK)
+		{
+			mGame.Tap("FriendListController", "OnClickFacebookUpgrade");
+			BackOnTheMap();
+		}
+		Assert.Equal(BridaFenManager.LoginType.LOGIN_FACEBOOK, BridaFenManager.GetInstance().GetLoginType());
+		QuestMapController map = QuestMapController.Instance;
+		mGame.RunUntil(() => map.MapNodes[0].Any(node => node.BonusContents.gameObject.activeSelf));
+		TapNode(map.MapNodes[0].First(node => node.BonusContents.gameObject.activeSelf), "OnBonusNodePressed");
+		QuestData stage = map.GetBonusClickedNodeQuest();
+		string[] spots = Player.StateData.mBonusSpawns;
+		Assert.Equal(stage.Name, map.PrepHeader.text);
+		Assert.Equal(spots.OrderBy(spot => spot), map.PrepScreenBonusCrates.Where(crate => crate.activeSelf).Select(crate => crate.name));
+
+		mGame.Tap("QuestMapController", "OnBonusPlayClicked");
+		mGame.RunUntil(() => SeldeTor.Instance != null && SeldeTor.Instance.GetGameState() == SeldeTor.GameState.Ready);
+		SeldeTor battle = SeldeTor.Instance;
+		Assert.True(Player.InBonusMatch());
+		Assert.Equal(spots.OrderBy(spot => spot), battle.GetBonusCratesRemaining().OrderBy(spot => spot));
+		SeldeTorCharacter_Player player = PlayerTurn();
+		Hit(battle.GetBonusCrateObjects().Take(2).ToArray(), player);
+		mGame.Frames(2);
+		Assert.Equal(3, battle.GetBonusCratesRemaining().Length);
+		Hit(battle.PlayerCharacters, player);
+		StageResultController results = StageResultController.Instance;
+		mGame.RunUntil(() => results.StageResultsName.text == "Bonus Stage");
+
+		mGame.Tap("StageResultController", "OnInviteFriendsClicked");
+		mGame.RunUntil(() => Live<FriendBonusInviteItem>().Length > 0);
+		FriendBonusInviteItem friend = Live<FriendBonusInviteItem>()[0];
+		Assert.True(friend.InviteButton.activeSelf);
+		mGame.Tap("FriendBonusInviteItem", "OnClickInvite");
+		mGame.RunUntil(() => friend.InvitedLabel.activeSelf);
+		Assert.Equal("1/5 request sent", BonusFriendController.Instance.FriendInviteCountLabel.text);
+
+		mGame.Tap("StageResultController", "OnForceContinue");
+		mGame.Tap("StageResultController", "ExitBattle");
+		BackOnTheMap();
+	}
+}

@@ -1,0 +1,277 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using MiniJSON;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The platform jobs through the running program: sign-in and sign-out, the master data version gate, the
+/// player's data from the server, the Facebook link, news, tutorial saves, analytics and the network log, and the scene
+/// flow with the busy icon and the back key.</summary>
+[Collection("Jobs")]
+public class JobsPlatformTests
+{
+	readonly GameSession mGame;
+
+	public JobsPlatformTests(GameSession game) { mGame = game; }
+
+	static BridaFenManager Manager { get { return BridaFenManager.GetInstance(); } }
+
+	static SimplePopupController Popup { get { return Singleton<SimplePopupController>.Instance; } }
+
+	/// <summary>The player's kept data (a struct: read it afresh).</summary>
+	static PlayerData Data { get { return PlayerInfoScript.GetInstance().SaveData; } }
+
+	/// <summary>
+	/// Waits until no server call or picture download is under way, as before a player's tap (the busy icon locks input
+	/// meanwhile): the client has one request in flight at a time.
+	/// </summary>
+	void WaitUntilIdle()
+	{
+		mGame.Frames(2);
+		mGame.RunUntil(() => !LoadIconController.IsShowing() && Manager.IsImageFetchProcessEnd()
+			&& CyreRia.BridaFenWebApi.gAccessResultCode != BridaFenInterface.ServerResultCode.Uninitialized
+			&& CyreRia.BridaFenWebApi.gResultCode == BridaFenInterface.ServerResultCode.Uninitialized
+			&& QuestMapController.Instance.MapNodes.SelectMany(nodes => nodes).All(node => string.IsNullOrEmpty(node.WaitingToLoadFriendIconId)));
+	}
+
+	/// <summary>Waits for the home screen to sign in again and show the map, and for the map's own calls.</summary>
+	void WaitForTheMap()
+	{
+		mGame.RunUntil(() => !HomeScreenController.Instance.LoadScreen.activeSelf && PlayerInfoScript.GetInstance().isInitialized);
+		WaitUntilIdle();
+	}
+
+	/// <summary>The player's data as the server has it now (gamer/state), the Gamer part.</summary>
+	Dictionary<string, object> ServerGamer()
+	{
+		Manager.FetchFullUserData();
+		mGame.RunUntil(() => Manager.CheckUserDataLoadStatus());
+		Dictionary<string, object> reply = (Dictionary<string, object>)Json.Deserialize(Manager.GetUserData());
+		return (Dictionary<string, object>)((Dictionary<string, object>)reply["updated"])["Gamer"];
+	}
+
+	/// <summary>Waits for the tutorial save's reply and for the manager to hand on its result.</summary>
+	void WaitForTutorialSave()
+	{
+		mGame.RunUntil(() => BridaFenTutorial.BridaFenTutorialObject.TutorialStatus() != BridaFenManager.StatusCode.IN_PROGRESS
+			&& CyreRia.BridaFenWebApi.gResultCode == BridaFenInterface.ServerResultCode.Uninitialized);
+	}
+
+	/// <summary>J1: signing out ends the session; signing in again with the same login type gives a session the server
+	/// takes.</summary>
+	[Fact]
+	public void SigningOutAndInAgainKeepsTheLoginType()
+	{
+		WaitUntilIdle();
+		BridaFenManager.LoginType type = Manager.GetLoginType();
+		Manager.SetLogout();
+		Manager.Logout();
+		mGame.RunUntil(() => BridaFenLogin.BridaFenLoginObject.IsReady());
+		Assert.Equal((false, true, BridaFenManager.LoginType.LOGIN_NONE), (Manager.IsLogin(), Manager.LogoutSuccess(), Manager.GetLoginType()));
+
+		Manager.Login(type);
+		mGame.RunUntil(() => Manager.CheckLoginCompleteStatus() == BridaFenManager.StatusCode.SUCCESS);
+		Assert.Equal((true, type), (Manager.IsLogin(), Manager.GetLoginType()));
+		Assert.Equal(Data.PlayerName, ServerGamer()["nickname"]);
+		Assert.Equal((BridaFenManager.StatusCode.SUCCESS, false), (Manager.CheckLoginCompleteStatus(), Popup.PopupRoot.activeSelf));
+	}
+
+	/// <summary>J2: the server's master data has moved on: a call is refused with the version, the game takes it, goes
+	/// home, signs in again and downloads the master data again.</summary>
+	[Fact]
+	public void AMasterDataVersionConflictSendsTheGameHomeToDownloadItAgain()
+	{
+		WaitUntilIdle();
+		int version = Manager.GetMasterVersionNo();
+		string table = Path.Combine(TFUtils.GetPersistentAssetsPath(), "Blueprints", "World.json");
+		File.Delete(table);
+		BridaFenLogin.MasterVersionNo = version - 1;
+
+		mGame.Tap("QuestMapController", "OnGachaChestClicked");
+		mGame.RunUntil(() => Popup.PopupRoot.activeSelf);
+		Assert.Equal(("Game Updated", "The game server has been updated. Returning to the home screen.", version, true),
+			(Popup.TitleLabel.text, Popup.MessageLabel.text, Manager.GetMasterVersionNo(), Manager.WasVersionMismatch));
+
+		mGame.Tap("SimplePopupController", "OnOkClicked");
+		Assert.True(HomeScreenController.Instance.LoadScreen.activeSelf);
+		WaitForTheMap();
+		Assert.True(File.Exists(table));
+		Assert.Equal((version, false, true), (Manager.GetMasterVersionNo(), Manager.WasVersionMismatch, QuestDataManager.Instance.IsLoaded));
+	}
+
+	/// <summary>J2: an outdated client is held at the update prompt: its OK opens the store and asks again, and the
+	/// back key does the same.</summary>
+	[Fact]
+	public void AnOutdatedClientIsHeldAtTheUpdatePrompt()
+	{
+		WaitUntilIdle();
+		string clientVersion = ServerManager.ClientVersion;
+		ServerManager.ClientVersion = "0.9.0";
+		try
+		{
+			mGame.Tap("QuestMapController", "OnGachaChestClicked");
+			mGame.RunUntil(() => Popup.PopupRoot.activeSelf);
+			string update = "A new version of the game is available. Please download the new version and restart the game.";
+			Assert.Equal(("Game Updated", update), (Popup.TitleLabel.text, Popup.MessageLabel.text));
+
+			mGame.Tap("SimplePopupController", "OnOkClicked");
+			mGame.Frames(1);
+			Assert.Equal((true, update), (Popup.PopupRoot.activeSelf, Popup.MessageLabel.text));
+			EngineLoop.PressKey(KeyCode.Escape);
+			mGame.Frames(1);
+			Assert.Equal((true, update), (Popup.PopupRoot.activeSelf, Popup.MessageLabel.text));
+		}
+		finally
+		{
+			ServerManager.ClientVersion = clientVersion;
+			Popup.HideImmediately();
+		}
+	}
+
+	/// <summary>J3: a reply's delta changes only what it carries; a full reload from gamer/state puts back what the
+	/// device's copy lost.</summary>
+	[Fact]
+	public void ThePlayersDataComesFromTheServerAsADeltaAndWhole()
+	{
+		WaitUntilIdle();
+		int coins = Data.Coins;
+		int ships = Data.Ships.Count(ship => ship.Purchased);
+
+		object consumed = null;
+		Manager.ItemConsume(result => { consumed = result; BridaFenInterface.OkToUpdateUserData(); }, 1001, 1);
+		mGame.RunUntil(() => consumed != null);
+		Assert.Equal((coins - 1, ships), (Data.Coins, Data.Ships.Count(ship => ship.Purchased)));
+
+		PlayerInfoScript.GetInstance().SaveData.Coins = 0;
+		BridaFenInterface.FetchFullUserDataAgain();
+		mGame.RunUntil(() => Manager.CheckUserDataLoadStatus());
+		BridaFenInterface.UpdateInitialUserData();
+		mGame.Frames(1);
+		Assert.Equal((coins - 1, ships), (Data.Coins, Data.Ships.Count(ship => ship.Purchased)));
+		Assert.Equal((coins - 1).ToString(), QuestMapController.Instance.PlayerStandardCoins.text);
+	}
+
+	/// <summary>J4: linking Facebook from the friends screen goes home, connects the account and signs it in with
+	/// Facebook; the map then shows the player's Facebook friends at their stages. Linking again does the same.</summary>
+	[Fact]
+	public void LinkingFacebookSignsTheAccountInWithFacebook()
+	{
+		WaitUntilIdle();
+		mGame.Tap("FriendListController", "OnClickFacebookUpgrade");
+		Assert.True(HomeScreenController.Instance.LoadScreen.activeSelf);
+		WaitForTheMap();
+		Assert.Equal((true, false, BridaFenManager.LoginType.LOGIN_FACEBOOK), (Manager.CheckUpgrade(), Manager.CheckUpgradeError(), Manager.GetLoginType()));
+		Assert.NotEmpty(BridaFenLogin.BridaFenLoginObject.FBToken);
+		Assert.NotEmpty(BridaFenInterface.mFriendsList);
+		Assert.Contains(QuestMapController.Instance.MapNodes.SelectMany(nodes => nodes), node => node.DisplayedFriendId != null);
+	}
+
+	/// <summary>J19: news marked read on the server come back with the player's data, and then none is unread.</summary>
+	[Fact]
+	public void NewsMarkedReadComeBackWithThePlayer()
+	{
+		WaitUntilIdle();
+		List<int> unread = ((List<object>)Json.Deserialize(Manager.GetJson("News"))).Select(row => Convert.ToInt32(((Dictionary<string, object>)row)["id"]))
+			.Where(id => !Data.ReadNewsItems.Contains(id)).ToList();
+		Assert.NotEmpty(unread);
+		mGame.Tap("QuestMapController", "CheckNews");
+		Assert.True(Data.AnyUnreadNews);
+
+		foreach (int id in unread)
+		{
+			object marked = null;
+			Manager.NewsRead(result => marked = result, id);
+			mGame.RunUntil(() => marked != null);
+			Assert.Equal(BridaFenInterface.ServerResultCode.Success, ((BridaFenInterface.TransactionResult)marked).mResult);
+		}
+		BridaFenInterface.FetchFullUserDataAgain();
+		mGame.RunUntil(() => Manager.CheckUserDataLoadStatus());
+		BridaFenInterface.UpdateInitialUserData();
+		Assert.Subset(new HashSet<int>(Data.ReadNewsItems), new HashSet<int>(unread));
+		mGame.Tap("QuestMapController", "CheckNews");
+		Assert.False(Data.AnyUnreadNews);
+	}
+
+	/// <summary>J20: at a new player's first step, the popup's tap moves the tutorial on and saves it on the server.</summary>
+	[Fact]
+	public void ATappedTutorialStepIsSavedOnTheServer()
+	{
+		WaitUntilIdle();
+		TutorialController tutorial = TutorialController.GetInstance();
+		TutorialState start = tutorial.GetTutorialState();
+		tutorial.GoToTutorialState(TutorialState.JustStarted, false, false);
+		try
+		{
+			mGame.Tap("TutorialController", "OnPopupClicked");
+			Assert.Equal((TutorialState.Battle1, (int)TutorialState.Battle1), (tutorial.GetTutorialState(), Data.TutorialState));
+			WaitForTutorialSave();
+			Assert.Equal((int)TutorialState.Battle1, Convert.ToInt32(((List<object>)ServerGamer()["tutorialStates"])[0]));
+		}
+		finally
+		{
+			tutorial.GoToTutorialState(start, true, false);
+			WaitForTutorialSave();
+		}
+	}
+
+	/// <summary>J21: a tutorial step reaches the platform's analytics (one reported in the same frame is dropped), and a
+	/// server call's request and reply are written to the network log.</summary>
+	[Fact]
+	public void StepsGoToAnalyticsAndServerCallsToTheNetworkLog()
+	{
+		WaitUntilIdle();
+		List<Mobage.Analytics.ReportedEvent> events = Mobage.Analytics.ReportedEvents;
+		mGame.Frames(1);
+		int reported = events.Count;
+		TutorialController.GetInstance().ReportAnalytics(TutorialState.Battle2);
+		TutorialController.GetInstance().ReportAnalytics(TutorialState.EditDeck);
+		mGame.Frames(2);
+		Assert.Equal(new[] { "game:tutorial_battle2|3| " }, events.Skip(reported).Select(e => e.ToString()));
+
+		BridaFenInterface.SaveTutorialProgress(null);
+		WaitForTutorialSave();
+		mGame.Frames(2);
+		string log = File.ReadAllText(Path.Combine(Application.persistentDataPath, BridaFenMasterData.LOG_FOLDER, "network.log"));
+		string states = "[" + Data.TutorialState + ",";
+		Assert.Contains(" SendJson tutorialstate: {\"states\":" + states, log);
+		Assert.Contains(" ReceiveJson tutorialstate: {\"success\":true", log);
+	}
+
+	/// <summary>J22: a call to a server that cannot be reached runs under the busy icon, which locks input, and ends in
+	/// the server error popup; the back key answers it with Quit, and the game goes home and signs in again under the
+	/// load screen and the busy icon.</summary>
+	[Fact]
+	public void TheBackKeyQuitsAServerErrorAndTheGameSignsInAgain()
+	{
+		WaitUntilIdle();
+		BridaFenManager.LoginType type = Manager.GetLoginType();
+		string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+		closed.Start();
+		closed.Stop();
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/");
+		try
+		{
+			mGame.Tap("QuestMapController", "OnGachaChestClicked");
+			Assert.True(LoadIconController.IsShowing() && UICamera.IsInputLocked());
+			mGame.RunUntil(() => Popup.PopupRoot.activeSelf);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+		}
+		mGame.Frames(1);
+		Assert.Equal(("Server Error", "Retry", "Quit", false, false),
+			(Popup.TitleLabel.text, Popup.OkButtonLabel.text, Popup.CancelButtonLabel.text, LoadIconController.IsShowing(), UICamera.IsInputLocked()));
+
+		EngineLoop.PressKey(KeyCode.Escape);
+		mGame.Frames(1);
+		Assert.Equal((false, true, true), (Popup.PopupRoot.activeSelf, HomeScreenController.Instance.LoadScreen.activeSelf, UICamera.IsInputLocked()));
+		WaitForTheMap();
+		Assert.Equal((BridaFenManager.StatusCode.SUCCESS, type), (Manager.CheckLoginCompleteStatus(), Manager.GetLoginType()));
+	}
+}
