@@ -523,7 +523,7 @@ public class SeldeTor : Singleton<SeldeTor>
 	private SeldeTorCharacter SpawnCharacter(Pirate pirate, int slot, int index, bool isAI)
 	{
 		Transform spawnPoint = GetSpawnPoint(isAI, "Spawn" + (slot + 1), slot);
-		GameObject pirateInstance = InstantiatePrefab("Crews/", pirate.Data.Prefab, spawnPoint) ?? BlankCrew(spawnPoint);
+		GameObject pirateInstance = Instantiate(SLOTGameSingleton<SLOTResourceManager>.GetInstance().LoadResource("Crews/" + pirate.Data.Prefab), spawnPoint.position, spawnPoint.rotation) as GameObject;
 		pirateInstance.name = (isAI ? "Enemy_" : "Player_") + (slot + 1) + "_" + pirate.Data.Name;
 		GameObject weaponInstance = InstantiatePrefab("Weapon/", pirate.Weapon.Prefab, spawnPoint) ?? new GameObject("Weapon");
 		if (weaponInstance.GetComponent<SeldeTorWeapon>() == null)
@@ -706,25 +706,6 @@ public class SeldeTor : Singleton<SeldeTor>
 			return null;
 		}
 		return SLOTGameSingleton<SLOTResourceManager>.GetInstance().LoadResource(folder + name) as GameObject;
-	}
-
-	/// <summary>
-	/// A crew model without art: an animated body with the attach points, aim root and touch control a
-	/// crew prefab carries.
-	/// </summary>
-	private static GameObject BlankCrew(Transform at)
-	{
-		GameObject crew = new GameObject();
-		crew.transform.position = at.position;
-		AddChild(crew, "Model", Vector3.zero).AddComponent<Animator>();
-		AddChild(crew, "TopUIAttachPoint", new Vector3(0, SeldeTorCharacter.CHARACTER_HEIGHT, 0));
-		AddChild(crew, "BottomUIAttachPoint", Vector3.zero);
-		AddChild(crew, "IndicatorRotationRoot", Vector3.zero);
-		AddChild(crew, "TouchControl", Vector3.zero).AddComponent<SeldeTorCharacterTouchControl>();
-		crew.AddComponent<SeldeTorFXOnCollision>();
-		// It stands on its deck: with no ground to land on, its body is kinematic.
-		crew.AddComponent<Rigidbody2D>().isKinematic = true;
-		return crew;
 	}
 
 	private static GameObject AddChild(GameObject parent, string name, Vector3 localPosition)

@@ -26,15 +26,19 @@ public class GameSession : IDisposable
 			&& !HomeScreenController.Instance.LoadScreen.activeSelf, 60f);
 	}
 
-	/// <summary>Runs frames of 1/30 s until the condition holds; the server answers in real time.</summary>
+	/// <summary>Runs frames until the condition holds. The server answers in real time, so the game's time keeps to it:
+	/// each frame lasts as long as the last one took, 1/30 s at most.</summary>
 	public void RunUntil(Func<bool> done, float seconds = 20f)
 	{
 		Stopwatch clock = Stopwatch.StartNew();
+		double last = 0;
 		while (!done()) {
 			if (clock.Elapsed.TotalSeconds > seconds)
 				throw new TimeoutException("the game did not get there in " + seconds + " s");
-			EngineLoop.RunFrame(1f / 30f);
 			Thread.Sleep(1);
+			double now = clock.Elapsed.TotalSeconds;
+			EngineLoop.RunFrame((float)Math.Min(now - last, 1.0 / 30));
+			last = now;
 		}
 	}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using MiniJSON;
 using UnityEngine;
 using Xunit;
@@ -22,16 +21,13 @@ public class JobsCrewTests
 
 	static int Treasures() { return Save.CraftQuantities.Sum(c => c.Amount); }
 
-	/// <summary>Sets what the player holds on the server (the stand-in's test path), then loads the player's data again
-	/// as the game does after a battle.</summary>
-	void SetPlayer(params string[] queries)
+	/// <summary>Loads the player's data from the server again, as the game does after a battle.</summary>
+	void Reload()
 	{
-		using (HttpClient http = new HttpClient())
-			foreach (string query in queries)
-				http.GetStringAsync(Environment.GetEnvironmentVariable("GAME_SERVER_URL") + "test/player?" + query).Wait();
 		BridaFenInterface.FetchFullUserDataAgain();
 		mGame.RunUntil(() => BridaFenManager.GetInstance().CheckUserDataLoadStatus());
 		BridaFenInterface.UpdateInitialUserData();
+		mGame.Frames(1);
 	}
 
 	/// <summary>A tap on this very list item, as the host sends it.</summary>
@@ -95,7 +91,7 @@ public class JobsCrewTests
 		mGame.RunUntil(() => !BridaFenManager.GetInstance().GachaProcessFlag);
 		WaitIdle();
 		Assert.NotEqual(BridaFenManager.StatusCode.SUCCESS, BridaFenManager.GetInstance().GachaTransactionResult());
-		SetPlayer();
+		Reload();
 		Assert.Equal(premium, Save.PremiumCoins);
 		Assert.Equal(keys - 1, Save.StandardKeys);
 		Assert.Equal(treasures, Treasures());
@@ -135,7 +131,7 @@ public class JobsCrewTests
 			Assert.Equal("NEW GEAR!", popup.BetterGearName.text);
 			Assert.Same(other, captain.Weapon);
 		} finally {
-			SetPlayer();
+			Reload();
 		}
 	}
 
@@ -148,68 +144,46 @@ public class JobsCrewTests
 		AddGearController.Instance.GrantReward(reward);
 	}
 
-	/// <summary>J11: the crew quarters list the crew; the details recruit an unveiled pirate for its treasure and upgrade a
-	/// pirate at its top level for the next rank's, and the server agrees.</summary>
+	/// <summary>J11: the crew quarters list the crew; the details recruit the unveiled navigator for his treasure and
+	/// upgrade the captain, at his top level, for the next rank's, and the server agrees. A new recruit below his top
+	/// level, and the upgraded captain without the next rank's treasure, are refused.</summary>
 	[Fact]
-	public void CrewDetailsRecruitAPirateAndUpgradeTheCaptainForTheirTreasures()
+	public void CrewDetailsRecruitAndUpgradeForTreasureOnlyAtTheTopLevel()
 	{
-		int pearls = Treasure("Gem_Pearl"), rubies = Treasure("Gem_Ruby"), idols = Treasure("Gold_Idol"), xp = Crew("Pirate_Captain").XP;
-		SetPlayer("characterId=4&status=1", "itemId=4002&quantity=2", "characterId=1&xp=2250", "itemId=4001&quantity=3", "itemId=4003&quantity=1");
-		try {
-			CrewDetailsController details = CrewDetailsController.Instance;
-			OpenCrewDetails("Pirate_Navigator");
-			Assert.Equal("RECRUIT", details.UpgradeButtonText.text);
-			mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
-			mGame.RunUntil(() => Crew("Pirate_Navigator").Recruited);
-			WaitIdle();
-			Assert.Equal("The Navigator has joined your crew!", details.RecruitTitleText.text);
-			Assert.Equal(0, Treasure("Gem_Pearl"));
-
-			OpenCrewDetails("Pirate_Captain");
-			Assert.Equal("UPGRADE", details.UpgradeButtonText.text);
-			mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
-			mGame.RunUntil(() => Crew("Pirate_Captain").Data.KFFID == "Pirate_Captain_Up");
-			WaitIdle();
-			Assert.Equal("The Captain has been upgraded!", details.UpgradeTitleText.text);
-			Assert.Equal(0, Treasure("Gem_Ruby") + Treasure("Gold_Idol"));
-
-			SetPlayer();
-			Assert.True(Crew("Pirate_Navigator").Recruited);
-			Assert.Equal("Pirate_Captain_Up", Crew("Pirate_Captain").Data.KFFID);
-			Assert.Equal(0, Treasure("Gem_Pearl") + Treasure("Gem_Ruby") + Treasure("Gold_Idol"));
-		} finally {
-			SetPlayer("characterId=4&status=0", "characterId=1&rankId=1&xp=" + xp, "itemId=4002&quantity=" + pearls, "itemId=4001&quantity=" + rubies, "itemId=4003&quantity=" + idols);
-		}
-	}
-
-	/// <summary>J11: an upgrade is refused below the top level, and at the top level without all of the treasure.</summary>
-	[Fact]
-	public void CrewDetailsRefuseAnUpgradeBelowTopLevelOrShortOfTreasure()
-	{
-		int rubies = Treasure("Gem_Ruby"), idols = Treasure("Gold_Idol"), xp = Crew("Pirate_Captain").XP;
+		CrewDetailsController details = CrewDetailsController.Instance;
 		SimplePopupController popup = SimplePopupController.Instance;
-		SetPlayer("characterId=1&xp=0", "itemId=4001&quantity=3", "itemId=4003&quantity=1");
-		try {
-			OpenCrewDetails("Pirate_Captain");
-			mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
-			Assert.Equal("This crewmate must be at maximum level to upgrade.", popup.MessageLabel.text);
-			mGame.Tap("SimplePopupController", "OnOkClicked");
+		int pearls = Treasure("Gem_Pearl"), rubies = Treasure("Gem_Ruby"), idols = Treasure("Gold_Idol");
+		OpenCrewDetails("Pirate_Navigator");
+		Assert.Equal("RECRUIT", details.UpgradeButtonText.text);
+		mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
+		mGame.RunUntil(() => Crew("Pirate_Navigator").Recruited);
+		WaitIdle();
+		Assert.Equal("The Navigator has joined your crew!", details.RecruitTitleText.text);
+		Assert.Equal(pearls - 2, Treasure("Gem_Pearl"));
+		Assert.Equal("UPGRADE", details.UpgradeButtonText.text);
+		mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
+		Assert.Equal("This crewmate must be at maximum level to upgrade.", popup.MessageLabel.text);
+		mGame.Tap("SimplePopupController", "OnOkClicked");
 
-			SetPlayer("characterId=1&xp=2250", "itemId=4001&quantity=2");
-			OpenCrewDetails("Pirate_Captain");
-			mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
-			Assert.Equal("You don't have all of the treasure required to upgrade this crewmate.", popup.MessageLabel.text);
-			mGame.Tap("SimplePopupController", "OnOkClicked");
-			mGame.Frames(10);
-			Assert.Equal("Pirate_Captain", Crew("Pirate_Captain").Data.KFFID);
-			Assert.Equal(2, Treasure("Gem_Ruby"));
-		} finally {
-			SetPlayer("characterId=1&xp=" + xp, "itemId=4001&quantity=" + rubies, "itemId=4003&quantity=" + idols);
-		}
+		OpenCrewDetails("Pirate_Captain");
+		mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
+		mGame.RunUntil(() => Crew("Pirate_Captain").Data.KFFID == "Pirate_Captain_Up");
+		WaitIdle();
+		Assert.Equal("The Captain has been upgraded!", details.UpgradeTitleText.text);
+		mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
+		Assert.Equal("You don't have all of the treasure required to upgrade this crewmate.", popup.MessageLabel.text);
+		mGame.Tap("SimplePopupController", "OnOkClicked");
+		mGame.Frames(10);
+
+		Reload();
+		Assert.True(Crew("Pirate_Navigator").Recruited);
+		Assert.Equal("Pirate_Captain_Up", Crew("Pirate_Captain").Data.KFFID);
+		Assert.Equal((pearls - 2, rubies - 3, idols - 1), (Treasure("Gem_Pearl"), Treasure("Gem_Ruby"), Treasure("Gold_Idol")));
 	}
 
 	/// <summary>J12: the blacksmith takes the coins one level of the gunner's armor costs and raises that armor (not the
-	/// captain's) to the next level, as the server does; with fewer coins than that it refuses.</summary>
+	/// captain's) to the next level, as the server does; with the coins spent (the game's item consume call) to one short
+	/// of the next level's cost, it refuses.</summary>
 	[Fact]
 	public void BlacksmithSpendsCoinsOnAGearLevelAndRefusesWhenCoinsAreShort()
 	{
@@ -227,19 +201,16 @@ public class JobsCrewTests
 		Assert.Equal(Save.Coins.ToString(), details.GearDetailPlayerCoins.text);
 		Assert.Equal(captainXp, Crew("Pirate_Captain").ArmorXP);
 
-		coins = Save.Coins;
 		int cost = GearXPTable.Instance.GetLevelData(gunner.ArmorXP, gunner.Armor.MaxLevel).mBlacksmithCostToPassCurrentLevel;
-		SetPlayer("itemId=1001&quantity=" + (cost - 1));
-		try {
-			mGame.Tap("CrewDetailsController", "OnBlacksmithClickedAfterTutorial");
-			Assert.Equal("You don't have enough Silver Coins to improve this item.", SimplePopupController.Instance.MessageLabel.text);
-			mGame.Tap("SimplePopupController", "OnOkClicked");
-			mGame.Frames(10);
-			Assert.Equal(xp + level.mRemainingXPToLevelUp, gunner.ArmorXP);
-			Assert.Equal(cost - 1, Save.Coins);
-		} finally {
-			SetPlayer("itemId=1001&quantity=" + coins);
-		}
+		object spent = null;
+		BridaFenManager.GetInstance().ItemConsume(result => { spent = result; BridaFenInterface.OkToUpdateUserData(); }, 1001, Save.Coins - cost + 1);
+		mGame.RunUntil(() => spent != null);
+		Assert.Equal(cost - 1, Save.Coins);
+		mGame.Tap("CrewDetailsController", "OnBlacksmithClickedAfterTutorial");
+		Assert.Equal("You don't have enough Silver Coins to improve this item.", SimplePopupController.Instance.MessageLabel.text);
+		mGame.Tap("SimplePopupController", "OnOkClicked");
+		mGame.Frames(10);
+		Assert.Equal((xp + level.mRemainingXPToLevelUp, cost - 1), (gunner.ArmorXP, Save.Coins));
 	}
 
 	/// <summary>J13: on the stage's edit deck, a crew card dragged onto another's spot swaps the two, OK keeps the ship

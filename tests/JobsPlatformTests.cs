@@ -264,7 +264,7 @@ public class JobsPlatformTests
 		{
 			Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
 		}
-		mGame.Frames(1);
+		mGame.RunUntil(() => !LoadIconController.IsShowing() && !UICamera.IsInputLocked(), 5f);
 		Assert.Equal(("Server Error", "Retry", "Quit", false, false),
 			(Popup.TitleLabel.text, Popup.OkButtonLabel.text, Popup.CancelButtonLabel.text, LoadIconController.IsShowing(), UICamera.IsInputLocked()));
 

@@ -94,6 +94,15 @@ namespace GameServer {
 					mCharacters[id] = character;
 				}
 			}
+			// The new player's grant: the first character that costs treasures to recruit is unveiled, the first that
+			// upgrades is at its top level, and the treasures of that recruit and that upgrade are given.
+			Character recruit = mCharacters.Values.First(c => c.Status == 0);
+			JsonObject upgrading = mCharacters.Values.Select(c => Master.Find("Character", "id", c.RankId)).First(r => Str(r, "UpgradesTo") != null);
+			recruit.Status = 1;
+			mCharacters[Int(upgrading, "characterId")].Xp = XpCap("CharacterLevel", Int(upgrading, "maxLevel", 2));
+			foreach ((int item, int quantity) in Recipe(Master.Find("Character", "id", recruit.RankId)).Concat(Recipe(Master.Find("Character", "KFFID", Str(upgrading, "UpgradesTo"))))) {
+				mItems[item] += quantity;
+			}
 			foreach (JsonObject row in Master.Rows("Ship")) {
 				mShips[Int(row, "id")] = Bool(row, "PurchasedByDefault") ? 2 : (Int(row, "unveilLevel", 1) <= 1 ? 1 : 0);
 			}

@@ -12,8 +12,6 @@
 //   maintenance: on while $GAME_SERVER_MAINTENANCE is "1" or names a file that exists.
 //   GET /bank/confirm?transactionId=<id> is a stand-in-only path for tests: it marks a transaction paid, as the bank's
 //   server callback would. The game never calls it.
-//   GET /test/player?itemId=<id>&quantity=<n> (or ?characterId=<id>&status=&xp=&rankId=) is another: it sets what the
-//   player holds, as the game's operators could, for tests to give the player what a job costs and take it back.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -228,9 +226,6 @@ namespace GameServer {
 			}
 			if (req.Path == "bank/confirm") {
 				return sGame.ConfirmPaid(req.Query("transactionId"));
-			}
-			if (req.Path == "test/player") {
-				return sGame.SetPlayer(req);
 			}
 			if (InMaintenance()) {
 				return Reply.Json(new JsonObject { ["reason"] = "Service Unavailable\nThe game is under maintenance. Please try again later." }, 503);

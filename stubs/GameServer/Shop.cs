@@ -89,20 +89,6 @@ namespace GameServer {
 			return Reply.Json(new JsonObject { ["transactionId"] = transactionId, ["paid"] = true });
 		}
 
-		/// <summary>Stand-in only: sets an item's quantity, or a character's status, xp and rank (tests call
-		/// it; the game never does) and answers with all of the user data.</summary>
-		public Reply SetPlayer(Request req) {
-			Character character;
-			if (req.Query("itemId") != null) {
-				mItems[req.Int("itemId")] = req.Int("quantity");
-			} else if (mCharacters.TryGetValue(req.Int("characterId"), out character)) {
-				character.Status = req.Int("status", character.Status);
-				character.Xp = req.Int("xp", character.Xp);
-				character.RankId = req.Int("rankId", character.RankId);
-			}
-			return Reply.Json(FullUserReply());
-		}
-
 		Reply GachaList() {
 			JsonArray data = new JsonArray();
 			foreach (var chest in GachaOffers) {
@@ -266,14 +252,20 @@ namespace GameServer {
 			return true;
 		}
 
-		/// <summary>Takes a rank's recipe (RecipeItem1..3 craft item KFFIDs, RecipeQuantity1..3); false when short.</summary>
-		bool PayRecipe(JsonObject rank) {
+		/// <summary>A rank's recipe (RecipeItem1..3 craft item KFFIDs, RecipeQuantity1..3) as craft item ids and quantities.</summary>
+		List<(int, int)> Recipe(JsonObject rank) {
 			List<(int, int)> cost = new List<(int, int)>();
 			for (int i = 1; i <= 3; ++i) {
 				if (Str(rank, "RecipeItem" + i) != null) {
 					cost.Add((Int(Master.Find("CraftItem", "KFFID", Str(rank, "RecipeItem" + i)), "id"), Int(rank, "RecipeQuantity" + i)));
 				}
 			}
+			return cost;
+		}
+
+		/// <summary>Takes a rank's recipe; false when short.</summary>
+		bool PayRecipe(JsonObject rank) {
+			List<(int, int)> cost = Recipe(rank);
 			if (cost.Any(c => mItems.GetValueOrDefault(c.Item1) < c.Item2)) {
 				return false;
 			}
