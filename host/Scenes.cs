@@ -50,6 +50,10 @@ public static class Scenes
 				map.PrepScreenBonusCrates = BonusCrates(map.transform);
 				map.PrePrepScreenBonusCrates = BonusCrates(map.transform);
 				map.ShowLoadScreenTween.onFinished.Add(new EventDelegate(map, "LoadScreenTweenFinished"));
+				foreach (Transform tween in new[] { map.ShowMapTween, map.PreparationShowTween, map.HideMainMenuTween, map.NextWorldTween,
+					map.ResetWorldLockTween, map.UnlockWorldTween, map.PrepIconSwapTween, map.BonusPrePreparationShowTween.transform,
+					map.BonusPrePreparationHideTween.transform })
+					tween.gameObject.AddComponent<UIPlayTween>();
 				foreach (int[] world in MapNodes) {
 					Transform group = new GameObject("World" + (map.MapNodeGroups.Count + 1)).transform;
 					group.parent = map.BaseNodeParent;
@@ -70,11 +74,16 @@ public static class Scenes
 			} else if (root is SeldeTor battle) {
 				battle.portraitPrefab = EngineLoop.Prefab(typeof(PiratePortrait), "PiratePortrait").GetComponent<PiratePortrait>();
 				battle.portraitPrefab.Portrait.gameObject.AddComponent<TweenScale>();
+				foreach (Transform tween in new[] { battle.portraitPrefab.PlayerTurnTween, battle.portraitPrefab.PortraitTurnTween,
+					battle.portraitPrefab.DamageTween, battle.portraitPrefab.DeathTween })
+					tween.gameObject.AddComponent<UIPlayTween>();
 			} else if (root is SeldeTorCamera battleCamera) {
 				battleCamera.gameObject.AddComponent<Camera>();
 				battleCamera.gameObject.tag = "MainCamera";
 			} else if (root is BattleHudController hud) {
 				Segments(hud.RoundCounterSegmentParent);
+				foreach (Transform tween in new[] { hud.ResetPortraitsTween, hud.ShowHealthbarsTween, hud.HideHealthbarsTween })
+					tween.gameObject.AddComponent<UIPlayTween>();
 				hud.TurnIndicatorArrow.gameObject.AddComponent<TweenPosition>();
 				hud.ShowDamagePrefab = EngineLoop.Prefab(typeof(ShowDamagePopup), "ShowDamage").transform;
 				hud.FlyingLootPrefab = EngineLoop.Prefab(typeof(FlyingLoot), "FlyingLoot").transform;
@@ -86,6 +95,9 @@ public static class Scenes
 				Finished(hud.ExitBattleTween, (StageResultController)Array.Find(roots, r => r is StageResultController), "ExitBattle");
 			} else if (root is StageResultController results) {
 				Segments(results.RewardSegmentParent);
+				foreach (Transform tween in new[] { results.LevelUpTween, results.ShowTipTween, results.HideTipTween, results.HideResultsTween,
+					results.NewShipTween, results.ShowCrateButtonTween, results.HideCrateButtonTween })
+					tween.gameObject.AddComponent<UIPlayTween>();
 				Finished(results.ExitBattleTween, results, "ExitBattle");
 				Finished(results.ShowResultsTween, results, "OnStageResultsShown");
 				// The Continue button comes up once the results have been counted.
