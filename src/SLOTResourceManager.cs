@@ -40,36 +40,28 @@ public class SLOTResourceManager : SLOTGameSingleton<SLOTResourceManager>
 		// of the crew member standing there.
 		if (ShipDataManager.Instance.GetDatabase().Exists(ship => "UI/" + ship.UIPrefabName == path))
 		{
-			AddChild(prefab, "Texture_Ship", Vector3.zero).AddComponent<UITexture>();
-			GameObject nodes = AddChild(prefab, "Nodes", Vector3.zero);
+			prefab.AddChild("Texture_Ship", Vector3.zero).AddComponent<UITexture>();
+			GameObject nodes = prefab.AddChild("Nodes", Vector3.zero);
 			for (int i = 1; i <= CrewData.CREW_SIZE; i++)
 			{
-				GameObject spot = AddChild(nodes, "Button_Postion_" + i + "_CrewMate", new Vector3(100 * i, 0, 0));
-				AddChild(spot, "Sprite", Vector3.zero).AddComponent<UISprite>();
+				GameObject spot = nodes.AddChild("Button_Postion_" + i + "_CrewMate", new Vector3(100 * i, 0, 0));
+				spot.AddChild("Sprite", Vector3.zero).AddComponent<UISprite>();
 			}
 		}
 		// A crew prefab is an animated body with its attach points, aim root and touch control, a 2D collider
 		// and collision effects.
 		if (path.StartsWith("Crews/"))
 		{
-			AddChild(prefab, "Model", Vector3.zero).AddComponent<Animator>();
-			AddChild(prefab, "TopUIAttachPoint", new Vector3(0, SeldeTorCharacter.CHARACTER_HEIGHT, 0));
-			AddChild(prefab, "BottomUIAttachPoint", Vector3.zero);
-			AddChild(prefab, "IndicatorRotationRoot", Vector3.zero);
-			AddChild(prefab, "TouchControl", Vector3.zero).AddComponent<SeldeTorCharacterTouchControl>();
+			prefab.AddChild("Model", Vector3.zero).AddComponent<Animator>();
+			prefab.AddChild("TopUIAttachPoint", new Vector3(0, SeldeTorCharacter.CHARACTER_HEIGHT, 0));
+			prefab.AddChild("BottomUIAttachPoint", Vector3.zero);
+			prefab.AddChild("IndicatorRotationRoot", Vector3.zero);
+			prefab.AddChild("TouchControl", Vector3.zero).AddComponent<SeldeTorCharacterTouchControl>();
 			prefab.AddComponent<CircleCollider2D>();
 			prefab.AddComponent<SeldeTorFXOnCollision>();
 			// It stands on its deck: with no ground to land on, its body is kinematic.
 			prefab.AddComponent<Rigidbody2D>().isKinematic = true;
 		}
 		return prefab;
-	}
-
-	private static GameObject AddChild(GameObject parent, string name, Vector3 localPosition)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		child.transform.localPosition = localPosition;
-		return child;
 	}
 }

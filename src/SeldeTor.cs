@@ -657,7 +657,7 @@ public class SeldeTor : Singleton<SeldeTor>
 			SeldeTorDestructible crate = crateObj.GetComponent<SeldeTorDestructible>();
 			if (crate == null)
 			{
-				AddChild(crateObj, "TopUIAttachPoint", Vector3.zero);
+				crateObj.AddChild("TopUIAttachPoint", Vector3.zero);
 				crate = crateObj.AddComponent<SeldeTorDestructible>();
 				crate.maxHP = 1;
 			}
@@ -679,7 +679,7 @@ public class SeldeTor : Singleton<SeldeTor>
 	{
 		APBattleStage stage = APBattleStage.GetInstance();
 		string side = enemySide ? "P2POS" : "P1POS";
-		Transform root = (stage != null) ? (enemySide ? stage.P2POS : stage.P1POS) : (transform.FindChild(side) ?? AddChild(gameObject, side, Vector3.zero).transform);
+		Transform root = (stage != null) ? (enemySide ? stage.P2POS : stage.P1POS) : (transform.FindChild(side) ?? gameObject.AddChild(side, Vector3.zero).transform);
 		foreach (Transform t in root.GetComponentsInChildren<Transform>())
 		{
 			if (t.name == nodeName)
@@ -687,10 +687,7 @@ public class SeldeTor : Singleton<SeldeTor>
 				return t;
 			}
 		}
-		GameObject node = new GameObject(nodeName);
-		node.transform.parent = root;
-		node.transform.localPosition = new Vector3((enemySide ? 1 : -1) * index * SPAWN_SPACING, 0, 0);
-		return node.transform;
+		return root.gameObject.AddChild(nodeName, new Vector3((enemySide ? 1 : -1) * index * SPAWN_SPACING, 0, 0)).transform;
 	}
 
 	private GameObject InstantiatePrefab(string folder, string name, Transform at)
@@ -706,14 +703,6 @@ public class SeldeTor : Singleton<SeldeTor>
 			return null;
 		}
 		return SLOTGameSingleton<SLOTResourceManager>.GetInstance().LoadResource(folder + name) as GameObject;
-	}
-
-	private static GameObject AddChild(GameObject parent, string name, Vector3 localPosition)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		child.transform.localPosition = localPosition;
-		return child;
 	}
 
 	private PiratePortrait GetPortrait(int index)

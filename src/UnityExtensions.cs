@@ -30,6 +30,15 @@ public static class UnityExtensions
 		return parent.InstantiateAsChild(prefab.transform).gameObject;
 	}
 
+	/// <summary>A new empty child of the object, at that local position.</summary>
+	public static GameObject AddChild(this GameObject parent, string name, Vector3 localPosition)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		child.transform.localPosition = localPosition;
+		return child;
+	}
+
 	/// <summary>The same, called on the prefab with the parent.</summary>
 	public static GameObject InstantiateAsChild(this GameObject prefab, Transform parent)
 	{

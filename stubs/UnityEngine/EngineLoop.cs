@@ -120,7 +120,7 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in LiveComponents<MonoBehaviour>())
 				if (!mb.m_Started && mb.m_Awoken && IsRunning(mb)) {
 					mb.m_Started = true;
-					object result = Call(mb, "Start", null, false);
+					object result = Call(mb, "Start", null);
 					if (result is IEnumerator routine)
 						StartCoroutine(mb, routine, null);
 				}
@@ -130,7 +130,7 @@ namespace UnityEngine
 		{
 			foreach (MonoBehaviour mb in LiveComponents<MonoBehaviour>())
 				if (mb.m_Started && IsRunning(mb))
-					Call(mb, message, null, false);
+					Call(mb, message, null);
 		}
 
 		/// <summary>Runs Awake once the object is active, and OnEnable or OnDisable when the running state changed.</summary>
@@ -141,15 +141,15 @@ namespace UnityEngine
 			bool active = c.m_GameObject.activeInHierarchy;
 			if (active && !c.m_Awoken) {
 				c.m_Awoken = true;
-				Call(mb, "Awake", null, false);
+				Call(mb, "Awake", null);
 			}
 			bool running = active && mb.enabled && !c.m_Destroyed;
 			if (running && !c.m_EnableCalled) {
 				c.m_EnableCalled = true;
-				Call(mb, "OnEnable", null, false);
+				Call(mb, "OnEnable", null);
 			} else if (!running && c.m_EnableCalled) {
 				c.m_EnableCalled = false;
-				Call(mb, "OnDisable", null, false);
+				Call(mb, "OnDisable", null);
 			}
 			if (!active)
 				s_Coroutines.RemoveAll(co => co.m_Owner == mb);
@@ -170,7 +170,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Calls a method by name as the engine does, logging what it throws.</summary>
-		internal static object Call(Component target, string name, object value, bool hasValue)
+		internal static object Call(Component target, string name, object value)
 		{
 			MethodInfo method = FindMethod(target.GetType(), name);
 			if (method == null)
@@ -190,14 +190,14 @@ namespace UnityEngine
 			Debug.LogError(e.ToString());
 		}
 
-		internal static void SendMessage(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
+		internal static void SendMessage(GameObject go, string name, object value, SendMessageOptions options)
 		{
 			bool received = false;
 			if (go.activeInHierarchy)
 				foreach (Component c in go.m_Components.ToArray())
 					if (c is MonoBehaviour && !c.m_Destroyed && FindMethod(c.GetType(), name) != null) {
 						received = true;
-						Call(c, name, value, hasValue);
+						Call(c, name, value);
 					}
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + name + " has no receiver!");
@@ -306,12 +306,12 @@ namespace UnityEngine
 				foreach (Component comp in each.m_Components.ToArray())
 					if (comp.m_EnableCalled && comp is MonoBehaviour) {
 						comp.m_EnableCalled = false;
-						Call(comp, "OnDisable", null, false);
+						Call(comp, "OnDisable", null);
 					}
 			foreach (GameObject each in all)
 				foreach (Component comp in each.m_Components.ToArray())
 					if (comp.m_Awoken && comp is MonoBehaviour)
-						Call(comp, "OnDestroy", null, false);
+						Call(comp, "OnDestroy", null);
 			go.transform.SetParentRaw(null);
 			foreach (GameObject each in all) {
 				foreach (Component comp in each.m_Components)
@@ -326,10 +326,10 @@ namespace UnityEngine
 		{
 			if (c.m_EnableCalled) {
 				c.m_EnableCalled = false;
-				Call(c, "OnDisable", null, false);
+				Call(c, "OnDisable", null);
 			}
 			if (c.m_Awoken)
-				Call(c, "OnDestroy", null, false);
+				Call(c, "OnDestroy", null);
 			c.m_Destroyed = true;
 			c.m_GameObject.m_Components.Remove(c);
 			s_Coroutines.RemoveAll(co => co.m_Owner == c);
@@ -352,7 +352,6 @@ namespace UnityEngine
 				foreach (GameObject go in s_Objects.ToArray())
 					if (go.transform.parent == null && !go.m_Persistent)
 						DestroyNow(go);
-				s_Coroutines.RemoveAll(co => co.m_Owner.m_Destroyed);
 				Application.s_LoadedLevelName = level;
 				BuildScene(level);
 			}

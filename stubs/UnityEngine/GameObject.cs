@@ -121,11 +121,11 @@ namespace UnityEngine
 
 		public T[] GetComponentsInChildren<T>() where T : Component { return GetComponentsInChildren<T>(false); }
 
-		public void SendMessage(string methodName) { EngineLoop.SendMessage(this, methodName, null, false, SendMessageOptions.RequireReceiver); }
+		public void SendMessage(string methodName) { EngineLoop.SendMessage(this, methodName, null, SendMessageOptions.RequireReceiver); }
 
-		public void SendMessage(string methodName, object value) { EngineLoop.SendMessage(this, methodName, value, true, SendMessageOptions.RequireReceiver); }
+		public void SendMessage(string methodName, object value) { EngineLoop.SendMessage(this, methodName, value, SendMessageOptions.RequireReceiver); }
 
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { EngineLoop.SendMessage(this, methodName, value, true, options); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { EngineLoop.SendMessage(this, methodName, value, options); }
 
 		internal IEnumerable<GameObject> SelfAndDescendants()
 		{
@@ -142,8 +142,6 @@ namespace UnityEngine
 				foreach (Component c in go.m_Components.ToArray())
 					EngineLoop.RefreshComponent(c);
 		}
-
-		internal void Activate() { RefreshState(); }
 
 		/// <summary>Copies this object and its children with fresh components, before their fields are copied.</summary>
 		internal GameObject CloneHierarchy(Dictionary<Object, Object> map)
@@ -222,7 +220,7 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			object routine = EngineLoop.Call(this, methodName, value, true);
+			object routine = EngineLoop.Call(this, methodName, value);
 			return EngineLoop.StartCoroutine(this, (IEnumerator)routine, methodName);
 		}
 

@@ -119,7 +119,7 @@ namespace UnityEngine
 				t.localPosition = source.transform.position;
 				t.localRotation = source.transform.rotation;
 			}
-			clone.Activate();
+			clone.RefreshState();
 			return original is Component ? map[original] : clone;
 		}
 
