@@ -27,7 +27,7 @@ public static class Scenes
 			typeof(APWeaponInstructionController), typeof(GachaScreenController), typeof(GachaOpenSequencer),
 			typeof(AddGearController), typeof(CrewQuartersController), typeof(CrewDetailsController), typeof(CrewModelManager),
 			typeof(EditDeckController), typeof(StoreScreenController), typeof(BankScreenController),
-			typeof(FriendListController), typeof(DuelScreenController), typeof(LeaderboardsController) };
+			typeof(FriendListController), typeof(DuelScreenController), typeof(LeaderboardsController), typeof(TutorialController) };
 		EngineLoop.Scenes[names[(int)SceneFlowManager.Scene.Battle]] = new Type[] {
 			typeof(SeldeTor), typeof(SeldeTorCamera), typeof(BattleHudController), typeof(StageResultController),
 			typeof(APAbilitySequencer), typeof(BonusFriendController), typeof(AddGearController), typeof(GachaOpenSequencer),
@@ -45,7 +45,12 @@ public static class Scenes
 	{
 		foreach (Component root in roots) {
 			if (root is QuestMapController map) {
-				map.NodePrefab = EngineLoop.Prefab(typeof(QuestMapNode), "QuestMapNode").transform;
+				QuestMapNode node = EngineLoop.Prefab(typeof(QuestMapNode), "QuestMapNode").GetComponent<QuestMapNode>();
+				// A node's friend portrait and its locked mark are hidden until a friend is placed on it.
+				node.FriendPortrait.transform.parent = node.FriendPortraitObject.transform;
+				node.FriendPortraitObject.SetActive(false);
+				node.LockedFriendNodeObject.SetActive(false);
+				map.NodePrefab = node.transform;
 				map.earnedStarFxPrefab = EngineLoop.Prefab(typeof(AudioSource), "EarnedStarFX");
 				map.PrepScreenBonusCrates = BonusCrates(map.transform);
 				map.PrePrepScreenBonusCrates = BonusCrates(map.transform);
@@ -54,6 +59,18 @@ public static class Scenes
 					map.ResetWorldLockTween, map.UnlockWorldTween, map.PrepIconSwapTween, map.BonusPrePreparationShowTween.transform,
 					map.BonusPrePreparationHideTween.transform })
 					tween.gameObject.AddComponent<UIPlayTween>();
+				// The world change's tween ends with the map arriving at the world and setting its arrows. The arrows are
+				// its buttons: each plays it and sends the map its handler, as the unlock's world change does.
+				Finished(map.NextWorldTween.GetComponent<UIPlayTween>(), map, "OnArriveAtWorld");
+				Finished(map.NextWorldTween.GetComponent<UIPlayTween>(), map, "UpdateArrows");
+				foreach (UISprite arrow in new[] { map.MapLeftArrow, map.MapRightArrow }) {
+					UIButtonMessage play = arrow.gameObject.AddComponent<UIButtonMessage>();
+					play.target = map.NextWorldTween.gameObject;
+					play.functionName = "OnClick";
+					UIButtonMessage change = arrow.gameObject.AddComponent<UIButtonMessage>();
+					change.target = map.gameObject;
+					change.functionName = arrow == map.MapLeftArrow ? "OnClickPreviousWorld" : "OnClickNextWorld";
+				}
 				foreach (int[] world in MapNodes) {
 					Transform group = new GameObject("World" + (map.MapNodeGroups.Count + 1)).transform;
 					group.parent = map.BaseNodeParent;
@@ -161,6 +178,10 @@ public static class Scenes
 				duel.OpponentListPrefab = EngineLoop.Prefab(typeof(OpponentListItem), "OpponentListItem").transform;
 				duel.DuelHistoryPrefab = EngineLoop.Prefab(typeof(DuelHistoryEntryScript), "DuelHistoryEntry").transform;
 				duel.ClassRewardPrefab = EngineLoop.Prefab(typeof(PvpClassRewardItem), "PvpClassRewardItem").transform;
+			} else if (root is TutorialController tutorial) {
+				// The step's popup with its text, hidden until a step with text shows it.
+				tutorial.PopupLabel.transform.parent = tutorial.Popup.transform;
+				tutorial.Popup.SetActive(false);
 			} else if (root is SimplePopupController popup) {
 				// Hidden until shown, with its texts and buttons; while it shows, the back key answers it.
 				popup.PopupRoot.SetActive(false);

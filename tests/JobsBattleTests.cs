@@ -30,6 +30,13 @@ public class JobsBattleTests
 		mGame.Tap("QuestMapNode", handler, Array.IndexOf(Live<QuestMapNode>(), node));
 	}
 
+	/// <summary>Taps a map arrow, found among the live buttons as the host counts them, and lets the world change end.</summary>
+	void TapArrow(UISprite arrow)
+	{
+		mGame.Tap("UIButtonMessage", "OnClick", Array.IndexOf(Live<UIButtonMessage>(), arrow.GetComponent<UIButtonMessage>()));
+		mGame.Frames(1);
+	}
+
 	/// <summary>The first stage's node, then Play: the battle scene is loaded and its turns begin.</summary>
 	QuestData StartStage()
 	{
@@ -99,7 +106,8 @@ public class JobsBattleTests
 	}
 
 	/// <summary>J5: a stage's node opens its preparation with the stage's name, objective, star rewards and enemy crew;
-	/// the next world shows its name under the lock, where a node opens nothing, and the previous world comes back.</summary>
+	/// the forward arrow shows the next world's name under the lock, where a node opens nothing, and the back arrow
+	/// brings the previous world back; each world shows only the arrows that lead somewhere.</summary>
 	[Fact]
 	public void TheMapOpensAStagesPreparationAndStepsBetweenWorlds()
 	{
@@ -112,16 +120,18 @@ public class JobsBattleTests
 		Assert.Equal(Enumerable.Range(0, 3).Select(i => "x " + stage.RewardData(i).mReward.mAmount), map.RewardCounts.Select(label => label.text));
 		Assert.Equal(stage.EnemyCrew.Crew.Cast<Pirate>(), map.PrepEnemyPiratesItems.Select(item => item.mPirate));
 
-		mGame.Tap("QuestMapController", "OnClickNextWorld");
+		TapArrow(map.MapRightArrow);
 		Assert.Equal(("World 2", WorldDataManager.Instance.GetDataByIndex(1).Name), (map.MapWorldNumber.text, map.MapTitle.text));
 		Assert.True(map.CurrentLockOverlay.gameObject.activeSelf);
+		Assert.Equal((true, false), (map.MapLeftArrow.gameObject.activeSelf, map.MapRightArrow.gameObject.activeSelf));
 		map.PrepHeader.text = string.Empty;
 		TapNode(map.MapNodes[1][0], "OnNodeClicked");
 		Assert.Equal(string.Empty, map.PrepHeader.text);
 
-		mGame.Tap("QuestMapController", "OnClickPreviousWorld");
+		TapArrow(map.MapLeftArrow);
 		Assert.Equal(("World 1", 0), (map.MapWorldNumber.text, Data.ViewingWorldIndex));
 		Assert.False(map.CurrentLockOverlay.gameObject.activeSelf);
+		Assert.Equal((false, true), (map.MapLeftArrow.gameObject.activeSelf, map.MapRightArrow.gameObject.activeSelf));
 	}
 
 	/// <summary>J6: the stage starts on the server and its battle scene spawns both crews; a drag too short to fire

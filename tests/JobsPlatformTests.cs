@@ -196,7 +196,8 @@ public class JobsPlatformTests
 		Assert.False(Data.AnyUnreadNews);
 	}
 
-	/// <summary>J20: at a new player's first step, the popup's tap moves the tutorial on and saves it on the server.</summary>
+	/// <summary>J20: at a new player's first step the popup shows the step's text; its tap moves the tutorial on and saves
+	/// it on the server.</summary>
 	[Fact]
 	public void ATappedTutorialStepIsSavedOnTheServer()
 	{
@@ -206,6 +207,8 @@ public class JobsPlatformTests
 		tutorial.GoToTutorialState(TutorialState.JustStarted, false, false);
 		try
 		{
+			Assert.True(tutorial.PopupLabel.gameObject.activeInHierarchy);
+			Assert.Equal(TutorialDataManager.Instance.GetData("JustStarted").PopupText, tutorial.PopupLabel.text);
 			mGame.Tap("TutorialController", "OnPopupClicked");
 			Assert.Equal((TutorialState.Battle1, (int)TutorialState.Battle1), (tutorial.GetTutorialState(), Data.TutorialState));
 			WaitForTutorialSave();

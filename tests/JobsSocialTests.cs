@@ -101,14 +101,16 @@ public class JobsSocialTests
 		mGame.Tap("BankScreenController", "OnClose");
 	}
 
-	/// <summary>J16: on a Facebook-linked session the friends screen shows the friends' activity and the friends, those
-	/// who play first; inviting one who does not play sends the invite and marks the row invited.</summary>
+	/// <summary>J16: on a Facebook-linked session the map shows a portrait only on a node where a friend is placed; the
+	/// friends screen shows the friends' activity and the friends, those who play first; inviting one who does not play
+	/// sends the invite and marks the row invited.</summary>
 	[Fact]
 	public void FriendsScreenListsFriendsAndInvitesOne()
 	{
 		LinkFacebook();
 		FriendListController friends = FriendListController.Instance;
 		mGame.RunUntil(() => QuestMapController.Instance.FriendsLockCollider.enabled);
+		Assert.All(QuestMapController.Instance.MapNodes[0], node => Assert.Equal(node.DisplayedFriendId != null, node.FriendPortraitObject.activeSelf));
 		mGame.Tap("QuestMapController", "OnFriendsButtonClicked");
 		mGame.RunUntil(() => Live<FriendListItem>(friends.FriendsListSpawnParent).Length > 0 && !LoadIconController.IsShowing());
 
