@@ -137,12 +137,14 @@ public class HomeScreenController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The user data of the sign-in (or of the last fetch) goes into the player; from then on the
-	/// manager shows server errors.
+	/// The user data of the sign-in (or of the last fetch) goes into the player, whose current ship
+	/// takes its crew from the recruited pirates by the ship's own rule; from then on the manager
+	/// shows server errors.
 	/// </summary>
 	private void ApplyUserData()
 	{
 		BridaFenInterface.UpdateInitialUserData();
+		PlayerInfoScript.GetInstance().GetCurrentShip().VerifyAgainstUnlockedPirates();
 		PlayerInfoScript.GetInstance().isInitialized = true;
 		BridaFenManager.GetInstance().ReadyToCheckErrors = true;
 		mStep = BootStep.Done;

@@ -183,7 +183,7 @@ public class JobsSocialTests
 		Assert.Contains(LeaderboardsController.FriendsLeaderboard, e => e.mPlayerName == Save.PlayerName);
 	}
 
-	/// <summary>J18: a fight against a matched opponent, with the crew set on the edit deck: pvp/start spends a battle
+	/// <summary>J18: a fight against a matched opponent, with the crew the ship carries from the start: pvp/start spends a battle
 	/// energy and the duel's battle begins; quitting it loses the duel and brings the player back to the duel screen. J14:
 	/// the store's refill of that energy, for gold, is then refused by the unpaid bank.</summary>
 	[Fact]
@@ -198,9 +198,6 @@ public class JobsSocialTests
 			o.gameObject.SendMessage("OnFightClicked");
 			return DuelScreenController.Instance.PrepName2.text == o.Name.text;
 		});
-		mGame.Tap("DuelScreenController", "OnClickEditDeck");
-		mGame.RunUntil(() => !LoadIconController.IsShowing());
-		mGame.Tap("EditDeckController", "OnClickOk");
 		int energy = Save.BattleEnergy;
 		mGame.Tap("DuelScreenController", "OnClickFight");
 		mGame.RunUntil(() => BattleHudController.Instance != null, 30f);
