@@ -314,8 +314,8 @@ public class DeNAGacha : MonoBehaviour
 	}
 
 	/// <summary>
-	/// mGachaList keeps the raw reply even on failure. Parsed results are published only when the
-	/// web layer reported success; otherwise gResultData is left untouched.
+	/// mGachaList keeps the raw reply even on failure. Parsed results are published when the web
+	/// layer reported success; otherwise a ConnectionError result is published for the callback.
 	/// </summary>
 	public void RequestGachaListCB(string res)
 	{
@@ -363,6 +363,15 @@ public class DeNAGacha : MonoBehaviour
 				}
 			}
 
+		}
+		else
+		{
+			FetchGachaListResult tmpObj = new FetchGachaListResult();
+			tmpObj.mResult = ServerResultCode.ConnectionError;
+			lock(DeNAWebApi.gResultObj)
+			{
+				DeNAWebApi.gResultData = tmpObj;
+			}
 		}
 	}
 	

@@ -19,6 +19,8 @@ public class GameSession : IDisposable
 		EngineLoop.Reset();
 		EngineLoop.Exceptions.Clear();
 		EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "job-tests-" + Guid.NewGuid().ToString("N"));
+		// The server is in maintenance while this file exists.
+		Environment.SetEnvironmentVariable("GAME_SERVER_MAINTENANCE", Path.Combine(EngineLoop.PersistentDataPath, "maintenance"));
 		mServer = Scenes.StartServer(false);
 		Scenes.Fill();
 		Application.LoadLevel(Scenes.FrontEnd);

@@ -241,6 +241,30 @@ public class JobsPlatformTests
 		Assert.Contains(" ReceiveJson tutorialstate: {\"success\":true", log);
 	}
 
+	/// <summary>J8, J22: with the server in maintenance the chest list fails; OK on the maintenance popup hands the map
+	/// the failed list, and the map stays.</summary>
+	[Fact]
+	public void OkOnTheMaintenancePopupHandsTheMapAFailedChestList()
+	{
+		WaitUntilIdle();
+		int errors = EngineLoop.Exceptions.Count;
+		string maintenance = Environment.GetEnvironmentVariable("GAME_SERVER_MAINTENANCE");
+		File.WriteAllText(maintenance, string.Empty);
+		try
+		{
+			mGame.Tap("QuestMapController", "OnGachaChestClicked");
+			mGame.RunUntil(() => Popup.PopupRoot.activeSelf);
+		}
+		finally
+		{
+			File.Delete(maintenance);
+		}
+		Assert.Equal("Under Mainenance", Popup.TitleLabel.text);
+		mGame.Tap("SimplePopupController", "OnOkClicked");
+		mGame.Frames(1);
+		Assert.Equal((errors, false, false), (EngineLoop.Exceptions.Count, Popup.PopupRoot.activeSelf, LoadIconController.IsShowing()));
+	}
+
 	/// <summary>J22: a call to a server that cannot be reached runs under the busy icon, which locks input, and ends in
 	/// the server error popup; the back key answers it with Quit, and the game goes home and signs in again under the
 	/// load screen and the busy icon.</summary>
