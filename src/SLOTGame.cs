@@ -21,7 +21,8 @@ public class SLOTGame : SLOTGameSingleton<SLOTGame>
 	/// <summary>The scene's busy icon; looked up when not wired.</summary>
 	public BusyIcon busyIcon;
 
-	private Dictionary<AnalyticsTaskID, float> mTaskStartTimes = new Dictionary<AnalyticsTaskID, float>();
+	/// <summary>Kept across scene loads, as a task started in one scene (the stage load) ends in the next.</summary>
+	private static Dictionary<AnalyticsTaskID, float> mTaskStartTimes = new Dictionary<AnalyticsTaskID, float>();
 
 	public static Object InstantiateFX(Object prefab, Vector3 position, Quaternion rotation)
 	{

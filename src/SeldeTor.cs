@@ -216,6 +216,8 @@ public class SeldeTor : Singleton<SeldeTor>
 
 		mState = GameState.Ready;
 		gameHasStarted = true;
+		// The stage load, timed from the map or the loading screen, ends with the battle ready.
+		SLOTGame.GetInstance().EndAnalyticsTask(SLOTGame.AnalyticsTaskID.TASKID_STAGE_LOAD);
 		BattleHudController hud = Singleton<BattleHudController>.Instance;
 		hud.UpdateRoundCounter(mCurrentRound);
 		if (mHideLoadingScreen)

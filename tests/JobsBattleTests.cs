@@ -124,17 +124,20 @@ public class JobsBattleTests
 		Assert.False(map.CurrentLockOverlay.gameObject.activeSelf);
 	}
 
-	/// <summary>J6: the stage starts on the server and its battle scene spawns both crews; a drag too short to fire
-	/// leaves the pirate aiming, a long one fires and the turn passes to the enemy, whose AI fires back. From the pause
-	/// menu a restart begins the stage afresh and quitting ends it on the server and goes back to the map.</summary>
+	/// <summary>J6, J21: the stage starts on the server, its battle scene spawns both crews and the load time goes to
+	/// analytics; a drag too short to fire leaves the pirate aiming, a long one fires and the turn passes to the enemy,
+	/// whose AI fires back. From the pause menu a restart begins the stage afresh and quitting ends it on the server and
+	/// goes back to the map.</summary>
 	[Fact]
 	public void ADragFiresTheTurnsPassAndThePauseMenuRestartsAndQuits()
 	{
 		int stars = Player.GetQuestStars(1);
+		int reported = Mobage.Analytics.ReportedEvents.Count;
 		StartStage();
 		SeldeTor battle = SeldeTor.Instance;
 		Assert.Equal(3, battle.EnemyCharacters.Count(enemy => enemy != null));
 		SeldeTorCharacter_Player player = PlayerTurn();
+		Assert.Contains(Mobage.Analytics.ReportedEvents.Skip(reported), e => e.name == "TASKID_STAGE_LOAD");
 
 		Drag(player, new Vector2(-60, -50));
 		Assert.Equal(SeldeTorCharacter.CharacterState.Ready, player.GetState());
