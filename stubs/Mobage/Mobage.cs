@@ -103,7 +103,7 @@ namespace Mobage {
 	}
 
 	/// <summary>
-	/// Analytics: every report is kept, in call order, in ReportedEvents.
+	/// Analytics: every report is printed as one line as it arrives, and kept, in call order, in ReportedEvents.
 	/// </summary>
 	public class Analytics {
 		/// <summary>One report: kind is "event", "game" or "error"; payload and playerState are set for "game" only.</summary>
@@ -144,6 +144,7 @@ namespace Mobage {
 			lock (ReportedEvents) {
 				ReportedEvents.Add(e);
 			}
+			Console.WriteLine("analytics: " + DateTime.Now.ToString("HH:mm:ss") + " " + e);
 		}
 	}
 }
