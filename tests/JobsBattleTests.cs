@@ -218,7 +218,8 @@ public class JobsBattleTests
 
 	/// <summary>J9: with the account linked to Facebook (through the game's own upgrade when it is not), the golden
 	/// ship's node opens its preparation with the drawn crate spots; the bonus battle puts the crates there. Two broken
-	/// before the crew falls ends the stage on the server, and the results' invite asks a friend who plays for help.</summary>
+	/// before the crew falls ends the stage on the server, and the results' invite asks a friend who plays for help. A
+	/// friend's request for help, from the activity feed, starts the friend's golden ship with the crates left on it.</summary>
 	[Fact]
 	public void TheBonusStageEndsWithCratesLeftAndAFriendIsAskedForHelp()
 	{
@@ -259,6 +260,19 @@ public class JobsBattleTests
 
 		mGame.Tap("StageResultController", "OnForceContinue");
 		mGame.Tap("StageResultController", "ExitBattle");
+		BackOnTheMap();
+
+		mGame.Tap("QuestMapController", "OnFriendsButtonClicked");
+		mGame.RunUntil(() => Live<FriendActivityItem>().Any(item => item.Action.text.Contains("Needs help")) && !LoadIconController.IsShowing());
+		FriendActivityItem help = Live<FriendActivityItem>().First(item => item.Action.text.Contains("Needs help"));
+		mGame.Tap("FriendActivityItem", "ContinueBonusStage", Array.IndexOf(Live<FriendActivityItem>(), help));
+		mGame.Tap("QuestMapController", "OnBonusPlayClicked");
+		mGame.RunUntil(() => SeldeTor.Instance != null && SeldeTor.Instance.GetGameState() == SeldeTor.GameState.Ready);
+		string[] left = Player.StateData.mBonusPayload.bonusCratesRemaining;
+		Assert.NotEmpty(left);
+		Assert.Equal(left.OrderBy(spot => spot), SeldeTor.Instance.GetBonusCratesRemaining().OrderBy(spot => spot));
+		mGame.Tap("BattleHudController", "ShowPauseQuitConfirmation");
+		mGame.Tap("SimplePopupController", "OnOkClicked");
 		BackOnTheMap();
 	}
 }

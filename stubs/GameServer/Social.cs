@@ -36,6 +36,12 @@ namespace GameServer {
 		/// <summary>A friend's bonus stage the player is asked to help with (friend activity); null once played.</summary>
 		Battle mHelpOffer;
 		Fake mHelpFriend;
+		/// <summary>
+		/// Its crates, as the client's bonus stage end describes them (bonusSpawnedNodes, bonusCratesRemaining): the
+		/// spawn nodes the friend's crates stood on, and those still standing.
+		/// </summary>
+		string[] mHelpSpawnedNodes;
+		string[] mHelpCratesRemaining;
 
 		/// <summary>
 		/// Five players with levels, rep points, ships and crews (each character's first rank and gear) taken in turn
@@ -64,6 +70,9 @@ namespace GameServer {
 			mDuels.Add((mFakes[1], true, false, mLastPvpAttacked));
 			mHelpFriend = mFakes[0];
 			mHelpOffer = new Battle { StageId = stages[0], Instance = "help-" + mHelpFriend.Id };
+			// Five crates on distinct nodes among Spawn01 to Spawn12, as the client draws them; the friend broke two.
+			mHelpSpawnedNodes = Enumerable.Range(1, 12).OrderBy(n => mRandom.Next()).Take(5).Select(n => "Spawn" + n.ToString("D2")).ToArray();
+			mHelpCratesRemaining = mHelpSpawnedNodes.Skip(2).ToArray();
 		}
 
 		Reply Social(Request req) {
@@ -197,7 +206,8 @@ namespace GameServer {
 					}
 					JsonObject payload = new JsonObject { ["bonusStageID"] = mHelpOffer.StageId,
 						["bonusShipPlayerA"] = new JsonObject { ["DataID"] = Str(Master.Find("Ship", "id", friend.ShipId), "KFFID"), ["Slots"] = new JsonArray(0, 1, 2), ["Crew"] = crew.DeepClone() }.ToJsonString(Reply.Options),
-						["bonusCrewPlayerA"] = crew, ["bonusSpawnedNodes"] = new JsonArray(), ["bonusCratesRemaining"] = new JsonArray() };
+						["bonusCrewPlayerA"] = crew, ["bonusSpawnedNodes"] = new JsonArray(mHelpSpawnedNodes.Select(n => (JsonNode)n).ToArray()),
+						["bonusCratesRemaining"] = new JsonArray(mHelpCratesRemaining.Select(n => (JsonNode)n).ToArray()) };
 					data = new JsonObject { ["type"] = 2, ["bonusStageInstanceId"] = mHelpOffer.Instance, ["stageId"] = mHelpOffer.StageId,
 						["enemyHps"] = new JsonArray(Enumerable.Range(1, 3).Select(i => Master.Find("Character", "KFFID", Str(enemies, "Pirate" + i)))
 							.Select(rank => (JsonNode)(rank == null ? 0 : Hp(rank, Int(stage, "enemyLevel1", 1)))).ToArray()),
