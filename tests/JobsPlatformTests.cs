@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using MiniJSON;
 using UnityEngine;
 using Xunit;
@@ -78,6 +79,20 @@ public class JobsPlatformTests
 		Assert.Equal((true, type), (Manager.IsLogin(), Manager.GetLoginType()));
 		Assert.Equal(Data.PlayerName, ServerGamer()["nickname"]);
 		Assert.Equal((BridaFenManager.StatusCode.SUCCESS, false), (Manager.CheckLoginCompleteStatus(), Popup.PopupRoot.activeSelf));
+	}
+
+	/// <summary>J1: a second start, with the platform's memory gone but the same device folder, restores the platform's
+	/// session instead of signing in anew, and the server takes the session.</summary>
+	[Fact]
+	public void ASecondStartRestoresThePlatformsSession()
+	{
+		WaitUntilIdle();
+		foreach (string field in new[] { "sUserId", "sLoginType" })
+			typeof(Mobage.SocialService).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		BridaFenLogin.BridaFenLoginObject.InitializeBridaFen();
+		mGame.RunUntil(() => Manager.CheckLoginCompleteStatus() == BridaFenManager.StatusCode.SUCCESS);
+		Assert.True(Manager.IsReEstablished());
+		Assert.Equal(Data.PlayerName, ServerGamer()["nickname"]);
 	}
 
 	/// <summary>J2: the server's master data has moved on: a call is refused with the version, the game takes it, goes

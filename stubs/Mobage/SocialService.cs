@@ -3,6 +3,7 @@
 // balance and shop (ASC). Answers arrive on a later frame through the game's NDKPlugin (see NativeCallbacks).
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Mobage {
 	public class SocialService {
@@ -23,11 +24,17 @@ namespace Mobage {
 		/// <summary>The LOGIN_TYPE of the session: guest, mobage or facebook.</summary>
 		internal static string sLoginType;
 
+		/// <summary>Where the session is kept on the device, as the SDK keeps it: the user id and the login type.</summary>
+		static string SessionPath {
+			get { return Path.Combine(UnityEngine.Application.persistentDataPath, "MobageSession.txt"); }
+		}
+
 		/// <summary>
 		/// keys/values name the login: LOGIN_TYPE guest, mobage or facebook signs in (keeping the user already
 		/// signed in, else a new generated one) and answers OK; facebook needs a Facebook sign-in first, else Error.
-		/// establish_session restores the session: OK when a user is signed in, else Cancel, as the SDK answers when
-		/// there is no session to restore. Any other type answers Error.
+		/// establish_session restores the session: OK when a user is signed in or one is kept on the device (from an
+		/// earlier run), else Cancel, as the SDK answers when there is no session to restore. Any other type answers
+		/// Error. A sign-in keeps its session on the device.
 		/// </summary>
 		public static void executeLoginWithParams(List<string> keys, List<string> values, executeLoginWithParams_onCompleteCallback onComplete) {
 			string loginType = null;
@@ -41,6 +48,11 @@ namespace Mobage {
 			Error error = null;
 			switch (loginType) {
 			case "establish_session":
+				if (sUserId == null && File.Exists(SessionPath)) {
+					string[] session = File.ReadAllLines(SessionPath);
+					sUserId = session[0];
+					sLoginType = session[1];
+				}
 				if (sUserId == null) {
 					status = CancelableAPIStatus.CancelableAPIStatusCancel;
 				}
@@ -57,6 +69,7 @@ namespace Mobage {
 					sUserId = sRandom.Next(100000000, 1000000000).ToString();
 				}
 				sLoginType = loginType;
+				File.WriteAllLines(SessionPath, new[] { sUserId, sLoginType });
 				break;
 			default:
 				status = CancelableAPIStatus.CancelableAPIStatusError;
@@ -69,11 +82,12 @@ namespace Mobage {
 		}
 
 		/// <summary>
-		/// Ends the session and answers OK.
+		/// Ends the session, also on the device, and answers OK.
 		/// </summary>
 		public static void executeLogout(executeLogout_onCompleteCallback onComplete) {
 			sUserId = null;
 			sLoginType = null;
+			File.Delete(SessionPath);
 			NativeCallbacks.Post("SocialService_executeLogoutCallbackPing", delegate {
 				if (onComplete != null) onComplete(SimpleAPIStatus.SimpleAPIStatusOK, null);
 			});
