@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Sound effects. Audio is plain in the engine: a sound plays by its clip being set on an AudioSource. The looping
-/// sounds' sources are kept by clip name for StopSound.
+/// Sound effects, played on the engine's AudioSources. The looping sounds' sources are kept by clip name for
+/// StopSound.
 /// </summary>
 public class SLOTAudioManager : SLOTGameSingleton<SLOTAudioManager>
 {
@@ -21,7 +21,7 @@ public class SLOTAudioManager : SLOTGameSingleton<SLOTAudioManager>
 
 	public void PlayOneShot(AudioSource source, AudioClip clip)
 	{
-		source.clip = clip;
+		source.PlayOneShot(clip);
 	}
 
 	/// <summary>Plays the source's clip.</summary>
@@ -31,6 +31,7 @@ public class SLOTAudioManager : SLOTGameSingleton<SLOTAudioManager>
 		{
 			mSounds[source.clip.name] = source;
 		}
+		source.Play();
 	}
 
 	/// <summary>Plays the named clip on a source of the manager's own for that name.</summary>
@@ -42,6 +43,7 @@ public class SLOTAudioManager : SLOTGameSingleton<SLOTAudioManager>
 			source = mSounds[clipName] = gameObject.AddComponent<AudioSource>();
 			source.clip = new AudioClip { name = clipName };
 		}
+		source.Play();
 	}
 
 	public void StopSound(string clipName)

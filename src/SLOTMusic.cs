@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The music player: one track at a time on its own AudioSource. Audio is plain in the engine: the clip is a blank one
-/// named after the track, and fading and looping are left to the engine.
+/// named after the track, and there is no fading.
 /// </summary>
 public class SLOTMusic : SLOTGameSingleton<SLOTMusic>
 {
@@ -16,7 +16,7 @@ public class SLOTMusic : SLOTGameSingleton<SLOTMusic>
 	/// <summary>Starts the track unless it is already playing.</summary>
 	public void PlayTrack(string trackName, float fadeTime, bool loop)
 	{
-		if (trackName == mCurrentTrack)
+		if (trackName == mCurrentTrack && audio != null && audio.isPlaying)
 		{
 			return;
 		}
@@ -26,6 +26,8 @@ public class SLOTMusic : SLOTGameSingleton<SLOTMusic>
 			gameObject.AddComponent<AudioSource>();
 		}
 		audio.clip = new AudioClip { name = trackName };
+		audio.loop = loop;
+		audio.Play();
 	}
 
 	public void PlayTrack(string trackName)

@@ -271,11 +271,17 @@ namespace UnityEngine
 		public void Sample() {}
 	}
 
+	/// <summary>Keeps what is played: the clip, whether it plays (until stopped) and loops. A one-shot plays over the
+	/// clip and leaves it as it is.</summary>
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }
 		public bool mute { get; set; }
-		public void Stop() {}
+		public bool loop { get; set; }
+		public bool isPlaying { get; private set; }
+		public void Play() { isPlaying = clip != null; }
+		public void PlayOneShot(AudioClip clip) {}
+		public void Stop() { isPlaying = false; }
 	}
 
 	public class ParticleSystem : Component
