@@ -134,17 +134,20 @@ public class JobsBattleTests
 		Assert.Equal((false, true), (map.MapLeftArrow.gameObject.activeSelf, map.MapRightArrow.gameObject.activeSelf));
 	}
 
-	/// <summary>J6: the stage starts on the server and its battle scene spawns both crews; a drag too short to fire
-	/// leaves the pirate aiming, a long one fires and the turn passes to the enemy, whose AI fires back. From the pause
-	/// menu a restart begins the stage afresh and quitting ends it on the server and goes back to the map.</summary>
+	/// <summary>J6, J21: the stage starts on the server, its battle scene spawns both crews and the load time goes to
+	/// analytics; a drag too short to fire leaves the pirate aiming, a long one fires and the turn passes to the enemy,
+	/// whose AI fires back. From the pause menu a restart begins the stage afresh and quitting ends it on the server and
+	/// goes back to the map.</summary>
 	[Fact]
 	public void ADragFiresTheTurnsPassAndThePauseMenuRestartsAndQuits()
 	{
 		int stars = Player.GetQuestStars(1);
+		int reported = Mobage.Analytics.ReportedEvents.Count;
 		StartStage();
 		SeldeTor battle = SeldeTor.Instance;
 		Assert.Equal(3, battle.EnemyCharacters.Count(enemy => enemy != null));
 		SeldeTorCharacter_Player player = PlayerTurn();
+		Assert.Contains(Mobage.Analytics.ReportedEvents.Skip(reported), e => e.name == "TASKID_STAGE_LOAD");
 
 		Drag(player, new Vector2(-60, -50));
 		Assert.Equal(SeldeTorCharacter.CharacterState.Ready, player.GetState());
@@ -225,7 +228,8 @@ public class JobsBattleTests
 
 	/// <summary>J9: with the account linked to Facebook (through the game's own upgrade when it is not), the golden
 	/// ship's node opens its preparation with the drawn crate spots; the bonus battle puts the crates there. Two broken
-	/// before the crew falls ends the stage on the server, and the results' invite asks a friend who plays for help.</summary>
+	/// before the crew falls ends the stage on the server, and the results' invite asks a friend who plays for help. A
+	/// friend's request for help, from the activity feed, starts the friend's golden ship with the crates left on it.</summary>
 	[Fact]
 	public void TheBonusStageEndsWithCratesLeftAndAFriendIsAskedForHelp()
 	{
@@ -266,6 +270,19 @@ public class JobsBattleTests
 
 		mGame.Tap("StageResultController", "OnForceContinue");
 		mGame.Tap("StageResultController", "ExitBattle");
+		BackOnTheMap();
+
+		mGame.Tap("QuestMapController", "OnFriendsButtonClicked");
+		mGame.RunUntil(() => Live<FriendActivityItem>().Any(item => item.Action.text.Contains("Needs help")) && !LoadIconController.IsShowing());
+		FriendActivityItem help = Live<FriendActivityItem>().First(item => item.Action.text.Contains("Needs help"));
+		mGame.Tap("FriendActivityItem", "ContinueBonusStage", Array.IndexOf(Live<FriendActivityItem>(), help));
+		mGame.Tap("QuestMapController", "OnBonusPlayClicked");
+		mGame.RunUntil(() => SeldeTor.Instance != null && SeldeTor.Instance.GetGameState() == SeldeTor.GameState.Ready);
+		string[] left = Player.StateData.mBonusPayload.bonusCratesRemaining;
+		Assert.NotEmpty(left);
+		Assert.Equal(left.OrderBy(spot => spot), SeldeTor.Instance.GetBonusCratesRemaining().OrderBy(spot => spot));
+		mGame.Tap("BattleHudController", "ShowPauseQuitConfirmation");
+		mGame.Tap("SimplePopupController", "OnOkClicked");
 		BackOnTheMap();
 	}
 }
