@@ -32,10 +32,19 @@ public static class Scenes
 			typeof(SeldeTor), typeof(SeldeTorCamera), typeof(BattleHudController), typeof(StageResultController),
 			typeof(APAbilitySequencer), typeof(BonusFriendController), typeof(AddGearController), typeof(GachaOpenSequencer),
 			typeof(SimplePopupController), typeof(SLOTGame), typeof(SLOTMusic), typeof(DebugFlagsScript),
-			typeof(APWeaponInstructionController) };
+			typeof(APWeaponInstructionController), typeof(SeldeTorWater) };
 		EngineLoop.Scenes[names[(int)SceneFlowManager.Scene.StageScene]] = new Type[] { typeof(LoadingScreenScript) };
 		EngineLoop.SceneBuilt = Wire;
+		// The project's 2D layer rules: a side's shots and blasts pass through its own crew and each other.
+		foreach (string[] side in new[] { new[] { "Player", "PlayerProjectile", "PlayerExplosion" },
+			new[] { "Enemy", "EnemyProjectile", "EnemyExplosion" }, new[] { "TutorialPlayer", "TutorialProjectile" } })
+			foreach (string a in side)
+				foreach (string b in side)
+					Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer(a), LayerMask.NameToLayer(b));
 	}
+
+	/// <summary>How far each ship's deck stands from the middle of the battle scene, and its crew spots from each other.</summary>
+	const float DeckOffset = 2.5f, CrewSpacing = 1.5f, CrewStep = 1f;
 
 	/// <summary>The stage numbers on each world's map, as the front end's scene lays them out.</summary>
 	static readonly int[][] MapNodes = { new int[] { 1, 2, 3, 4, 5, 6 }, new int[] { 7, 8, 9 } };
@@ -89,11 +98,37 @@ public static class Scenes
 				else
 					UnityEngine.Object.Destroy(flow.gameObject);
 			} else if (root is SeldeTor battle) {
+				// The ships' decks and their crew spots, each further back a step higher up the stern: the player's on the
+				// left, the enemy's on the right.
+				GameObject deck = null;
+				foreach (float side in new[] { -1f, 1f }) {
+					deck = battle.gameObject.AddChild(side < 0 ? "P1POS" : "P2POS", new Vector3(side * DeckOffset, 0, 0));
+					for (int slot = 0; slot < CrewData.CREW_SIZE; slot++)
+						deck.AddChild("Spawn" + (slot + 1), new Vector3(side * slot * CrewSpacing, slot * CrewStep, 0));
+				}
+				// The golden ship's twelve crate spots, Spawn01..Spawn12, in rows of four on the enemy's deck.
+				for (int spot = 0; spot < 12; spot++)
+					deck.AddChild(string.Format("Spawn{0:D2}", spot + 1), new Vector3(spot % 4 * CrewSpacing, spot / 4 * CrewStep, 0));
+				UnityEngine.Object.Destroy(battle.portraitPrefab.gameObject);
 				battle.portraitPrefab = EngineLoop.Prefab(typeof(PiratePortrait), "PiratePortrait").GetComponent<PiratePortrait>();
 				battle.portraitPrefab.Portrait.gameObject.AddComponent<TweenScale>();
 				foreach (Transform tween in new[] { battle.portraitPrefab.PlayerTurnTween, battle.portraitPrefab.PortraitTurnTween,
 					battle.portraitPrefab.DamageTween, battle.portraitPrefab.DeathTween })
 					tween.gameObject.AddComponent<UIPlayTween>();
+			} else if (root is SeldeTorWater sea) {
+				// The sea below the decks takes what falls into it.
+				sea.gameObject.layer = LayerMask.NameToLayer("Water");
+				BoxCollider2D water = sea.gameObject.AddComponent<BoxCollider2D>();
+				water.isTrigger = true;
+				water.center = new Vector2(0, -11);
+				water.size = new Vector2(200, 20);
+			} else if (root is APAbilitySequencer abilities) {
+				// Its own camera shows the ability's title card, with the line in the ability's colour.
+				abilities.gameObject.AddComponent<Camera>().enabled = false;
+				abilities.abilityLine.material = new Material((Shader)null);
+				// The label over a target that shows the value the ability changes, and its name.
+				Parts<UILabel>(abilities.basePropertyPrefab.transform, "Base", 1);
+				Parts<UILabel>(abilities.basePropertyPrefab.transform, "PropertyName", 1);
 			} else if (root is SeldeTorCamera battleCamera) {
 				battleCamera.gameObject.AddComponent<Camera>();
 				battleCamera.gameObject.tag = "MainCamera";
@@ -142,6 +177,19 @@ public static class Scenes
 				// The projectile the demo plays with is set as it runs; a scene holds none.
 				weaponDemo.currentProjectile.gameObject.SetActive(false);
 				weaponDemo.currentProjectile = null;
+				// The launch indicator its pirate aims with: the strength arrows and the trajectory's dots.
+				// Its pirate is set as it aims; a prefab holds none.
+				weaponDemo.launchIndicatorPrefab = EngineLoop.Prefab(typeof(LaunchVelocityIndicator), "LaunchIndicator");
+				LaunchTrajectoryIndicator trajectory = EngineLoop.Prefab(typeof(LaunchTrajectoryIndicator), "LaunchTrajectory").GetComponent<LaunchTrajectoryIndicator>();
+				UnityEngine.Object.Destroy(trajectory.player.gameObject);
+				trajectory.player = null;
+				trajectory.transform.parent = weaponDemo.launchIndicatorPrefab.transform;
+				// The demo's own stage, far from the battle: its two crew spots face each other on the tutorial layers.
+				weaponDemo.transform.position = new Vector3(1000, 0, 0);
+				weaponDemo.playerSpawnPoint.localPosition = new Vector3(-DeckOffset, 0, 0);
+				weaponDemo.playerSpawnPoint.gameObject.layer = LayerMask.NameToLayer("TutorialPlayer");
+				weaponDemo.enemySpawnPoint.localPosition = new Vector3(DeckOffset, 0, 0);
+				weaponDemo.enemySpawnPoint.gameObject.layer = LayerMask.NameToLayer("TutorialEnemy");
 			} else if (root is StoreScreenController store) {
 				store.ListItemPrefab = EngineLoop.Prefab(typeof(StoreListItem), "StoreListItem").transform;
 			} else if (root is BankScreenController bank) {

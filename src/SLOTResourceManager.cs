@@ -4,10 +4,12 @@ using UnityEngine;
 /// <summary>
 /// Loads assets from Resources. Missing art gives a blank placeholder named after the path, of the kind the callers
 /// take from that folder: a texture for the map and chest textures, else a prefab (a blank object; a ship's holds its
-/// picture and crew spots, a crew's the parts a crew prefab carries).
+/// picture and crew spots, a crew's the parts a crew prefab carries, a weapon's its weapon and a shot's its body).
 /// </summary>
 public class SLOTResourceManager : SLOTGameSingleton<SLOTResourceManager>
 {
+	private const float SHOT_RADIUS = 0.25f;
+
 	private Dictionary<string, Object> mPlaceholders = new Dictionary<string, Object>();
 	private GameObject mPrefabRoot;
 
@@ -49,7 +51,7 @@ public class SLOTResourceManager : SLOTGameSingleton<SLOTResourceManager>
 			}
 		}
 		// A crew prefab is an animated body with its attach points, aim root and touch control, a 2D collider
-		// and collision effects.
+		// round its body and collision effects.
 		if (path.StartsWith("Crews/"))
 		{
 			prefab.AddChild("Model", Vector3.zero).AddComponent<Animator>();
@@ -57,10 +59,23 @@ public class SLOTResourceManager : SLOTGameSingleton<SLOTResourceManager>
 			prefab.AddChild("BottomUIAttachPoint", Vector3.zero);
 			prefab.AddChild("IndicatorRotationRoot", Vector3.zero);
 			prefab.AddChild("TouchControl", Vector3.zero).AddComponent<SeldeTorCharacterTouchControl>();
-			prefab.AddComponent<CircleCollider2D>();
+			CircleCollider2D body = prefab.AddComponent<CircleCollider2D>();
+			body.center = new Vector2(0, SeldeTorCharacter.CHARACTER_HEIGHT / 2);
+			body.radius = SeldeTorCharacter.CHARACTER_HEIGHT / 2;
 			prefab.AddComponent<SeldeTorFXOnCollision>();
 			// It stands on its deck: with no ground to land on, its body is kinematic.
 			prefab.AddComponent<Rigidbody2D>().isKinematic = true;
+		}
+		// A weapon prefab holds the weapon and the shot it fires by default; a shot is a small body with a 2D collider.
+		if (path.StartsWith("Weapon/"))
+		{
+			prefab.AddComponent<SeldeTorWeapon>().defaultProjectilePrefab = LoadResource("Projectiles/") as GameObject;
+		}
+		if (path.StartsWith("Projectiles/"))
+		{
+			prefab.AddComponent<Rigidbody2D>();
+			prefab.AddComponent<CircleCollider2D>().radius = SHOT_RADIUS;
+			prefab.AddComponent<SeldeTorProjectile>();
 		}
 		return prefab;
 	}

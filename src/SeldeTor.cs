@@ -527,11 +527,7 @@ public class SeldeTor : Singleton<SeldeTor>
 		Transform spawnPoint = GetSpawnPoint(isAI, "Spawn" + (slot + 1), slot);
 		GameObject pirateInstance = Instantiate(SLOTGameSingleton<SLOTResourceManager>.GetInstance().LoadResource("Crews/" + pirate.Data.Prefab), spawnPoint.position, spawnPoint.rotation) as GameObject;
 		pirateInstance.name = (isAI ? "Enemy_" : "Player_") + (slot + 1) + "_" + pirate.Data.Name;
-		GameObject weaponInstance = InstantiatePrefab("Weapon/", pirate.Weapon.Prefab, spawnPoint) ?? new GameObject("Weapon");
-		if (weaponInstance.GetComponent<SeldeTorWeapon>() == null)
-		{
-			weaponInstance.AddComponent<SeldeTorWeapon>();
-		}
+		GameObject weaponInstance = Instantiate(SLOTGameSingleton<SLOTResourceManager>.GetInstance().LoadResource("Weapon/" + pirate.Weapon.Prefab), spawnPoint.position, spawnPoint.rotation) as GameObject;
 		weaponInstance.transform.parent = pirateInstance.transform;
 		SLOTGame.SetLayerRecursive(pirateInstance, LayerMask.NameToLayer(isAI ? "Enemy" : "Player"));
 
@@ -584,15 +580,14 @@ public class SeldeTor : Singleton<SeldeTor>
 		character.projectile = weaponInstance.GetComponentInChildren<SeldeTorProjectile>();
 		if (character.projectile == null)
 		{
-			GameObject projectilePrefab = LoadPrefab("Projectiles/", pirate.Weapon.ProjectilePrefabOption) ?? character.weapon.defaultProjectilePrefab;
-			GameObject projectileObj = (projectilePrefab != null) ? SLOTGame.InstantiateFX(projectilePrefab) as GameObject : new GameObject("Projectile");
-			projectileObj.transform.parent = weaponInstance.transform;
-			character.projectile = projectileObj.GetComponent<SeldeTorProjectile>() ?? projectileObj.AddComponent<SeldeTorProjectile>();
-			// A weapon without art takes its blank shot as the projectile it shows in the weapon demo.
-			if (character.weapon.defaultProjectilePrefab == null)
+			GameObject projectilePrefab = LoadPrefab("Projectiles/", pirate.Weapon.ProjectilePrefabOption);
+			if (projectilePrefab == null)
 			{
-				character.weapon.defaultProjectilePrefab = projectileObj;
+				projectilePrefab = character.weapon.defaultProjectilePrefab;
 			}
+			GameObject projectileObj = SLOTGame.InstantiateFX(projectilePrefab) as GameObject;
+			projectileObj.transform.parent = weaponInstance.transform;
+			character.projectile = projectileObj.GetComponent<SeldeTorProjectile>();
 		}
 		character.projectile.character = character;
 		character.projectile.weapon = character.weapon;
@@ -660,6 +655,7 @@ public class SeldeTor : Singleton<SeldeTor>
 			if (crate == null)
 			{
 				crateObj.AddChild("TopUIAttachPoint", Vector3.zero);
+				crateObj.AddComponent<CircleCollider2D>();
 				crate = crateObj.AddComponent<SeldeTorDestructible>();
 				crate.maxHP = 1;
 			}
@@ -690,12 +686,6 @@ public class SeldeTor : Singleton<SeldeTor>
 			}
 		}
 		return root.gameObject.AddChild(nodeName, new Vector3((enemySide ? 1 : -1) * index * SPAWN_SPACING, 0, 0)).transform;
-	}
-
-	private GameObject InstantiatePrefab(string folder, string name, Transform at)
-	{
-		GameObject prefab = LoadPrefab(folder, name);
-		return (prefab != null) ? Instantiate(prefab, at.position, at.rotation) as GameObject : null;
 	}
 
 	private static GameObject LoadPrefab(string folder, string name)

@@ -1,13 +1,12 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The battle as the battle scene runs it: SeldeTor with the HUD, two pirates on the player's ship against
-/// the stage's two-pirate crew, the tables written where the master data download writes them. Shots have
-/// no art, so they land at once; damage comes in through the game's own damage path.
+/// The battle as the battle scene runs it (the host's scene table): SeldeTor with the HUD, two pirates on the
+/// player's ship against the stage's two-pirate crew, the tables written where the master data download writes
+/// them. Damage comes in through the game's own damage path.
 /// </summary>
 public class BattleTests : IDisposable
 {
@@ -17,7 +16,7 @@ public class BattleTests : IDisposable
 
 	public BattleTests()
 	{
-		EngineLoop.Reset();
+		Scenes.Fill();
 		EngineLoop.Exceptions.Clear();
 		EngineLoop.PersistentDataPath = mPath;
 		Directory.CreateDirectory(Path.Combine(mPath, "Contents", "Blueprints"));
@@ -66,85 +65,25 @@ public class BattleTests : IDisposable
 		}
 		info.SaveData.Ships = new System.Collections.Generic.List<Ship> { ship };
 
-		Build<APWeaponInstructionController>(demo => { demo.currentProjectile.gameObject.SetActive(false); demo.currentProjectile = null; });
-		mHud = Build<BattleHudController>(hud => {
-			for (int i = 1; i <= 10; ++i)
-			{
-				new GameObject("Section_" + i.ToString("D2")).transform.parent = hud.RoundCounterSegmentParent;
-			}
-			hud.TurnIndicatorArrow.gameObject.AddComponent<TweenPosition>();
-			hud.ShowDamagePrefab = Build<ShowDamagePopup>(null).transform;
-		});
-		PiratePortrait portrait = Build<PiratePortrait>(p => p.Portrait.gameObject.AddComponent<TweenScale>());
-		mGame = Build<SeldeTor>(game => game.portraitPrefab = portrait);
-		Frames(3);
-	}
-
-	/// <summary>
-	/// Adds the component to an object that wakes only once every null public object field, and each empty
-	/// slot of such an array, has a blank object, as the scene file would have wired it.
-	/// </summary>
-	static T Build<T>(Action<T> wire) where T : Component
-	{
-		GameObject go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
-		T component = go.AddComponent<T>();
-		if (!(component is SeldeTor))
-		{
-			Wire(component);
-		}
-		if (wire != null)
-		{
-			wire(component);
-		}
-		go.SetActive(true);
-		return component;
-	}
-
-	static void Wire(Component c)
-	{
-		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-		{
-			Type element = f.FieldType.IsArray ? f.FieldType.GetElementType() : null;
-			if (element != null && typeof(Component).IsAssignableFrom(element) || element == typeof(GameObject))
-			{
-				Array slots = (Array)f.GetValue(c) ?? Array.CreateInstance(element, 0);
-				for (int i = 0; i < slots.Length; ++i)
-				{
-					slots.SetValue(slots.GetValue(i) ?? Blank(element, f.Name + i, c), i);
-				}
-				f.SetValue(c, slots);
-			}
-			else if ((typeof(Component).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(GameObject)) && f.GetValue(c) == null)
-			{
-				f.SetValue(c, Blank(f.FieldType, f.Name, c));
-			}
-		}
-	}
-
-	static object Blank(Type type, string name, Component holder)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = holder.transform;
-		if (type == typeof(GameObject))
-		{
-			return go;
-		}
-		if (type == typeof(Transform))
-		{
-			return go.transform;
-		}
-		Component c = type.IsAbstract ? null : go.AddComponent(type);
-		if (c != null && type.Assembly == typeof(SeldeTor).Assembly)
-		{
-			Wire(c);
-		}
-		return c;
+		Application.LoadLevel("BattleScene");
+		FramesUntil(() => BattleHudController.Instance != null && BattleHudController.Instance.GetCurrentTurnCharacter() != null);
+		Frames(1);
+		mGame = SeldeTor.Instance;
+		mHud = BattleHudController.Instance;
 	}
 
 	static void Frames(int count)
 	{
 		for (int i = 0; i < count; ++i)
+		{
+			EngineLoop.RunFrame(0.1f);
+		}
+	}
+
+	/// <summary>Runs frames until the condition holds, for at most a minute of game time.</summary>
+	static void FramesUntil(Func<bool> done)
+	{
+		for (int i = 0; i < 600 && !done(); ++i)
 		{
 			EngineLoop.RunFrame(0.1f);
 		}
@@ -182,11 +121,11 @@ public class BattleTests : IDisposable
 
 		enemies[0].ApplyDamage(enemies[0].currentHP, null);
 		players[0].LaunchProjectile(Vector3.zero);
-		Frames(2);
+		FramesUntil(() => Current() != players[0]);
 		Assert.Same(players[1], Current());
 
 		players[1].LaunchProjectile(Vector3.zero);
-		Frames(2);
+		FramesUntil(() => Current() != players[1]);
 		Assert.Same(enemies[1], Current());
 
 		mGame.QueueDamage(enemies[1], enemies[1].currentHP, null, null);

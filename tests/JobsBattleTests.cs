@@ -5,8 +5,8 @@ using Xunit;
 
 /// <summary>
 /// J5-J7 and J9 as a player runs them from the quest map: a stage's preparation screen, the battle scene and its
-/// turns, the results and the way back. The aim-and-launch drag goes to the pirate's touch control as NGUI sends it;
-/// shots have no art to hit, so a battle is decided through the game's own damage queue.
+/// turns, the results and the way back. The aim-and-launch drag goes to the pirate's touch control as the host sends
+/// it, and the shots fly and hit; the bonus stage's crates are broken through the game's own damage queue.
 /// </summary>
 [Collection("Jobs")]
 public class JobsBattleTests
@@ -63,18 +63,35 @@ public class JobsBattleTests
 		return (SeldeTorCharacter_Player)hud.GetCurrentTurnCharacter();
 	}
 
-	/// <summary>A finger on the pirate's touch control, pulled by that many pixels and let go.</summary>
-	static void Drag(SeldeTorCharacter_Player player, Vector2 pull)
+	/// <summary>A typed drag on the touch control of the pirate whose turn it is, pulled by that many pixels.</summary>
+	static void Drag(int dx, int dy)
 	{
-		Vector2 start = Camera.main.WorldToScreenPoint(player.GetProjectileHeldPosition());
-		GameObject touch = player.touchControl.gameObject;
-		UICamera.currentTouchID = 1;
-		UICamera.lastTouchPosition = start;
-		touch.SendMessage("OnPress", true, SendMessageOptions.RequireReceiver);
-		UICamera.lastTouchPosition = start + pull;
-		touch.SendMessage("OnDragStart");
-		touch.SendMessage("OnDrag", pull, SendMessageOptions.RequireReceiver);
-		touch.SendMessage("OnDragEnd");
+		Program.Drag(new[] { "drag", "SeldeTorCharacterTouchControl", "0", dx.ToString(), dy.ToString() });
+	}
+
+	/// <summary>The aimed pull: full strength, 47 degrees up to the right, on which each pirate's shot lands on an
+	/// enemy whatever the wind.</summary>
+	static void Fire()
+	{
+		Drag(-477, -512);
+	}
+
+	/// <summary>Plays the player's turns with the pull until the battle is over, the enemy's by their AI. The scene's
+	/// debug switch for one-hit kills is on, so that a hit fells its target.</summary>
+	void FightToTheEnd(Action pull)
+	{
+		SeldeTor battle = SeldeTor.Instance;
+		DebugFlagsScript.GetInstance()._Battle_OneHitKills = true;
+		while (battle.GetGameState() == SeldeTor.GameState.Ready)
+		{
+			mGame.RunUntil(() => battle.GetGameState() != SeldeTor.GameState.Ready || BattleHudController.Instance.GetCurrentTurnCharacter()
+				is SeldeTorCharacter_Player player && player.GetState() == SeldeTorCharacter.CharacterState.Ready, 60f);
+			if (battle.GetGameState() == SeldeTor.GameState.Ready)
+			{
+				PlayerTurn();
+				pull();
+			}
+		}
 	}
 
 	/// <summary>Deals each target its remaining health through the battle's damage queue, as a hit by the pirate.</summary>
@@ -135,8 +152,8 @@ public class JobsBattleTests
 	}
 
 	/// <summary>J6, J21: the stage starts on the server, its battle scene spawns both crews and the load time goes to
-	/// analytics; a drag too short to fire leaves the pirate aiming, a long one fires and the turn passes to the enemy,
-	/// whose AI fires back. From the pause menu a restart begins the stage afresh and quitting ends it on the server and
+	/// analytics; a drag too short to fire leaves the pirate aiming, a long one fires, its shot hits an enemy and the
+	/// turn passes to the enemy, whose AI fires back. From the pause menu a restart begins the stage afresh and quitting ends it on the server and
 	/// goes back to the map.</summary>
 	[Fact]
 	public void ADragFiresTheTurnsPassAndThePauseMenuRestartsAndQuits()
@@ -149,11 +166,12 @@ public class JobsBattleTests
 		SeldeTorCharacter_Player player = PlayerTurn();
 		Assert.Contains(Mobage.Analytics.ReportedEvents.Skip(reported), e => e.name == "TASKID_STAGE_LOAD");
 
-		Drag(player, new Vector2(-60, -50));
+		Drag(-60, -50);
 		Assert.Equal(SeldeTorCharacter.CharacterState.Ready, player.GetState());
-		Drag(player, new Vector2(-300, -250));
+		Fire();
 		Assert.Equal(SeldeTorCharacter.CharacterState.Launched, player.GetState());
 		mGame.RunUntil(() => BattleHudController.Instance.GetCurrentTurnCharacter() is SeldeTorCharacter_Enemy);
+		Assert.Contains(battle.EnemyCharacters, hit => hit.currentHP == hit.maxHP - player.Attack);
 		SeldeTorCharacter enemy = BattleHudController.Instance.GetCurrentTurnCharacter();
 		mGame.RunUntil(() => enemy.GetState() == SeldeTorCharacter.CharacterState.Launched);
 		PlayerTurn();
@@ -172,8 +190,9 @@ public class JobsBattleTests
 		Assert.Equal((stars, 1f), (Player.GetQuestStars(1), Time.timeScale));
 	}
 
-	/// <summary>J6: when the crew falls the continue offer shows the gold held and the price; the continue is paid
-	/// through the platform's bank, which is unpaid, so it is refused and the defeat stands; OK ends the stage.</summary>
+	/// <summary>J6: shots pulled out to sea miss, and the enemy's fell the crew; the continue offer shows the gold held
+	/// and the price; the continue is paid through the platform's bank, which is unpaid, so it is refused and the defeat
+	/// stands; OK ends the stage.</summary>
 	[Fact]
 	public void WithoutGoldTheContinueIsRefusedAndTheDefeatEndsTheStage()
 	{
@@ -181,7 +200,7 @@ public class JobsBattleTests
 		StartStage();
 		SeldeTor battle = SeldeTor.Instance;
 		BattleHudController hud = BattleHudController.Instance;
-		Hit(battle.PlayerCharacters, PlayerTurn());
+		FightToTheEnd(() => Drag(300, -300));
 		mGame.RunUntil(() => hud.ContinueCoinsButtonLabel.text != string.Empty);
 		Assert.Equal(SeldeTor.GameState.EnemyVictory, battle.GetGameState());
 		int price = BridaFenInterface.GetContinueCostEntry().mCost;
@@ -197,7 +216,7 @@ public class JobsBattleTests
 		BackOnTheMap();
 	}
 
-	/// <summary>J7: beating the enemy crew ends the stage on the server; the results count the coins and XP into the
+	/// <summary>J7: beating the enemy crew with aimed shots ends the stage on the server; the results count the coins and XP into the
 	/// player, grant the stage's star and open the loot crates. Retry starts the stage again; the next win's Continue
 	/// goes back to the map, which shows the player's coins.</summary>
 	[Fact]
@@ -207,7 +226,7 @@ public class JobsBattleTests
 		QuestData stage = StartStage();
 		SeldeTor battle = SeldeTor.Instance;
 		StageResultController results = StageResultController.Instance;
-		Hit(battle.EnemyCharacters, PlayerTurn());
+		FightToTheEnd(Fire);
 		mGame.RunUntil(() => results.StageResultsName.text == stage.Name);
 		OpenTheCrates(results);
 		Assert.True(Data.Coins > coins && Data.XP > xp);
@@ -218,7 +237,7 @@ public class JobsBattleTests
 		mGame.RunUntil(() => battle.GetGameState() == SeldeTor.GameState.Ready && battle.EnemyCharacters.All(enemy => enemy != null && enemy.currentHP > 0));
 		coins = Data.Coins;
 		results.ContinueButtons[0].SetActive(false);
-		Hit(battle.EnemyCharacters, PlayerTurn());
+		FightToTheEnd(Fire);
 		OpenTheCrates(results);
 		mGame.Tap("StageResultController", "OnContinueClicked");
 		BackOnTheMap();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using MiniJSON;
 using UnityEngine;
@@ -144,8 +145,9 @@ public class JobsCrewTests
 		AddGearController.Instance.GrantReward(reward);
 	}
 
-	/// <summary>J11: the crew quarters list the crew; the details recruit the unveiled navigator for his treasure and
-	/// upgrade the captain, at his top level, for the next rank's, and the server agrees. A new recruit below his top
+	/// <summary>J11: the crew quarters list the crew; the details recruit the unveiled navigator for his treasure, show
+	/// the captain's weapon in the demo with a pirate armed as in battle, and upgrade the captain, at his top level, for
+	/// the next rank's, and the server agrees. A new recruit below his top
 	/// level, and the upgraded captain without the next rank's treasure, are refused.</summary>
 	[Fact]
 	public void CrewDetailsRecruitAndUpgradeForTreasureOnlyAtTheTopLevel()
@@ -166,6 +168,11 @@ public class JobsCrewTests
 		mGame.Tap("SimplePopupController", "OnOkClicked");
 
 		OpenCrewDetails("Pirate_Captain");
+		APWeaponInstructionController demo = APWeaponInstructionController.Instance;
+		mGame.Tap("CrewDetailsController", "OnInfoButtonClicked");
+		Assert.Equal("Anchor", demo.weaponName.text);
+		Assert.True(demo.mCurrentPirate.weapon != null && demo.mCurrentPirate.projectile != null);
+		mGame.RunUntil(() => { mGame.Tap("CrewDetailsController", "OnWeaponInsturctionHideTweenFinished"); return demo.mCurrentPirate == null; });
 		mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
 		mGame.RunUntil(() => Crew("Pirate_Captain").Data.KFFID == "Pirate_Captain_Up");
 		WaitIdle();
@@ -227,12 +234,9 @@ public class JobsCrewTests
 		CrewListDragDropItem card = deck.CrewListReparentTarget.GetComponentsInChildren<CrewListDragDropItem>().First(c => c.GetPirateData() == crew[0].mPirate);
 		Transform spot = deck.EditDeckShipSpawnNode.GetComponentsInChildren<Transform>().First(t => t.name == "Button_Postion_" + (crew[1].mSlot + 1) + "_CrewMate");
 		try {
-			UICamera.currentTouchID = 1;
-			UICamera.currentTouch = new UICamera.MouseOrTouch { totalDelta = new Vector2(0f, 10f) };
-			card.gameObject.SendMessage("OnDragStart");
-			card.gameObject.SendMessage("OnDrag", (Vector2)(spot.position - card.transform.position));
-			UICamera.hoveredObject = spot.gameObject;
-			card.gameObject.SendMessage("OnDragEnd");
+			Vector3 move = spot.position - card.transform.position;
+			Program.Drag(new[] { "drag", "CrewListDragDropItem", Array.IndexOf(UnityEngine.Object.FindObjectsOfType(typeof(CrewListDragDropItem)), card).ToString(),
+				move.x.ToString(CultureInfo.InvariantCulture), move.y.ToString(CultureInfo.InvariantCulture), "UIDragDropContainer", "0" });
 			Assert.True(deck.EditDeckOKButton.gameObject.activeSelf);
 			mGame.Tap("EditDeckController", "OnClickOk");
 			Assert.Equal(crew[1].mSlot, ship.AssignedPirates.Find(a => a.mPirate == crew[0].mPirate).mSlot);

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): physics, rendering, camera, animation, audio and particles, kept plain:
-// they keep the values set on them, and a body moves by its velocity and gravity with no collision solving.
+// they keep the values set on them, and a body moves by its velocity and gravity; overlapping 2D circles and boxes get
+// their enter messages, with no collision solving.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,11 +40,88 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>2D physics: gravity, the layer collision matrix (set by the project's settings, here the host) and a
+	/// plain contact pass, with no solving.</summary>
 	public static class Physics2D
 	{
+		static readonly HashSet<(int, int)> s_IgnoredLayers = new HashSet<(int, int)>();
+		static HashSet<(Collider2D, Collider2D)> s_Touching = new HashSet<(Collider2D, Collider2D)>();
+
 		public static Vector2 gravity { get { return new Vector2(0f, -9.81f); } }
-		public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return false; }
+
+		public static void IgnoreLayerCollision(int layer1, int layer2)
+		{
+			s_IgnoredLayers.Add((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+		}
+
+		public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+		{
+			return s_IgnoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+		}
+
 		public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) { return new RaycastHit2D[0]; }
+
+		/// <summary>
+		/// Where two enabled circles or boxes begin to overlap, one of them on a moving (not kinematic) body of its own
+		/// and their layers colliding, each side's object gets the enter message once: OnTriggerEnter2D with the other
+		/// collider when either is a trigger, else OnCollisionEnter2D with a Collision2D naming the other, the contact
+		/// point and its own velocity relative to the other's.
+		/// </summary>
+		internal static void Contacts(IEnumerable<Collider2D> live)
+		{
+			Collider2D[] shapes = live.Where(c => c.enabled && (c is CircleCollider2D || c is BoxCollider2D)).ToArray();
+			HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+			for (int i = 0; i < shapes.Length; i++) {
+				for (int j = i + 1; j < shapes.Length; j++) {
+					Collider2D a = shapes[i], b = shapes[j];
+					Rigidbody2D bodyA = Body(a), bodyB = Body(b);
+					if (bodyA == bodyB || !IsMoving(bodyA) && !IsMoving(bodyB) || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)
+						|| !Touch(a, b, out Vector2 point))
+						continue;
+					touching.Add((a, b));
+					if (s_Touching.Contains((a, b)))
+						continue;
+					Vector2 velocityA = bodyA != null ? bodyA.velocity : Vector2.zero, velocityB = bodyB != null ? bodyB.velocity : Vector2.zero;
+					Enter(a, b, point, velocityA - velocityB);
+					Enter(b, a, point, velocityB - velocityA);
+				}
+			}
+			s_Touching = touching;
+		}
+
+		/// <summary>Whether the shapes overlap: one holds the point of the other nearest its centre, which is then the contact.</summary>
+		static bool Touch(Collider2D a, Collider2D b, out Vector2 point)
+		{
+			point = b.Closest(a.Centre);
+			if ((a.Closest(point) - point).sqrMagnitude < 1e-8f)
+				return true;
+			point = a.Closest(b.Centre);
+			return (b.Closest(point) - point).sqrMagnitude < 1e-8f;
+		}
+
+		/// <summary>The body a collider belongs to: on its object or the nearest parent.</summary>
+		static Rigidbody2D Body(Collider2D collider)
+		{
+			for (Transform t = collider.transform; t != null; t = t.parent) {
+				Rigidbody2D body = t.GetComponent<Rigidbody2D>();
+				if (body != null)
+					return body;
+			}
+			return null;
+		}
+
+		static bool IsMoving(Rigidbody2D body) { return body != null && !body.isKinematic; }
+
+		static void Enter(Collider2D self, Collider2D other, Vector2 point, Vector2 relativeVelocity)
+		{
+			if (self.m_Destroyed || other.m_Destroyed)
+				return;
+			if (self.isTrigger || other.isTrigger)
+				self.gameObject.SendMessage("OnTriggerEnter2D", other, SendMessageOptions.DontRequireReceiver);
+			else
+				self.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D { collider = other, relativeVelocity = relativeVelocity,
+					contacts = new ContactPoint2D[] { new ContactPoint2D(point, self) } }, SendMessageOptions.DontRequireReceiver);
+		}
 	}
 
 	public static class Physics
@@ -87,12 +165,42 @@ namespace UnityEngine
 	{
 		public bool isTrigger { get; set; }
 		public PhysicsMaterial2D sharedMaterial { get; set; }
+
+		/// <summary>The shape's centre in the world, and its point nearest to p (p itself when inside).</summary>
+		internal virtual Vector2 Centre { get { return transform.position; } }
+		internal virtual Vector2 Closest(Vector2 p) { return Centre; }
 	}
 
 	public class CircleCollider2D : Collider2D
 	{
 		public Vector2 center { get; set; }
 		public float radius { get; set; } = 0.5f;
+
+		internal override Vector2 Centre { get { return transform.TransformPoint(center); } }
+
+		internal override Vector2 Closest(Vector2 p)
+		{
+			Vector3 scale = transform.lossyScale;
+			float worldRadius = radius * Math.Max(Math.Abs(scale.x), Math.Abs(scale.y));
+			Vector2 offset = p - Centre;
+			return offset.magnitude <= worldRadius ? p : Centre + offset.normalized * worldRadius;
+		}
+	}
+
+	/// <summary>A box of that size round its centre, scaled with its object, upright.</summary>
+	public class BoxCollider2D : Collider2D
+	{
+		public Vector2 center { get; set; }
+		public Vector2 size { get; set; } = Vector2.one;
+
+		internal override Vector2 Centre { get { return transform.TransformPoint(center); } }
+
+		internal override Vector2 Closest(Vector2 p)
+		{
+			Vector3 scale = transform.lossyScale;
+			Vector2 half = new Vector2(Math.Abs(size.x * scale.x), Math.Abs(size.y * scale.y)) * 0.5f, c = Centre;
+			return new Vector2(Math.Clamp(p.x, c.x - half.x, c.x + half.x), Math.Clamp(p.y, c.y - half.y, c.y + half.y));
+		}
 	}
 
 	public class PolygonCollider2D : Collider2D

@@ -39,7 +39,7 @@ namespace UnityEngine
 		/// <summary>Makes Input.GetKeyDown(key) true during the next frame.</summary>
 		public static void PressKey(KeyCode key) { s_KeysDown.Add(key); }
 
-		/// <summary>Runs one frame: Start, FixedUpdate and physics, Update, coroutines, LateUpdate, then destruction and scene loads.</summary>
+		/// <summary>Runs one frame: Start, FixedUpdate, bodies and contacts, Update, coroutines, LateUpdate, then destruction and scene loads.</summary>
 		public static void RunFrame(float deltaTime)
 		{
 			Time.s_FrameCount++;
@@ -53,6 +53,7 @@ namespace UnityEngine
 				Broadcast("FixedUpdate");
 				foreach (Rigidbody2D body in LiveComponents<Rigidbody2D>())
 					body.Step(Time.fixedDeltaTime);
+				Physics2D.Contacts(LiveComponents<Collider2D>());
 			}
 			Broadcast("Update");
 			RunCoroutines();
@@ -364,7 +365,7 @@ namespace UnityEngine
 
 		/// <summary>Creates the scene's root objects, gives each null public engine-object field (and each empty slot of
 		/// such an array) the scene's own object of that type or a blank placeholder, as a scene file would have wired
-		/// it (a null array of them an empty one, as the engine's serializer leaves it), then wakes them.</summary>
+		/// it, then wakes them.</summary>
 		static void BuildScene(string name)
 		{
 			if (!Scenes.TryGetValue(name, out Type[] types)) {
@@ -404,8 +405,6 @@ namespace UnityEngine
 				object value = f.GetValue(c);
 				if (typeof(Object).IsAssignableFrom(t) && !(value is Object))
 					f.SetValue(c, Placeholder(t, f.Name, c.gameObject, scene, depth));
-				else if (value == null && t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType()))
-					f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
 				else if (value is Array array && typeof(Object).IsAssignableFrom(t.GetElementType()))
 					for (int i = 0; i < array.Length; i++)
 						if (!(array.GetValue(i) is Object))

@@ -63,9 +63,13 @@ namespace UnityEngine
 			RefreshState();
 		}
 
+		/// <summary>A new component, its null public arrays made empty as the engine's serializer leaves them.</summary>
 		internal Component AddComponentRaw(Type type)
 		{
 			Component c = (Component)Activator.CreateInstance(type, true);
+			foreach (System.Reflection.FieldInfo f in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+				if (f.FieldType.IsArray && f.GetValue(c) == null)
+					f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
 			c.m_GameObject = this;
 			m_Components.Add(c);
 			return c;
