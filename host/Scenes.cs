@@ -227,9 +227,14 @@ public static class Scenes
 				duel.DuelHistoryPrefab = EngineLoop.Prefab(typeof(DuelHistoryEntryScript), "DuelHistoryEntry").transform;
 				duel.ClassRewardPrefab = EngineLoop.Prefab(typeof(PvpClassRewardItem), "PvpClassRewardItem").transform;
 			} else if (root is TutorialController tutorial) {
-				// The step's popup with its text, hidden until a step with text shows it.
+				// The step's popup with its text, hidden until a step with text shows it. The tutorial lives for the whole
+				// run with its popup; a front end loaded again keeps the first one.
 				tutorial.PopupLabel.transform.parent = tutorial.Popup.transform;
 				tutorial.Popup.SetActive(false);
+				if (UnityEngine.Object.FindObjectOfType(typeof(TutorialController)) == null)
+					UnityEngine.Object.DontDestroyOnLoad(tutorial.gameObject);
+				else
+					UnityEngine.Object.Destroy(tutorial.gameObject);
 			} else if (root is SimplePopupController popup) {
 				// Hidden until shown, with its texts and buttons; while it shows, the back key answers it.
 				popup.PopupRoot.SetActive(false);

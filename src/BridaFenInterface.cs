@@ -273,8 +273,8 @@ public static class BridaFenInterface
 			payload.Add("bonusStageID", state.mCurrentActiveQuest.DeNAID);
 			payload.Add("bonusShipPlayerA", Json.Serialize(shipJson));
 			payload.Add("bonusCrewPlayerA", crew);
-			payload.Add("bonusSpawnedNodes", state.mBonusSpawns ?? new string[0]);
-			payload.Add("bonusCratesRemaining", Singleton<SeldeTor>.Instance.GetBonusCratesRemaining() ?? new string[0]);
+			payload.Add("bonusSpawnedNodes", (state.mBonusSpawns != null) ? state.mBonusSpawns : new string[0]);
+			payload.Add("bonusCratesRemaining", Singleton<SeldeTor>.Instance.GetBonusCratesRemaining());
 			mClientData = Json.Serialize(payload);
 		}
 	}

@@ -47,7 +47,7 @@ public abstract class DataManager
 
 		string path = Path.Combine(TFUtils.GetPersistentAssetsPath(), FilePath);
 		List<object> rows = File.Exists(path) ? Json.Deserialize(File.ReadAllText(path)) as List<object> : null;
-		LoadRows(rows ?? new List<object>());
+		LoadRows((rows != null) ? rows : new List<object>());
 		mIsLoaded = true;
 	}
 

@@ -9,7 +9,7 @@ using MiniJSON;
 /// rules the screens use. Save keeps a copy on the device in PlayerPrefs; InitSaveData builds a new
 /// player from the tables and reads that copy back. The server's user data is applied on top.
 /// </summary>
-public class PlayerInfoScript : MonoBehaviour
+public class PlayerInfoScript : SLOTGameSingleton<PlayerInfoScript>
 {
 	private const string SAVE_KEY = "PlayerInfo";
 
@@ -27,25 +27,6 @@ public class PlayerInfoScript : MonoBehaviour
 	private bool mCrewPurchasesAvailable = false;
 
 	private bool mCrewUpgradesAvailable = false;
-
-	private static PlayerInfoScript mInstance = null;
-
-	/// <summary>
-	/// The scene's instance, or a new one; either way it is kept across scene loads.
-	/// </summary>
-	public static PlayerInfoScript GetInstance()
-	{
-		if (mInstance == null)
-		{
-			mInstance = FindObjectOfType(typeof(PlayerInfoScript)) as PlayerInfoScript;
-			if (mInstance == null)
-			{
-				mInstance = new GameObject("PlayerInfoScript").AddComponent<PlayerInfoScript>();
-			}
-			DontDestroyOnLoad(mInstance.gameObject);
-		}
-		return mInstance;
-	}
 
 	/// <summary>
 	/// A new player: one pirate per character at its first rank (list index = character id - 1, as
@@ -115,7 +96,7 @@ public class PlayerInfoScript : MonoBehaviour
 			+ ",\"Crew\":[" + string.Join(",", s.AssignedPirates.ConvertAll(a => SaveData.Pirates.IndexOf(a.mPirate)))
 			+ "],\"Slots\":[" + string.Join(",", s.AssignedPirates.ConvertAll(a => a.mSlot)) + "]}")) + "]");
 		sb.Append("}");
-		PlayerPrefs.SetString(key ?? SAVE_KEY, sb.ToString());
+		PlayerPrefs.SetString((key != null) ? key : SAVE_KEY, sb.ToString());
 		PlayerPrefs.Save();
 	}
 
@@ -371,7 +352,8 @@ public class PlayerInfoScript : MonoBehaviour
 	/// </summary>
 	public void CheckUnreadNews()
 	{
-		List<object> news = Json.Deserialize(BridaFenManager.GetInstance().GetJson("News") ?? "[]") as List<object>;
+		string newsJson = BridaFenManager.GetInstance().GetJson("News");
+		List<object> news = Json.Deserialize((newsJson != null) ? newsJson : "[]") as List<object>;
 		SaveData.AnyUnreadNews = news.Exists(item => !SaveData.ReadNewsItems.Contains(Convert.ToInt32(((Dictionary<string, object>)item)["id"])));
 	}
 

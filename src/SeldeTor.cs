@@ -60,7 +60,7 @@ public class SeldeTor : Singleton<SeldeTor>
 	/// </summary>
 	public static bool gameHasStarted;
 
-	private static List<SeldeTorAbilityFX> sAbilityFX = new List<SeldeTorAbilityFX>();
+	private static List<SeldeTorAbilityFX> g_abilityFX = new List<SeldeTorAbilityFX>();
 
 	private struct QueuedDamage
 	{
@@ -93,9 +93,6 @@ public class SeldeTor : Singleton<SeldeTor>
 	private bool mTargetingPoint;
 	private Vector2 mWindForce;
 	private string mAmbientClip;
-	private int mEnemyHits;
-	private int mDestructibleHits;
-	private int[] mAbilitiesUsed = new int[CrewData.CREW_SIZE];
 	private List<QueuedDamage> mDamageQueue = new List<QueuedDamage>();
 	private List<SeldeTorProjectile> mLaunchedProjectiles = new List<SeldeTorProjectile>();
 	private Dictionary<SeldeTorCharacter, TrajectoryMarks> mTrajectories = new Dictionary<SeldeTorCharacter, TrajectoryMarks>();
@@ -152,9 +149,6 @@ public class SeldeTor : Singleton<SeldeTor>
 		mCurrentRound = 0;
 		mRoundsBeforeContinues = 0;
 		mContinuesUsed = 0;
-		mEnemyHits = 0;
-		mDestructibleHits = 0;
-		mAbilitiesUsed = new int[CrewData.CREW_SIZE];
 		RewardManager.Instance.Init();
 
 		GameObject splash = LoadPrefab("VFX/", quest.SplashFX);
@@ -455,19 +449,19 @@ public class SeldeTor : Singleton<SeldeTor>
 		return mContinuesUsed;
 	}
 
+	/// <summary>
+	/// The battle reports abilities used and hits on enemies and destructibles; nothing in the game reads them back.
+	/// </summary>
 	public void OnAbilityUsed(int indexOnTeam)
 	{
-		mAbilitiesUsed[indexOnTeam]++;
 	}
 
 	public void ReportEnemyHit()
 	{
-		mEnemyHits++;
 	}
 
 	public void ReportDestructibleHit()
 	{
-		mDestructibleHits++;
 	}
 
 	#endregion
@@ -508,9 +502,21 @@ public class SeldeTor : Singleton<SeldeTor>
 			{
 				int rarity = (int)quest.EnemyGearRarities[i];
 				pirate.XP = PirateXPTable.Instance.GetXPToPassLevel((int)quest.EnemyLevels[i] - 1);
-				pirate.Weapon = GearGroupManager.Instance.GetItem(pirate.Data.WeaponGroup, g => g.Rarity == rarity) ?? pirate.Weapon;
-				pirate.Armor = GearGroupManager.Instance.GetItem(pirate.Data.ArmorGroup, g => g.Rarity == rarity) ?? pirate.Armor;
-				pirate.Accessory = GearGroupManager.Instance.GetItem(pirate.Data.AccessoryGroup, g => g.Rarity == rarity) ?? pirate.Accessory;
+				GearData weapon = GearGroupManager.Instance.GetItem(pirate.Data.WeaponGroup, g => g.Rarity == rarity);
+				GearData armor = GearGroupManager.Instance.GetItem(pirate.Data.ArmorGroup, g => g.Rarity == rarity);
+				GearData accessory = GearGroupManager.Instance.GetItem(pirate.Data.AccessoryGroup, g => g.Rarity == rarity);
+				if (weapon != null)
+				{
+					pirate.Weapon = weapon;
+				}
+				if (armor != null)
+				{
+					pirate.Armor = armor;
+				}
+				if (accessory != null)
+				{
+					pirate.Accessory = accessory;
+				}
 			}
 			EnemyCharacters[i] = SpawnCharacter(pirate, i, i, true);
 			++i;
@@ -677,7 +683,11 @@ public class SeldeTor : Singleton<SeldeTor>
 	{
 		APBattleStage stage = APBattleStage.GetInstance();
 		string side = enemySide ? "P2POS" : "P1POS";
-		Transform root = (stage != null) ? (enemySide ? stage.P2POS : stage.P1POS) : (transform.FindChild(side) ?? gameObject.AddChild(side, Vector3.zero).transform);
+		Transform root = (stage != null) ? (enemySide ? stage.P2POS : stage.P1POS) : transform.FindChild(side);
+		if (root == null)
+		{
+			root = gameObject.AddChild(side, Vector3.zero).transform;
+		}
 		foreach (Transform t in root.GetComponentsInChildren<Transform>())
 		{
 			if (t.name == nodeName)
@@ -1087,15 +1097,15 @@ public class SeldeTor : Singleton<SeldeTor>
 
 	public static void AddAbilityFX(SeldeTorAbilityFX fx)
 	{
-		if (!sAbilityFX.Contains(fx))
+		if (!g_abilityFX.Contains(fx))
 		{
-			sAbilityFX.Add(fx);
+			g_abilityFX.Add(fx);
 		}
 	}
 
 	public static void RemoveAbilityFX(SeldeTorAbilityFX fx)
 	{
-		sAbilityFX.Remove(fx);
+		g_abilityFX.Remove(fx);
 	}
 
 	/// <summary>
@@ -1103,7 +1113,7 @@ public class SeldeTor : Singleton<SeldeTor>
 	/// </summary>
 	public static List<SeldeTorAbilityFX> GetAbilityFXList()
 	{
-		return sAbilityFX;
+		return g_abilityFX;
 	}
 
 	#endregion

@@ -18,14 +18,14 @@ public static class SeldeTorCollisionHandler
 	/// <summary>
 	/// Damaging hits made so far by each projectile, checked against its BounceCount.
 	/// </summary>
-	private static Dictionary<SeldeTorProjectile, int> sHitCounts = new Dictionary<SeldeTorProjectile, int>();
+	private static Dictionary<SeldeTorProjectile, int> g_hitCounts = new Dictionary<SeldeTorProjectile, int>();
 
 	/// <summary>
 	/// Forgets the hits of earlier projectiles.
 	/// </summary>
 	public static void Init()
 	{
-		sHitCounts.Clear();
+		g_hitCounts.Clear();
 	}
 
 	/// <summary>
@@ -47,12 +47,12 @@ public static class SeldeTorCollisionHandler
 		if (physics != null && physics.BounceCount >= 0 && !(projectile is SeldeTorExplosion))
 		{
 			int hits;
-			sHitCounts.TryGetValue(projectile, out hits);
+			g_hitCounts.TryGetValue(projectile, out hits);
 			if (hits > physics.BounceCount)
 			{
 				return CollisionResult.NoCollision;
 			}
-			sHitCounts[projectile] = hits + 1;
+			g_hitCounts[projectile] = hits + 1;
 		}
 
 		float damage = (projectile.character != null) ? projectile.character.Attack : projectile.GetSavedAttack() * DestructibleAttackMult();

@@ -146,7 +146,7 @@ public class SimplePopupController : Singleton<SimplePopupController>
 		MessageLabel.text = text;
 		OkButtonLabel.text = okText;
 		CancelButton.SetActive(cancelText != null);
-		CancelButtonLabel.text = cancelText ?? string.Empty;
+		CancelButtonLabel.text = (cancelText != null) ? cancelText : string.Empty;
 		PopupRoot.SetActive(true);
 		UICamera.ColliderRestriction = modal ? PopupRoot : null;
 	}

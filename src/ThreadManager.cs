@@ -106,7 +106,10 @@ public class ThreadManager : MonoBehaviour
 		{
 		}
 
-		job.AccessResult = job.AccessResult ?? string.Empty;
+		if (job.AccessResult == null)
+		{
+			job.AccessResult = string.Empty;
+		}
 		lock (mFinishedJobs)
 		{
 			mFinishedJobs.Add(job);

@@ -66,7 +66,7 @@ public enum BlacksmithTutorialState
 /// reporting steps to analytics (TutorialAnalytics.json). The screens move the tutorials on; the
 /// steps that only tell the player something move on when their popup is tapped.
 /// </summary>
-public class TutorialController : MonoBehaviour
+public class TutorialController : SLOTGameSingleton<TutorialController>
 {
 	/// <summary>
 	/// Step names of the earlier tutorial that a screen still compares with. Its gear reroll steps
@@ -116,25 +116,6 @@ public class TutorialController : MonoBehaviour
 	private bool mPopupCollision = false;
 
 	private List<StateCollider> mStateColliders = new List<StateCollider>();
-
-	private static TutorialController mInstance = null;
-
-	/// <summary>
-	/// The scene's instance, or a new one without a popup; either way it is kept across scene loads.
-	/// </summary>
-	public static TutorialController GetInstance()
-	{
-		if (mInstance == null)
-		{
-			mInstance = FindObjectOfType(typeof(TutorialController)) as TutorialController;
-			if (mInstance == null)
-			{
-				mInstance = new GameObject("TutorialController").AddComponent<TutorialController>();
-			}
-			DontDestroyOnLoad(mInstance.gameObject);
-		}
-		return mInstance;
-	}
 
 	public global::TutorialState GetTutorialState()
 	{

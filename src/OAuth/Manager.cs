@@ -26,8 +26,8 @@ namespace OAuth
 		/// The request token handed out by the last AcquireRequestToken; the access token request,
 		/// made by another instance, signs with it.
 		/// </summary>
-		private static string sRequestToken = string.Empty;
-		private static string sRequestTokenSecret = string.Empty;
+		private static string g_requestToken = string.Empty;
+		private static string g_requestTokenSecret = string.Empty;
 
 		/// <summary>
 		/// Sets consumer_key, consumer_secret or signature_method.
@@ -54,8 +54,8 @@ namespace OAuth
 			Dictionary<string, object> dict = Json.Deserialize(res) as Dictionary<string, object>;
 			if (dict != null && dict.ContainsKey("oauth_token"))
 			{
-				sRequestToken = Convert.ToString(dict["oauth_token"]);
-				sRequestTokenSecret = dict.ContainsKey("oauth_token_secret") ? Convert.ToString(dict["oauth_token_secret"]) : string.Empty;
+				g_requestToken = Convert.ToString(dict["oauth_token"]);
+				g_requestTokenSecret = dict.ContainsKey("oauth_token_secret") ? Convert.ToString(dict["oauth_token_secret"]) : string.Empty;
 			}
 			return res;
 		}
@@ -67,14 +67,14 @@ namespace OAuth
 		public string AcquireAccessToken(string uri, string method, string verifier, CookieCollection cookies, string fbid, string fbtoken)
 		{
 			Dictionary<string, string> oauth = new Dictionary<string, string>();
-			oauth.Add("oauth_token", sRequestToken);
+			oauth.Add("oauth_token", g_requestToken);
 			oauth.Add("oauth_verifier", verifier);
 			string query = string.Empty;
 			if (!string.IsNullOrEmpty(fbid))
 			{
-				query = "?fbid=" + Uri.EscapeDataString(fbid) + "&fbtoken=" + Uri.EscapeDataString(fbtoken ?? string.Empty);
+				query = "?fbid=" + Uri.EscapeDataString(fbid) + "&fbtoken=" + Uri.EscapeDataString((fbtoken != null) ? fbtoken : string.Empty);
 			}
-			return Send(uri + query, method, oauth, sRequestTokenSecret, cookies, null);
+			return Send(uri + query, method, oauth, g_requestTokenSecret, cookies, null);
 		}
 
 		/// <summary>

@@ -20,21 +20,13 @@ namespace Mobage {
 
 		public static event MobageUIVisibleHandler MobageUIVisible;
 
-		internal static bool sInitialized = false;
-		internal static ServerEnvironment sEnvironment;
-		internal static string sAppId;
-		internal static string sAppVersion;
 		static readonly string sVendorId = Guid.NewGuid().ToString("D").ToUpperInvariant();
 
 		/// <summary>
-		/// Records the environment and the app's credentials; nothing else happens.
+		/// Takes the environment and the app's credentials; the plain service needs none of them.
 		/// </summary>
 		public static void initializeMobageWithStandardParameters(ServerEnvironment environment, string appId, string appVersion,
 				string consumerKey, string consumerSecret) {
-			sEnvironment = environment;
-			sAppId = appId;
-			sAppVersion = appVersion;
-			sInitialized = true;
 		}
 
 		/// <summary>

@@ -27,10 +27,7 @@ namespace UnityEngine
 			GameObject go = new GameObject(type.ToString());
 			go.AddComponent<MeshFilter>();
 			go.AddComponent<MeshRenderer>();
-			if (type == PrimitiveType.Sphere)
-				go.AddComponent<SphereCollider>();
-			else
-				go.AddComponent<BoxCollider>();
+			go.AddComponent<SphereCollider>();
 			return go;
 		}
 

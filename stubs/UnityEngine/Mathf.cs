@@ -33,14 +33,7 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		static System.Random rng = new System.Random();
-		static int lastSeed;
-
-		public static int seed
-		{
-			get { return lastSeed; }
-			set { lastSeed = value; rng = new System.Random(value); }
-		}
+		static readonly System.Random rng = new System.Random();
 
 		// Max is exclusive; if max < min the result lies in (max, min], and min is returned when they are equal.
 		public static int Range(int min, int max)

@@ -105,11 +105,6 @@ namespace UnityEngine
 
 		public Rect(float left, float top, float width, float height) { m_XMin = left; m_YMin = top; m_Width = width; m_Height = height; }
 
-		public float x { get { return m_XMin; } set { m_XMin = value; } }
-		public float y { get { return m_YMin; } set { m_YMin = value; } }
-		public float width { get { return m_Width; } set { m_Width = value; } }
-		public float height { get { return m_Height; } set { m_Height = value; } }
-
 		public override string ToString()
 		{
 			return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", m_XMin, m_YMin, m_Width, m_Height);
@@ -124,8 +119,6 @@ namespace UnityEngine
 	{
 		internal Collider2D m_Collider;
 		internal Vector2 m_Point;
-
-		public RaycastHit2D(Collider2D collider, Vector2 point) { m_Collider = collider; m_Point = point; }
 
 		public Collider2D collider { get { return m_Collider; } }
 		public Vector2 point { get { return m_Point; } }
@@ -149,7 +142,6 @@ namespace UnityEngine
 		float m_InTangent;
 		float m_OutTangent;
 
-		public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f; }
 		public Keyframe(float time, float value, float inTangent, float outTangent)
 		{
 			m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
