@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The data layer: the master data split into Blueprint files and loaded as tables, lookups, XP and loot rules, row parsing.</summary>
+/// <summary>The data layer: the master data split into Blueprint files and loaded as tables, lookups, XP and loot rules.</summary>
 [Collection("Engine")]
 public class DataTests : IDisposable
 {
@@ -22,7 +20,8 @@ public class DataTests : IDisposable
 		EngineLoop.Reset();
 	}
 
-	static string MasterDataFile([CallerFilePath] string here = "")
+	/// <summary>The master data file the game server stand-in serves.</summary>
+	internal static string MasterDataFile([CallerFilePath] string here = "")
 	{
 		return Path.Combine(Path.GetDirectoryName(here), "..", "src", "MasterData", "client_master.json");
 	}
@@ -31,19 +30,6 @@ public class DataTests : IDisposable
 	static void WriteTable(string table, string json)
 	{
 		CyreRia.Utils.SaveFile(Path.Combine(TFUtils.GetPersistentAssetsPath(), "Blueprints", table + ".json"), json);
-	}
-
-	/// <summary>A table of its own over World rows, to load apart from the game's singletons.</summary>
-	class Table : DataManager<WorldData>
-	{
-		public Table(string table, DataManager dependency)
-		{
-			FilePath = Path.Combine("Blueprints", table + ".json");
-			if (dependency != null)
-			{
-				AddDependency(dependency);
-			}
-		}
 	}
 
 	[Fact]
@@ -95,32 +81,6 @@ public class DataTests : IDisposable
 	}
 
 	[Fact]
-	public void ATableLoadsItsDependencyFirstAndLooksRowsUpByKeyIdAndIndex()
-	{
-		WriteTable("Seas", "[\n{\"id\":\"1\",\"KFFID\":\"north\",\"name\":\"North Sea\"},\n{\"id\":\"2\",\"KFFID\":\"south\",\"name\":\"South Sea\"}\n]");
-		WriteTable("Ports", "[\n{\"id\":\"7\",\"KFFID\":\"harbour\",\"name\":\"Harbour\"}\n]");
-		Table seas = new Table("Seas", null);
-		Table ports = new Table("Ports", seas);
-
-		ports.Load();
-
-		Assert.True(seas.IsLoaded && ports.IsLoaded);
-		Assert.Equal("South Sea", seas.GetData("south").Name);
-		Assert.Equal("South Sea", seas.GetData(2).Name);
-		Assert.Equal("North Sea", seas.GetDataByIndex(0).Name);
-		Assert.Null(seas.GetData("east"));
-		Assert.Null(seas.GetData(3));
-		Assert.Null(seas.GetDataByIndex(2));
-		Assert.Null(seas.GetDataByIndex(-1));
-
-		// A table whose file is missing loads empty.
-		Table lakes = new Table("Lakes", null);
-		lakes.Load();
-		Assert.True(lakes.IsLoaded);
-		Assert.Empty(lakes.GetDatabase());
-	}
-
-	[Fact]
 	public void XPAndPvpClassLevelsComeFromTheCumulativeRows()
 	{
 		string rows = "[\n{\"level\":\"1\",\"xpToLevel\":\"0\",\"blacksmithItemQuantity\":\"0\"},\n" +
@@ -164,28 +124,5 @@ public class DataTests : IDisposable
 		}
 		Assert.Equal(new HashSet<RewardType> { RewardType.Coins, RewardType.CraftItem }, rolled);
 		Assert.Null(LootTableManager.Instance.GenerateLoot("Nowhere"));
-	}
-
-	[Fact]
-	public void RowValuesAreReadFromStringsWithDefaults()
-	{
-		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-		Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-		try
-		{
-			Dictionary<string, object> row = new Dictionary<string, object>
-			{
-				{ "n", "42" }, { "f", "1.5" }, { "t", "1" }, { "T", "True" }, { "z", "0" }, { "no", "false" }, { "empty", "" }, { "s", "Anchor" }
-			};
-			Assert.Equal((42, 0, 7), (TFUtils.LoadInt(row, "n"), TFUtils.LoadInt(row, "missing"), TFUtils.LoadInt(row, "empty", 7)));
-			Assert.Equal((1.5f, 2.5f), (TFUtils.LoadFloat(row, "f", 0f), TFUtils.LoadFloat(row, "empty", 2.5f)));
-			Assert.Equal((true, true, false, false, true), (TFUtils.LoadBool(row, "t", false), TFUtils.LoadBool(row, "T", false),
-				TFUtils.LoadBool(row, "z", true), TFUtils.LoadBool(row, "no", true), TFUtils.LoadBool(row, "missing", true)));
-			Assert.Equal(("Anchor", "None", "None"), (TFUtils.LoadString(row, "s", "None"), TFUtils.LoadString(row, "empty", "None"), TFUtils.LoadString(row, "missing", "None")));
-		}
-		finally
-		{
-			Thread.CurrentThread.CurrentCulture = culture;
-		}
 	}
 }

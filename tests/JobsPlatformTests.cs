@@ -212,13 +212,16 @@ public class JobsPlatformTests
 	}
 
 	/// <summary>J20: at a new player's first step the popup shows the step's text; its tap moves the tutorial on and saves
-	/// it on the server.</summary>
+	/// it on the server (with the PvP tutorial's bit, 2, while that one is under way) and on the device. Finishing the PvP
+	/// tutorial saves its bit.</summary>
 	[Fact]
 	public void ATappedTutorialStepIsSavedOnTheServer()
 	{
 		WaitUntilIdle();
 		TutorialController tutorial = TutorialController.GetInstance();
 		TutorialState start = tutorial.GetTutorialState();
+		PvpTutorialState pvpStart = tutorial.GetPvpTutorialState();
+		tutorial.GoToPvpTutorialState(PvpTutorialState.PvpScreenGuide, false, false);
 		tutorial.GoToTutorialState(TutorialState.JustStarted, false, false);
 		try
 		{
@@ -227,10 +230,21 @@ public class JobsPlatformTests
 			mGame.Tap("TutorialController", "OnPopupClicked");
 			Assert.Equal((TutorialState.Battle1, (int)TutorialState.Battle1), (tutorial.GetTutorialState(), Data.TutorialState));
 			WaitForTutorialSave();
-			Assert.Equal((int)TutorialState.Battle1, Convert.ToInt32(((List<object>)ServerGamer()["tutorialStates"])[0]));
+			List<object> states = (List<object>)ServerGamer()["tutorialStates"];
+			Assert.Equal(((int)TutorialState.Battle1, 0), (Convert.ToInt32(states[0]), Convert.ToInt32(states[1]) & 2));
+			Dictionary<string, object> device = (Dictionary<string, object>)Json.Deserialize(PlayerPrefs.GetString("PlayerInfo"));
+			Assert.Equal((int)TutorialState.Battle1, Convert.ToInt32(device["TutorialState"]));
+
+			// The duel screen's guide ends, then the PvP battle's HUD finishes the tutorial.
+			mGame.Tap("DuelScreenController", "OnTutorialGuideFinished");
+			Assert.Equal(PvpTutorialState.PvpBattle, tutorial.GetPvpTutorialState());
+			tutorial.AdvancePvpState();
+			WaitForTutorialSave();
+			Assert.Equal((PvpTutorialState.TutorialFinished, 2), (tutorial.GetPvpTutorialState(), Convert.ToInt32(((List<object>)ServerGamer()["tutorialStates"])[1]) & 2));
 		}
 		finally
 		{
+			tutorial.GoToPvpTutorialState(pvpStart, false, false);
 			tutorial.GoToTutorialState(start, true, false);
 			WaitForTutorialSave();
 		}

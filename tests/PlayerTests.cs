@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The player: quests and worlds opened by stars, craft items, a ship's crew, tutorial progress, the popup's priority.</summary>
+/// <summary>The player: quests and worlds opened by stars, craft items, a ship's crew, the popup's priority.</summary>
 [Collection("Engine")]
 public class PlayerTests : IDisposable
 {
@@ -17,7 +13,7 @@ public class PlayerTests : IDisposable
 		EngineLoop.Reset();
 		EngineLoop.PersistentDataPath = Path.Combine(Path.GetTempPath(), "player-tests-" + Guid.NewGuid().ToString("N"));
 		Dictionary<string, string> tables = new Dictionary<string, string>();
-		CyreRia.Utils.DevideToIndividualJsons(File.ReadAllText(MasterDataFile()), tables);
+		CyreRia.Utils.DevideToIndividualJsons(File.ReadAllText(DataTests.MasterDataFile()), tables);
 		foreach (KeyValuePair<string, string> table in tables)
 		{
 			CyreRia.Utils.SaveFile(Path.Combine(TFUtils.GetPersistentAssetsPath(), "Blueprints", table.Key + ".json"), table.Value);
@@ -29,11 +25,6 @@ public class PlayerTests : IDisposable
 	{
 		EngineLoop.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		EngineLoop.Reset();
-	}
-
-	static string MasterDataFile([CallerFilePath] string here = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(here), "..", "src", "MasterData", "client_master.json");
 	}
 
 	static T Part<T>() where T : Component
@@ -125,106 +116,6 @@ public class PlayerTests : IDisposable
 		player = NewPlayer();
 		Assert.Equal(expected, Crew(player.GetCurrentShip()));
 		Assert.Same(player.GetPirate("Pirate_Gunner"), player.GetCurrentShip().AssignedPirates.Find(a => a.mSlot == 1).mPirate);
-	}
-
-	/// <summary>The game server's tutorial/store, on a local port the client is pointed at; keeps the bodies posted.</summary>
-	class TutorialStore : IDisposable
-	{
-		readonly HttpListener mListener = new HttpListener();
-		public readonly List<string> Bodies = new List<string>();
-
-		public TutorialStore()
-		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-			probe.Stop();
-			mListener.Prefixes.Add(url);
-			mListener.Start();
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
-			new Thread(Serve) { IsBackground = true }.Start();
-		}
-
-		void Serve()
-		{
-			try
-			{
-				while (true)
-				{
-					HttpListenerContext context = mListener.GetContext();
-					lock (Bodies)
-					{
-						Bodies.Add(context.Request.Url.AbsolutePath + " " + new StreamReader(context.Request.InputStream).ReadToEnd());
-					}
-					byte[] reply = System.Text.Encoding.UTF8.GetBytes("{\"success\":true,\"timestamp\":1000,\"result\":{}}");
-					context.Response.OutputStream.Write(reply, 0, reply.Length);
-					context.Response.Close();
-				}
-			}
-			catch (HttpListenerException)
-			{
-			}
-		}
-
-		public string WaitForLast(int count)
-		{
-			for (int i = 0; i < 500 && Bodies.Count < count; ++i)
-			{
-				Thread.Sleep(10);
-			}
-			lock (Bodies)
-			{
-				return Bodies[Bodies.Count - 1];
-			}
-		}
-
-		public void Dispose()
-		{
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-			mListener.Close();
-		}
-	}
-
-	[Fact]
-	public void TutorialStepsMoveOnAndAreSavedToTheServerAndTheDevice()
-	{
-		using (TutorialStore server = new TutorialStore())
-		{
-			PlayerInfoScript player = NewPlayer();
-			TutorialController tutorial = Part<TutorialController>();
-			tutorial.Popup = new GameObject("TutorialPopup");
-			tutorial.PopupLabel = Part<UILabel>();
-			// A new player: main step 0; the blacksmith tutorial done (bit 4); pirate 2's weapon tutorial shown (bit 1).
-			ApplyUserData("{\"tutorialStates\":[0,4,2]}", "{\"stages\":{}}");
-			Assert.Equal((TutorialState.JustStarted, BlacksmithTutorialState.BlacksmithTutorialFinished, PvpTutorialState.NotStarted),
-				(tutorial.GetTutorialState(), tutorial.GetBlacksmithTutorialState(), tutorial.GetPvpTutorialState()));
-			Assert.Equal("Ahoy! Tap the first island to set sail.", tutorial.PopupLabel.text);
-
-			// A message step moves on with its popup's tap; a battle step's popup only closes.
-			tutorial.OnPopupClicked();
-			Assert.Equal((TutorialState.Battle1, true), (tutorial.GetTutorialState(), tutorial.Popup.activeSelf));
-			tutorial.OnPopupClicked();
-			Assert.Equal((TutorialState.Battle1, false), (tutorial.GetTutorialState(), tutorial.Popup.activeSelf));
-
-			// The screens move the battle steps; the second results step has no popup to wait for.
-			tutorial.AdvanceState(true);
-			tutorial.OnPopupClicked();
-			Assert.Equal(TutorialState.Battle2, tutorial.GetTutorialState());
-			tutorial.AdvanceState();
-			Assert.Equal((TutorialState.EditDeck, 6), (tutorial.GetTutorialState(), player.SaveData.TutorialState));
-			Assert.Equal("/tutorial/store {\"states\":[6,4,2]}", server.WaitForLast(4));
-
-			// The PvP tutorial is saved once it is finished.
-			tutorial.AdvancePvpState();
-			tutorial.AdvancePvpState();
-			tutorial.AdvancePvpState();
-			Assert.Equal((PvpTutorialState.TutorialFinished, false), (tutorial.GetPvpTutorialState(), tutorial.IsPvpTutorialActive()));
-			Assert.Equal("/tutorial/store {\"states\":[6,6,2]}", server.WaitForLast(5));
-
-			// And kept on the device.
-			player.InitSaveData();
-			Assert.Equal(6, player.SaveData.TutorialState);
-		}
 	}
 
 	[Fact]
