@@ -189,8 +189,8 @@ public class JobsCrewTests
 	}
 
 	/// <summary>J12: the blacksmith takes the coins one level of the gunner's armor costs and raises that armor (not the
-	/// captain's) to the next level, as the server does; with the coins spent (the game's item consume call) to one short
-	/// of the next level's cost, it refuses.</summary>
+	/// captain's) to the next level, as the server does; it goes on levelling the gunner's gear until the coins are short
+	/// of the next level's cost, and then refuses.</summary>
 	[Fact]
 	public void BlacksmithSpendsCoinsOnAGearLevelAndRefusesWhenCoinsAreShort()
 	{
@@ -198,26 +198,43 @@ public class JobsCrewTests
 		mGame.Tap("CrewDetailsController", "ClickArmorButton");
 		CrewDetailsController details = CrewDetailsController.Instance;
 		Pirate gunner = Crew("Pirate_Gunner");
-		int coins = Save.Coins, xp = gunner.ArmorXP, captainXp = Crew("Pirate_Captain").ArmorXP;
-		XPLevelData level = GearXPTable.Instance.GetLevelData(xp, gunner.Armor.MaxLevel);
+		int coins = Save.Coins, captainXp = Crew("Pirate_Captain").ArmorXP;
+		RewardType slot = RewardType.Armor;
+		XPLevelData level = GearXPTable.Instance.GetLevelData(gunner.ArmorXP, gunner.Armor.MaxLevel);
 		Assert.Equal(level.mBlacksmithCostToPassCurrentLevel.ToString(), details.GearDetailBlacksmithCost.text);
 
-		mGame.Tap("CrewDetailsController", "OnBlacksmithClickedAfterTutorial");
-		mGame.RunUntil(() => gunner.ArmorXP == xp + level.mRemainingXPToLevelUp && BridaFenInterface.UpdatedUserData == string.Empty && !UICamera.IsInputLocked());
+		void Level()
+		{
+			int xp = gunner.GetGearXP(slot), gain = level.mRemainingXPToLevelUp;
+			mGame.Tap("CrewDetailsController", "OnBlacksmithClickedAfterTutorial");
+			mGame.RunUntil(() => gunner.GetGearXP(slot) == xp + gain && BridaFenInterface.UpdatedUserData == string.Empty && !UICamera.IsInputLocked());
+		}
+
+		Level();
 		Assert.Equal(coins - level.mBlacksmithCostToPassCurrentLevel, Save.Coins);
 		Assert.Equal(Save.Coins.ToString(), details.GearDetailPlayerCoins.text);
 		Assert.Equal(captainXp, Crew("Pirate_Captain").ArmorXP);
 
-		int cost = GearXPTable.Instance.GetLevelData(gunner.ArmorXP, gunner.Armor.MaxLevel).mBlacksmithCostToPassCurrentLevel;
-		object spent = null;
-		BridaFenManager.GetInstance().ItemConsume(result => { spent = result; BridaFenInterface.OkToUpdateUserData(); }, 1001, Save.Coins - cost + 1);
-		mGame.RunUntil(() => spent != null);
-		Assert.Equal(cost - 1, Save.Coins);
+		while (true)
+		{
+			level = GearXPTable.Instance.GetLevelData(gunner.GetGearXP(slot), gunner.GetGearItem(slot).MaxLevel);
+			if (level.mIsAtMaxLevel)
+			{
+				Assert.NotEqual(RewardType.Accessory, slot);
+				slot = slot == RewardType.Armor ? RewardType.Weapon : RewardType.Accessory;
+				mGame.Tap("CrewDetailsController", "Click" + slot + "Button");
+			}
+			else if (level.mBlacksmithCostToPassCurrentLevel <= Save.Coins)
+				Level();
+			else
+				break;
+		}
+		(int, int) kept = (gunner.GetGearXP(slot), Save.Coins);
 		mGame.Tap("CrewDetailsController", "OnBlacksmithClickedAfterTutorial");
 		Assert.Equal("You don't have enough Silver Coins to improve this item.", SimplePopupController.Instance.MessageLabel.text);
 		mGame.Tap("SimplePopupController", "OnOkClicked");
 		mGame.Frames(10);
-		Assert.Equal((xp + level.mRemainingXPToLevelUp, cost - 1), (gunner.ArmorXP, Save.Coins));
+		Assert.Equal(kept, (gunner.GetGearXP(slot), Save.Coins));
 	}
 
 	/// <summary>J13: on the stage's edit deck, a crew card dragged onto another's spot swaps the two, OK keeps the ship

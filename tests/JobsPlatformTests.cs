@@ -147,27 +147,27 @@ public class JobsPlatformTests
 		}
 	}
 
-	/// <summary>J3: a reply's delta changes only what it carries; a full reload from gamer/state puts back what the
-	/// device's copy lost.</summary>
+	/// <summary>J3: a reply's delta (a silver key spin's, as the gacha screen asks for it) changes only what it carries;
+	/// a full reload from gamer/state puts back what the device's copy lost.</summary>
 	[Fact]
 	public void ThePlayersDataComesFromTheServerAsADeltaAndWhole()
 	{
 		WaitUntilIdle();
-		int coins = Data.Coins;
+		int keys = Data.StandardKeys;
 		int ships = Data.Ships.Count(ship => ship.Purchased);
 
-		object consumed = null;
-		Manager.ItemConsume(result => { consumed = result; BridaFenInterface.OkToUpdateUserData(); }, 1001, 1);
-		mGame.RunUntil(() => consumed != null);
-		Assert.Equal((coins - 1, ships), (Data.Coins, Data.Ships.Count(ship => ship.Purchased)));
+		object spun = null;
+		Manager.GachaNonCostSpin(result => { spun = result; BridaFenInterface.OkToUpdateUserData(); }, 1, 1);
+		mGame.RunUntil(() => spun != null);
+		Assert.Equal((keys - 1, ships), (Data.StandardKeys, Data.Ships.Count(ship => ship.Purchased)));
 
-		PlayerInfoScript.GetInstance().SaveData.Coins = 0;
+		PlayerInfoScript.GetInstance().SaveData.StandardKeys = 0;
 		BridaFenInterface.FetchFullUserDataAgain();
 		mGame.RunUntil(() => Manager.CheckUserDataLoadStatus());
 		BridaFenInterface.UpdateInitialUserData();
 		mGame.Frames(1);
-		Assert.Equal((coins - 1, ships), (Data.Coins, Data.Ships.Count(ship => ship.Purchased)));
-		Assert.Equal((coins - 1).ToString(), QuestMapController.Instance.PlayerStandardCoins.text);
+		Assert.Equal((keys - 1, ships), (Data.StandardKeys, Data.Ships.Count(ship => ship.Purchased)));
+		Assert.Equal((keys - 1).ToString(), QuestMapController.Instance.PlayerStandardKeys.text);
 	}
 
 	/// <summary>J4: linking Facebook from the friends screen goes home, connects the account and signs it in with
@@ -185,9 +185,10 @@ public class JobsPlatformTests
 		Assert.Contains(QuestMapController.Instance.MapNodes.SelectMany(nodes => nodes), node => node.DisplayedFriendId != null);
 	}
 
-	/// <summary>J19: news marked read on the server come back with the player's data, and then none is unread.</summary>
+	/// <summary>J19: the News table loads with the master data, and the map's news check finds its news unread (the
+	/// game never marks news read).</summary>
 	[Fact]
-	public void NewsMarkedReadComeBackWithThePlayer()
+	public void TheNewsTableLoadsAndTheMapFindsItsNewsUnread()
 	{
 		WaitUntilIdle();
 		List<int> unread = ((List<object>)Json.Deserialize(Manager.GetJson("News"))).Select(row => Convert.ToInt32(((Dictionary<string, object>)row)["id"]))
@@ -195,20 +196,6 @@ public class JobsPlatformTests
 		Assert.NotEmpty(unread);
 		mGame.Tap("QuestMapController", "CheckNews");
 		Assert.True(Data.AnyUnreadNews);
-
-		foreach (int id in unread)
-		{
-			object marked = null;
-			Manager.NewsRead(result => marked = result, id);
-			mGame.RunUntil(() => marked != null);
-			Assert.Equal(BridaFenInterface.ServerResultCode.Success, ((BridaFenInterface.TransactionResult)marked).mResult);
-		}
-		BridaFenInterface.FetchFullUserDataAgain();
-		mGame.RunUntil(() => Manager.CheckUserDataLoadStatus());
-		BridaFenInterface.UpdateInitialUserData();
-		Assert.Subset(new HashSet<int>(Data.ReadNewsItems), new HashSet<int>(unread));
-		mGame.Tap("QuestMapController", "CheckNews");
-		Assert.False(Data.AnyUnreadNews);
 	}
 
 	/// <summary>J20: at a new player's first step the popup shows the step's text; its tap moves the tutorial on and saves

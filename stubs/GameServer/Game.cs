@@ -1,5 +1,5 @@
 // Part of the game server stand-in (see Program.cs): the one in-memory player, the user JSON and reply envelope the
-// client parses, the rewards the paths grant, the master data files and the client's old unsigned paths.
+// client parses, the rewards the paths grant and the master data files.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -67,12 +67,10 @@ namespace GameServer {
 		SortedDictionary<int, JsonObject> mGifts = new SortedDictionary<int, JsonObject>();
 		List<JsonObject> mGiftHistory = new List<JsonObject>();
 		int mNextGiftId = 1;
-		List<int> mReadNews = new List<int>();
 
 		/// <summary>Which parts of the user data the current request changed; they go in the reply's "updated".</summary>
 		HashSet<string> mChanged = new HashSet<string>();
 		List<int> mNewGifts = new List<int>();
-		List<int> mNewNews = new List<int>();
 
 		public Game(MasterData master) {
 			Master = master;
@@ -285,8 +283,7 @@ namespace GameServer {
 
 		/// <summary>
 		/// The "updated" part: all of the user data, or (a delta) only the parts this request changed, in the shape
-		/// BridaFenInterfaceUser reads. Gifts and read news are lists the client appends to, so a delta carries only
-		/// new ones.
+		/// BridaFenInterfaceUser reads. Gifts are a list the client appends to, so a delta carries only new ones.
 		/// </summary>
 		JsonObject Updated(bool full) {
 			JsonObject gamer = new JsonObject();
@@ -302,9 +299,6 @@ namespace GameServer {
 			}
 			if (full || mChanged.Contains("ships")) {
 				gamer["ships"] = IdMap(mShips, "id", "status");
-			}
-			if (full || mNewNews.Count > 0) {
-				gamer["news"] = new JsonArray((full ? mReadNews : mNewNews).Select(id => (JsonNode)id).ToArray());
 			}
 			if (full || mChanged.Contains("stats")) {
 				gamer["stats"] = new JsonObject { ["battleEnergyRecoverAt"] = mEnergyFullAt, ["xp"] = mXp };
@@ -345,7 +339,6 @@ namespace GameServer {
 			bool any = gamer.Count > 0 || progress.Count > 0 || gifts.Count > 0;
 			mChanged.Clear();
 			mNewGifts.Clear();
-			mNewNews.Clear();
 			return full || any ? updated : null;
 		}
 
@@ -367,7 +360,6 @@ namespace GameServer {
 		Reply Refuse(string message) {
 			mChanged.Clear();
 			mNewGifts.Clear();
-			mNewNews.Clear();
 			return Reply.Json(new JsonObject { ["success"] = false, ["timestamp"] = Now(), ["message"] = message });
 		}
 
@@ -406,53 +398,8 @@ namespace GameServer {
 					mTutorial[i] = states[i];
 				}
 				return Ok(null);
-			case "news/markread":
-				foreach (int id in req.Ints("ids").Where(id => !mReadNews.Contains(id))) {
-					mReadNews.Add(id);
-					mNewNews.Add(id);
-				}
-				return Ok(null);
 			}
 			return Play(req) ?? Shop(req) ?? Social(req);
-		}
-
-		/// <summary>The client's old unsigned Unity WWW requests (no OAuth, cookie or version query).</summary>
-		public static bool IsLegacy(Request req) {
-			switch (req.Path) {
-			case "stage/info":
-			case "deck/assignCards":
-				return req.Method == "GET";
-			case "stage/fail":
-			case "deck/equip":
-				return req.Method == "POST";
-			case "gift/claim":
-				return req.Method == "POST" && req.Json == null && req.Param("giftType") != null;
-			}
-			return false;
-		}
-
-		public Reply Legacy(Request req) {
-			switch (req.Path) {
-			case "stage/info":
-				int stageId = req.Int("stageId");
-				if (Master.Find("Stage", "id", stageId) == null) {
-					return Refuse("No such stage.");
-				}
-				return Ok(new JsonObject { ["stageId"] = stageId, ["stars"] = mStars.GetValueOrDefault(stageId), ["unlocked"] = StageUnlocked(stageId) });
-			case "stage/fail":
-				if (mOpenStage == null || mOpenStage.StageId != req.Int("stageId")) {
-					return Refuse("That stage was not started.");
-				}
-				mOpenStage = null;
-				return Ok(null);
-			case "gift/claim":
-				foreach (int id in mGifts.Where(pair => Int(pair.Value, "type") == req.Int("giftType")).Select(pair => pair.Key).ToList()) {
-					ClaimGift(id);
-				}
-				return Ok(null);
-			}
-			// deck/assignCards and deck/equip: decks are kept on the device and sent with each start.
-			return Ok(null);
 		}
 
 		/// <summary>The master data files at files/client/build_&lt;version&gt;_client/&lt;name&gt;.</summary>

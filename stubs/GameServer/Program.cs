@@ -5,13 +5,11 @@
 // Nothing is kept on disk; every request is printed as one line.
 // The checks stay in force as a real server keeps them: client version (HTTP 412), master data version (HTTP 409 with
 // ConflictError and masterDataVersion), OAuth 1.0a HMAC-SHA1 signature and session ("Invalid signature", HTTP 401),
-// maintenance (HTTP 503), and premium (gold) spins and purchases only with a bank transaction confirmed paid.
+// maintenance (HTTP 503), and payment: every premium (gold) spin and purchase is refused, as the unpaid bank pays none.
 // Usage: GameServer <port> [master data file] [client version]
 //   master data file: default src/MasterData/client_master.json of the checkout that holds this program.
 //   client version: the one clientVersion accepted; default $GAME_CLIENT_VERSION, else "1.0.0".
 //   maintenance: on while $GAME_SERVER_MAINTENANCE is "1" or names a file that exists.
-//   GET /bank/confirm?transactionId=<id> is a stand-in-only path for tests: it marks a transaction paid, as the bank's
-//   server callback would. The game never calls it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -224,17 +222,10 @@ namespace GameServer {
 			if (req.Path.StartsWith("files/")) {
 				return sGame.ServeFile(req.Path);
 			}
-			if (req.Path == "bank/confirm") {
-				return sGame.ConfirmPaid(req.Query("transactionId"));
-			}
 			if (InMaintenance()) {
 				return Reply.Json(new JsonObject { ["reason"] = "Service Unavailable\nThe game is under maintenance. Please try again later." }, 503);
 			}
 			Dictionary<string, string> oauth = OAuthParameters(http, req);
-			// The client's old unsigned requests (Unity WWW: no OAuth, cookie or version query) are served as they come.
-			if (oauth.Count == 0 && Game.IsLegacy(req)) {
-				return sGame.Legacy(req);
-			}
 			bool login = req.Path == "login" || req.Path == "login/authorize";
 			if (!login && req.Query("clientVersion") != sClientVersion) {
 				return Reply.Message(412, "Client version " + req.Query("clientVersion") + " is no longer supported. Please update the game.");

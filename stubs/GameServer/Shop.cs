@@ -1,5 +1,5 @@
 // Part of the game server stand-in (see Program.cs): gacha, store and the bank's transactions, crew and gear
-// upgrades, items and gifts.
+// upgrades, and gifts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,11 +17,11 @@ namespace GameServer {
 		const int ProductEnergy = 4;
 		const int ProductPack = 5;
 		const int ProductPirate = 6;
-		const int ProductGold = 7;
 
 		/// <summary>
 		/// The gacha chests (chest ids as the client sorts them: 1000 silver, 2000 gold, 5000-5999 special), each with
-		/// one offer. Gold offers need a paid bank transaction; the silver chest costs silver keys.
+		/// one offer. Gold offers need a paid bank transaction, which the unpaid bank never gives; the silver chest costs
+		/// silver keys.
 		/// </summary>
 		static readonly (int Chest, string Name, int Offer, int Price, int Payment, bool Premium, int Days)[] GachaOffers = {
 			(1000, "Silver Chest", 1, 1, PayKeys, false, 0),
@@ -29,16 +29,6 @@ namespace GameServer {
 			(5001, "Captain's Hoard", 3, 50, PayGold, true, 3),
 		};
 
-		/// <summary>A bank transaction the server created for a gold purchase; paid once the bank confirms it.</summary>
-		class Transaction {
-			public string Kind;
-			public int OfferId;
-			public int Count;
-			public bool Paid;
-			public bool Used;
-		}
-
-		Dictionary<string, Transaction> mTransactions = new Dictionary<string, Transaction>();
 		int mNextTransaction = 1;
 		readonly int mStartedAt = Now();
 
@@ -47,46 +37,28 @@ namespace GameServer {
 			case "gacha/list":
 				return GachaList();
 			case "gacha/createTransaction":
-				return CreateTransaction("gacha", req.Int("offerId"), Math.Max(1, req.Int("spinCount", 1)));
+				return CreateTransaction("gacha", req.Int("offerId"));
 			case "gacha/spin":
 				return Spin(req);
 			case "store/list":
 				return Ok(new JsonObject { ["data"] = new JsonArray(StoreOffers().ToArray()) });
 			case "store/createTransaction":
-				return CreateTransaction("store", req.Int("storeId"), Math.Max(1, req.Int("quantity", 1)));
+				return CreateTransaction("store", req.Int("storeId"));
 			case "store/buy":
-				return Buy(req);
+				// A purchase needs its transaction paid by the bank, which is unpaid.
+				return Refuse("The payment for this purchase has not been made.");
 			case "character/unlock":
 				return Recruit(req.Int("characterId"));
 			case "character/upgrade":
 				return Upgrade(req.Int("characterId"));
 			case "gear/blacksmith":
 				return Blacksmith(req.Int("gearId"), Math.Max(1, req.Int("count", 1)));
-			case "item/consume":
-				int item = req.Int("itemId");
-				int quantity = req.Int("quantity");
-				if (quantity < 1 || mItems.GetValueOrDefault(item) < quantity) {
-					return Refuse("Not enough of that item.");
-				}
-				mItems[item] -= quantity;
-				mChanged.Add("items");
-				return Ok(null);
 			case "gift/claim":
 				return ClaimGift(req.Int("claimId")) ? Ok(null) : Refuse("No such gift, or it has expired.");
 			case "gift/history":
 				return Ok(new JsonObject { ["giftHistory"] = new JsonArray(mGiftHistory.Select(g => g.DeepClone()).ToArray()) });
 			}
 			return null;
-		}
-
-		/// <summary>Stand-in only: the bank's confirmation that a transaction was paid (tests call it; the game never does).</summary>
-		public Reply ConfirmPaid(string transactionId) {
-			Transaction transaction;
-			if (transactionId == null || !mTransactions.TryGetValue(transactionId, out transaction)) {
-				return Reply.Message(404, "No such transaction.");
-			}
-			transaction.Paid = true;
-			return Reply.Json(new JsonObject { ["transactionId"] = transactionId, ["paid"] = true });
 		}
 
 		Reply GachaList() {
@@ -120,7 +92,7 @@ namespace GameServer {
 		}
 
 		/// <summary>A gold purchase starts with a transaction the bank is then asked to pay.</summary>
-		Reply CreateTransaction(string kind, int offerId, int count) {
+		Reply CreateTransaction(string kind, int offerId) {
 			if (kind == "gacha" ? !GachaOffers.Any(o => o.Offer == offerId && o.Payment == PayGold) : !StoreOffers().Any(o => Int(o, "id") == offerId)) {
 				return Refuse("No such offer for gold.");
 			}
@@ -134,40 +106,24 @@ namespace GameServer {
 			if (kind == "store" && Int(offer, "productType") == ProductContinue && mOpenStage == null && mOpenPvp == null && mOpenBonus.Count == 0) {
 				return Refuse("There is no battle to continue.");
 			}
-			string id = "tx" + mNextTransaction++;
-			mTransactions[id] = new Transaction { Kind = kind, OfferId = offerId, Count = count };
-			return Ok(new JsonObject { ["transactionId"] = id });
+			return Ok(new JsonObject { ["transactionId"] = "tx" + mNextTransaction++ });
 		}
 
-		/// <summary>Takes a transaction for this purchase if the bank has paid it; false otherwise.</summary>
-		bool UsePaid(string kind, string transactionId, int offerId, int count) {
-			Transaction transaction;
-			if (transactionId == null || !mTransactions.TryGetValue(transactionId, out transaction) || transaction.Kind != kind
-				|| transaction.OfferId != offerId || transaction.Count != count || !transaction.Paid || transaction.Used) {
-				return false;
-			}
-			transaction.Used = true;
-			return true;
-		}
-
-		/// <summary>A spin paid with silver keys from the player's balance, or with a paid gold transaction.</summary>
+		/// <summary>A spin paid with silver keys from the player's balance; one paid with gold is refused, unpaid.</summary>
 		Reply Spin(Request req) {
 			int count = Math.Max(1, req.Int("spinCount", 1));
 			var offer = GachaOffers.FirstOrDefault(o => o.Offer == req.Int("offerId"));
 			if (offer.Offer == 0) {
 				return Refuse("No such offer.");
 			}
-			string transactionId = req.Param("transactionId");
-			if (!string.IsNullOrEmpty(transactionId) || offer.Payment == PayGold) {
-				if (!UsePaid("gacha", transactionId, offer.Offer, count)) {
-					return Refuse("The payment for this spin has not been made.");
-				}
-			} else if (mItems.GetValueOrDefault(KeysId) < offer.Price * count) {
-				return Refuse("Not enough silver keys.");
-			} else {
-				mItems[KeysId] -= offer.Price * count;
-				mChanged.Add("items");
+			if (!string.IsNullOrEmpty(req.Param("transactionId")) || offer.Payment == PayGold) {
+				return Refuse("The payment for this spin has not been made.");
 			}
+			if (mItems.GetValueOrDefault(KeysId) < offer.Price * count) {
+				return Refuse("Not enough silver keys.");
+			}
+			mItems[KeysId] -= offer.Price * count;
+			mChanged.Add("items");
 			JsonArray spins = new JsonArray();
 			for (int i = 0; i < count; ++i) {
 				spins.Add(SpinChest(offer.Premium, 1));
@@ -198,19 +154,7 @@ namespace GameServer {
 			return new JsonObject { ["gears"] = gears, ["items"] = items };
 		}
 
-		/// <summary>A store purchase with its paid transaction: the ship, the continue or the battle energy refill.</summary>
-		Reply Buy(Request req) {
-			int quantity = Math.Max(1, req.Int("quantity", 1));
-			JsonNode offer = StoreOffers().FirstOrDefault(o => Int(o, "id") == req.Int("storeId"));
-			if (offer == null || !UsePaid("store", req.Param("transactionId"), Int(offer, "id"), quantity)) {
-				return Refuse("The payment for this purchase has not been made.");
-			}
-			GrantProduct(Int(offer, "productType"), Int(offer, "productId"), quantity);
-			return Ok(new JsonObject { ["storeResult"] = new JsonArray(new JsonObject {
-				["productId"] = Int(offer, "productId"), ["productType"] = Int(offer, "productType"), ["quantity"] = quantity }) });
-		}
-
-		/// <summary>Gives a product (gift, store or pack content) by its server product type.</summary>
+		/// <summary>Gives a product (a gift or a pack's content) by its server product type.</summary>
 		void GrantProduct(int type, int id, int quantity) {
 			switch (type) {
 			case ProductItem:
@@ -219,10 +163,6 @@ namespace GameServer {
 			case ProductShip:
 				mShips[id] = 2;
 				mChanged.Add("ships");
-				break;
-			case ProductEnergy:
-				mEnergyFullAt = Now();
-				mChanged.Add("stats");
 				break;
 			case ProductPack:
 				foreach (JsonObject row in Master.Rows("StoreSetProduct").Where(row => Int(row, "setId") == id)) {
@@ -236,7 +176,7 @@ namespace GameServer {
 				}
 				break;
 			}
-			// ProductContinue is spent at once in the battle, and ProductGold is the platform bank's.
+			// Continue and battle energy are sold for gold only, and gold (type 7) is the platform bank's.
 		}
 
 		bool ClaimGift(int id) {

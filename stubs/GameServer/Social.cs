@@ -25,7 +25,6 @@ namespace GameServer {
 
 	public partial class Game {
 		static readonly string[] FakeNames = { "Salty Pete", "Red Anne", "One-Eyed Jack", "Mad Molly", "Barnacle Bill" };
-		const int LeaderboardPageSize = 10;
 
 		List<Fake> mFakes = new List<Fake>();
 		/// <summary>Facebook friends who do not play, and those the player has invited.</summary>
@@ -85,10 +84,6 @@ namespace GameServer {
 				return Rivals();
 			case "pvp/leaderboard/myrank":
 				return Ok(new JsonObject { ["rank"] = Ranked(false).FindIndex(row => Int(row, "opponentId") == GamerId) + 1 });
-			case "pvp/leaderboard/mypage":
-				List<JsonObject> all = Ranked(false);
-				int index = all.FindIndex(row => Int(row, "opponentId") == GamerId);
-				return Ok(new JsonObject { ["opponentDatas"] = new JsonArray(all.Skip(index / LeaderboardPageSize * LeaderboardPageSize).Take(LeaderboardPageSize).ToArray()) });
 			case "pvp/leaderboard/friends":
 				// The client turns this list around, so it comes lowest first.
 				List<JsonObject> friends = Ranked(true);
@@ -105,10 +100,6 @@ namespace GameServer {
 				return Ok(null);
 			case "feed/friendactivity":
 				return FriendActivity();
-			}
-			if (req.Path.StartsWith("pvp/leaderboard/page/")) {
-				int page = Math.Max(1, int.TryParse(req.Path.Substring("pvp/leaderboard/page/".Length), out int n) ? n : 1);
-				return Ok(new JsonObject { ["opponentDatas"] = new JsonArray(Ranked(false).Skip((page - 1) * LeaderboardPageSize).Take(LeaderboardPageSize).ToArray()) });
 			}
 			return null;
 		}

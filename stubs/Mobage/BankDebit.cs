@@ -1,6 +1,6 @@
 // Stand-in for the Mobage platform SDK (sign-in, bank, analytics): BankDebit, the bank's debit of gold for a
-// transaction the game server created. The bank is unpaid: every authorize/continue is refused, unless a test marks
-// it paid (see the test-only section). Answers arrive on a later frame through the game's NDKPlugin.
+// transaction the game server created. The bank is unpaid: every authorize/continue is refused, and nothing marks it
+// paid. Answers arrive on a later frame through the game's NDKPlugin.
 
 namespace Mobage {
 	public class BankDebit {
@@ -8,11 +8,6 @@ namespace Mobage {
 		public delegate void authorizeTransaction_onCompleteCallback(SimpleAPIStatus status, Error error, Transaction transaction);
 		public delegate void continueTransaction_onCompleteCallback(CancelableAPIStatus status, Error error, Transaction transaction);
 		public delegate void cancelTransaction_onCompleteCallback(SimpleAPIStatus status, Error error, Transaction transaction);
-
-		/// <summary>Whether payments go through; false unless a test calls TestMarkPaid(true).</summary>
-		internal static bool sPaid = false;
-		/// <summary>The user's gold coin balance, as getCurrentBalance answers it.</summary>
-		internal static int sBalance = 0;
 
 		/// <summary>
 		/// Answers OK with the transaction of that id (Error and no transaction when the id is empty).
@@ -33,26 +28,20 @@ namespace Mobage {
 		}
 
 		/// <summary>
-		/// Debits the transaction: refused (Error, no transaction) while unpaid; OK with the transaction when paid.
+		/// Debits the transaction: refused (Error, no transaction), as the bank is unpaid.
 		/// </summary>
 		public static void authorizeTransaction(Transaction transaction, authorizeTransaction_onCompleteCallback onComplete) {
-			Transaction answer = Debit(transaction, "authorized");
-			SimpleAPIStatus status = answer != null ? SimpleAPIStatus.SimpleAPIStatusOK : SimpleAPIStatus.SimpleAPIStatusError;
-			Error error = answer != null ? null : new Error(402, "Payment refused.");
 			NativeCallbacks.Post("BankDebit_authorizeTransactionCallbackPing", delegate {
-				if (onComplete != null) onComplete(status, error, answer);
+				if (onComplete != null) onComplete(SimpleAPIStatus.SimpleAPIStatusError, new Error(402, "Payment refused."), null);
 			});
 		}
 
 		/// <summary>
-		/// Continues the transaction: refused (Error, no transaction) while unpaid; OK with the transaction when paid.
+		/// Continues the transaction: refused (Error, no transaction), as the bank is unpaid.
 		/// </summary>
 		public static void continueTransaction(Transaction transaction, continueTransaction_onCompleteCallback onComplete) {
-			Transaction answer = Debit(transaction, "closed");
-			CancelableAPIStatus status = answer != null ? CancelableAPIStatus.CancelableAPIStatusOK : CancelableAPIStatus.CancelableAPIStatusError;
-			Error error = answer != null ? null : new Error(402, "Payment refused.");
 			NativeCallbacks.Post("BankDebit_continueTransactionCallbackPing", delegate {
-				if (onComplete != null) onComplete(status, error, answer);
+				if (onComplete != null) onComplete(CancelableAPIStatus.CancelableAPIStatusError, new Error(402, "Payment refused."), null);
 			});
 		}
 
@@ -67,23 +56,5 @@ namespace Mobage {
 				if (onComplete != null) onComplete(SimpleAPIStatus.SimpleAPIStatusOK, null, transaction);
 			});
 		}
-
-		static Transaction Debit(Transaction transaction, string state) {
-			if (transaction == null || !sPaid || transaction.mState == "canceled") {
-				return null;
-			}
-			transaction.mState = state;
-			return transaction;
-		}
-
-		#region Test-only: not part of the SDK; called by tests only, never by the game
-		/// <summary>
-		/// Test-only switch: true makes the bank paid (debits and shop purchases go through, and a shop purchase
-		/// raises the balance by the item's price); false makes it unpaid again (the default).
-		/// </summary>
-		public static void TestMarkPaid(bool paid) {
-			sPaid = paid;
-		}
-		#endregion
 	}
 }

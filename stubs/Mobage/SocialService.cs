@@ -137,12 +137,11 @@ namespace Mobage {
 		}
 
 		/// <summary>
-		/// Answers OK with the bank's balance: 0 until a test marks the bank paid and something is bought.
+		/// Answers OK with the bank's balance: 0, as the bank is unpaid and nothing is ever bought.
 		/// </summary>
 		public static void getCurrentBalance(getCurrentBalance_onCompleteCallback onComplete) {
-			int balance = BankDebit.sBalance;
 			NativeCallbacks.Post("SocialService_getCurrentBalanceCallbackPing", delegate {
-				if (onComplete != null) onComplete(SimpleAPIStatus.SimpleAPIStatusOK, null, CURRENCY_NAME, "", balance);
+				if (onComplete != null) onComplete(SimpleAPIStatus.SimpleAPIStatusOK, null, CURRENCY_NAME, "", 0);
 			});
 		}
 
@@ -175,23 +174,12 @@ namespace Mobage {
 		}
 
 		/// <summary>
-		/// Buys a shop item: refused (Error) while the bank is unpaid; once a test marks it paid, answers OK and the
-		/// balance rises by the item's price (its number of gold coins).
+		/// Buys a shop item: refused (Error), as the bank is unpaid.
 		/// </summary>
 		public static void purchaseASCItem(ItemData item, purchaseASCItem_onCompleteCallback onComplete) {
-			CancelableAPIStatus status = CancelableAPIStatus.CancelableAPIStatusOK;
-			Error error = null;
-			if (item == null) {
-				status = CancelableAPIStatus.CancelableAPIStatusError;
-				error = new Error(400, "No item to purchase.");
-			} else if (!BankDebit.sPaid) {
-				status = CancelableAPIStatus.CancelableAPIStatusError;
-				error = new Error(402, "Payment refused.");
-			} else {
-				BankDebit.sBalance += item.price;
-			}
+			Error error = item == null ? new Error(400, "No item to purchase.") : new Error(402, "Payment refused.");
 			NativeCallbacks.Post("SocialService_purchaseASCItemCallbackPing", delegate {
-				if (onComplete != null) onComplete(status, error);
+				if (onComplete != null) onComplete(CancelableAPIStatus.CancelableAPIStatusError, error);
 			});
 		}
 
