@@ -21,16 +21,19 @@ public static class Program
 	public static void Main()
 	{
 		Process server = Scenes.StartServer(true);
-		try {
+		try
+		{
 			Scenes.Fill();
 			Application.LoadLevel(Scenes.FrontEnd);
 			BlockingCollection<string> lines = new BlockingCollection<string>();
 			new Thread(() => { string line; while ((line = Console.ReadLine()) != null) lines.Add(line); lines.CompleteAdding(); }) { IsBackground = true }.Start();
 			float waitUntil = 0f;
-			while (true) {
+			while (true)
+			{
 				Stopwatch frame = Stopwatch.StartNew();
 				EngineLoop.RunFrame(FrameTime);
-				if (Time.realtimeSinceStartup >= waitUntil && lines.TryTake(out string command)) {
+				if (Time.realtimeSinceStartup >= waitUntil && lines.TryTake(out string command))
+				{
 					string[] words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 					if (words.Length == 0)
 						continue;
@@ -46,13 +49,16 @@ public static class Program
 						Drag(words);
 					else
 						Tap(words);
-				} else if (lines.IsCompleted && Time.realtimeSinceStartup >= waitUntil)
+				}
+				else if (lines.IsCompleted && Time.realtimeSinceStartup >= waitUntil)
 					break;
 				int rest = (int)(FrameTime * 1000) - (int)frame.ElapsedMilliseconds;
 				if (rest > 0)
 					Thread.Sleep(rest);
 			}
-		} finally {
+		}
+		finally
+		{
 			server.Kill();
 		}
 	}
@@ -103,13 +109,15 @@ public static class Program
 	static GameObject Holder(string component, string n)
 	{
 		Type type = typeof(HomeScreenController).Assembly.GetType(component) ?? typeof(UILabel).Assembly.GetType(component);
-		if (type == null) {
+		if (type == null)
+		{
 			Console.WriteLine("host: no component " + component);
 			return null;
 		}
 		UnityEngine.Object[] holders = UnityEngine.Object.FindObjectsOfType(type);
 		int index = int.Parse(n);
-		if (index >= holders.Length) {
+		if (index >= holders.Length)
+		{
 			Console.WriteLine("host: no live " + component + " #" + index);
 			return null;
 		}

@@ -52,8 +52,10 @@ public static class Scenes
 	/// <summary>What the scene files hold beyond plain placeholders: the prefabs the screens copy and the map's nodes.</summary>
 	static void Wire(string scene, Component[] roots)
 	{
-		foreach (Component root in roots) {
-			if (root is QuestMapController map) {
+		foreach (Component root in roots)
+		{
+			if (root is QuestMapController map)
+			{
 				QuestMapNode node = EngineLoop.Prefab(typeof(QuestMapNode), "QuestMapNode").GetComponent<QuestMapNode>();
 				// A node's friend portrait and its locked mark are hidden until a friend is placed on it.
 				node.FriendPortrait.transform.parent = node.FriendPortraitObject.transform;
@@ -72,7 +74,8 @@ public static class Scenes
 				// its buttons: each plays it and sends the map its handler, as the unlock's world change does.
 				Finished(map.NextWorldTween.GetComponent<UIPlayTween>(), map, "OnArriveAtWorld");
 				Finished(map.NextWorldTween.GetComponent<UIPlayTween>(), map, "UpdateArrows");
-				foreach (UISprite arrow in new[] { map.MapLeftArrow, map.MapRightArrow }) {
+				foreach (UISprite arrow in new[] { map.MapLeftArrow, map.MapRightArrow })
+				{
 					UIButtonMessage play = arrow.gameObject.AddComponent<UIButtonMessage>();
 					play.target = map.NextWorldTween.gameObject;
 					play.functionName = "OnClick";
@@ -80,28 +83,35 @@ public static class Scenes
 					change.target = map.gameObject;
 					change.functionName = arrow == map.MapLeftArrow ? "OnClickPreviousWorld" : "OnClickNextWorld";
 				}
-				foreach (int[] world in MapNodes) {
+				foreach (int[] world in MapNodes)
+				{
 					Transform group = new GameObject("World" + (map.MapNodeGroups.Count + 1)).transform;
 					group.parent = map.BaseNodeParent;
-					foreach (int stage in world) {
+					foreach (int stage in world)
+					{
 						GameObject position = new GameObject("Node" + stage);
 						position.transform.parent = group;
 						position.AddComponent<QuestMapNodePosition>().NodeID = stage;
 					}
 					map.MapNodeGroups.Add(group);
 				}
-			} else if (root is SceneFlowManager flow) {
+			}
+			else if (root is SceneFlowManager flow)
+			{
 				// The scene flow lives for the whole run, as it remembers the scene it came from; a front end
 				// loaded again keeps the first one.
 				if (SceneFlowManager.Instance == null)
 					UnityEngine.Object.DontDestroyOnLoad(flow.gameObject);
 				else
 					UnityEngine.Object.Destroy(flow.gameObject);
-			} else if (root is SeldeTor battle) {
+			}
+			else if (root is SeldeTor battle)
+			{
 				// The ships' decks and their crew spots, each further back a step higher up the stern: the player's on the
 				// left, the enemy's on the right.
 				GameObject deck = null;
-				foreach (float side in new[] { -1f, 1f }) {
+				foreach (float side in new[] { -1f, 1f })
+				{
 					deck = battle.gameObject.AddChild(side < 0 ? "P1POS" : "P2POS", new Vector3(side * DeckOffset, 0, 0));
 					for (int slot = 0; slot < CrewData.CREW_SIZE; slot++)
 						deck.AddChild("Spawn" + (slot + 1), new Vector3(side * slot * CrewSpacing, slot * CrewStep, 0));
@@ -115,24 +125,32 @@ public static class Scenes
 				foreach (Transform tween in new[] { battle.portraitPrefab.PlayerTurnTween, battle.portraitPrefab.PortraitTurnTween,
 					battle.portraitPrefab.DamageTween, battle.portraitPrefab.DeathTween })
 					tween.gameObject.AddComponent<UIPlayTween>();
-			} else if (root is SeldeTorWater sea) {
+			}
+			else if (root is SeldeTorWater sea)
+			{
 				// The sea below the decks takes what falls into it.
 				sea.gameObject.layer = LayerMask.NameToLayer("Water");
 				BoxCollider2D water = sea.gameObject.AddComponent<BoxCollider2D>();
 				water.isTrigger = true;
 				water.center = new Vector2(0, -11);
 				water.size = new Vector2(200, 20);
-			} else if (root is APAbilitySequencer abilities) {
+			}
+			else if (root is APAbilitySequencer abilities)
+			{
 				// Its own camera shows the ability's title card, with the line in the ability's colour.
 				abilities.gameObject.AddComponent<Camera>().enabled = false;
 				abilities.abilityLine.material = new Material((Shader)null);
 				// The label over a target that shows the value the ability changes, and its name.
 				Parts<UILabel>(abilities.basePropertyPrefab.transform, "Base", 1);
 				Parts<UILabel>(abilities.basePropertyPrefab.transform, "PropertyName", 1);
-			} else if (root is SeldeTorCamera battleCamera) {
+			}
+			else if (root is SeldeTorCamera battleCamera)
+			{
 				battleCamera.gameObject.AddComponent<Camera>();
 				battleCamera.gameObject.tag = "MainCamera";
-			} else if (root is BattleHudController hud) {
+			}
+			else if (root is BattleHudController hud)
+			{
 				Segments(hud.RoundCounterSegmentParent);
 				foreach (Transform tween in new[] { hud.ResetPortraitsTween, hud.ShowHealthbarsTween, hud.HideHealthbarsTween })
 					tween.gameObject.AddComponent<UIPlayTween>();
@@ -145,7 +163,9 @@ public static class Scenes
 				Finished(hud.BonusVictoryTween.gameObject.AddComponent<UIPlayTween>(), hud, "OnYouWinTweenFinished");
 				Finished(hud.BonusFailureTween.gameObject.AddComponent<UIPlayTween>(), hud, "OnYouWinTweenFinished");
 				Finished(hud.ExitBattleTween, (StageResultController)Array.Find(roots, r => r is StageResultController), "ExitBattle");
-			} else if (root is StageResultController results) {
+			}
+			else if (root is StageResultController results)
+			{
 				Segments(results.RewardSegmentParent);
 				foreach (Transform tween in new[] { results.LevelUpTween, results.ShowTipTween, results.HideTipTween, results.HideResultsTween,
 					results.NewShipTween, results.ShowCrateButtonTween, results.HideCrateButtonTween })
@@ -172,7 +192,9 @@ public static class Scenes
 				results.CratePrefab = Crate().transform;
 				for (int i = 0; i < results.RewardChests.Length; i++)
 					results.RewardChests[i] = results.transform.InstantiateAsChild(results.CratePrefab);
-			} else if (root is APWeaponInstructionController weaponDemo) {
+			}
+			else if (root is APWeaponInstructionController weaponDemo)
+			{
 				weaponDemo.gameObject.AddComponent<Camera>().enabled = false;
 				// The projectile the demo plays with is set as it runs; a scene holds none.
 				weaponDemo.currentProjectile.gameObject.SetActive(false);
@@ -190,22 +212,36 @@ public static class Scenes
 				weaponDemo.playerSpawnPoint.gameObject.layer = LayerMask.NameToLayer("TutorialPlayer");
 				weaponDemo.enemySpawnPoint.localPosition = new Vector3(DeckOffset, 0, 0);
 				weaponDemo.enemySpawnPoint.gameObject.layer = LayerMask.NameToLayer("TutorialEnemy");
-			} else if (root is StoreScreenController store) {
+			}
+			else if (root is StoreScreenController store)
+			{
 				store.ListItemPrefab = EngineLoop.Prefab(typeof(StoreListItem), "StoreListItem").transform;
-			} else if (root is BankScreenController bank) {
+			}
+			else if (root is BankScreenController bank)
+			{
 				bank.ListItemPrefab = EngineLoop.Prefab(typeof(StoreListItem), "StoreListItem").transform;
-			} else if (root is FriendListController friends) {
+			}
+			else if (root is FriendListController friends)
+			{
 				friends.FriendListItemPrefab = EngineLoop.Prefab(typeof(FriendListItem), "FriendListItem").transform;
 				friends.FriendActivityPrefab = EngineLoop.Prefab(typeof(FriendActivityItem), "FriendActivityItem").transform;
-			} else if (root is GachaScreenController chests) {
+			}
+			else if (root is GachaScreenController chests)
+			{
 				chests.ShowTween.tweenTarget = Panel(chests, chests.ShowTween);
-			} else if (root is GachaOpenSequencer gacha) {
+			}
+			else if (root is GachaOpenSequencer gacha)
+			{
 				gacha.gachaPrefab = GachaChest();
-			} else if (root is AddGearController addGear) {
+			}
+			else if (root is AddGearController addGear)
+			{
 				addGear.gameObject.AddComponent<AudioSource>().clip = new AudioClip { name = "GearFuse" };
 				UISprite frame = Parts<UISprite>(addGear, "BetterGearOldIconFrame", 1)[0];
 				addGear.BetterGearOldIconTex.transform.parent = frame.transform;
-			} else if (root is CrewDetailsController details) {
+			}
+			else if (root is CrewDetailsController details)
+			{
 				// A slot for each treasure of a recipe.
 				details.TreasureIconGroups.AddRange(Parts<Transform>(details, "TreasureIconGroup", 3));
 				details.TreasureIconsTex.AddRange(Parts<UITexture>(details, "TreasureIconTex", 3));
@@ -214,19 +250,27 @@ public static class Scenes
 				Finished(details.BlacksmithLevelUpTween, details, "OnBlacksmithLevelUpTweenFinished");
 				foreach (Transform tween in new[] { details.ShowCrewDetailTween, details.ShowGearDetailTween, details.RecruitCrewTween, details.UpgradeCrewTween })
 					tween.gameObject.AddComponent<UIPlayTween>();
-			} else if (root is CrewQuartersController quarters) {
+			}
+			else if (root is CrewQuartersController quarters)
+			{
 				quarters.CrewCardPrefab = EngineLoop.Prefab(typeof(CrewQuartersListItem), "CrewQuartersListItem").transform;
 				quarters.TreasureValues.AddRange(Parts<UILabel>(quarters, "TreasureValue", 3));
-			} else if (root is EditDeckController deck) {
+			}
+			else if (root is EditDeckController deck)
+			{
 				deck.CrewCardPrefab = EngineLoop.Prefab(typeof(CrewListDragDropItem), "CrewListDragDropItem").transform;
 				deck.PrepBgWaves = Parts<UISprite>(deck, "PrepBgWave", 2);
 				// Crew cards dropped on the ship go under the reparent target, whence they snap to the nearest crew spot.
 				deck.EditDeckShipSpawnNode.gameObject.AddComponent<UIDragDropContainer>().reparentTarget = deck.CrewListReparentTarget;
-			} else if (root is DuelScreenController duel) {
+			}
+			else if (root is DuelScreenController duel)
+			{
 				duel.OpponentListPrefab = EngineLoop.Prefab(typeof(OpponentListItem), "OpponentListItem").transform;
 				duel.DuelHistoryPrefab = EngineLoop.Prefab(typeof(DuelHistoryEntryScript), "DuelHistoryEntry").transform;
 				duel.ClassRewardPrefab = EngineLoop.Prefab(typeof(PvpClassRewardItem), "PvpClassRewardItem").transform;
-			} else if (root is TutorialController tutorial) {
+			}
+			else if (root is TutorialController tutorial)
+			{
 				// The step's popup with its text, hidden until a step with text shows it. The tutorial lives for the whole
 				// run with its popup; a front end loaded again keeps the first one.
 				tutorial.PopupLabel.transform.parent = tutorial.Popup.transform;
@@ -235,7 +279,9 @@ public static class Scenes
 					UnityEngine.Object.DontDestroyOnLoad(tutorial.gameObject);
 				else
 					UnityEngine.Object.Destroy(tutorial.gameObject);
-			} else if (root is SimplePopupController popup) {
+			}
+			else if (root is SimplePopupController popup)
+			{
 				// Hidden until shown, with its texts and buttons; while it shows, the back key answers it.
 				popup.PopupRoot.SetActive(false);
 				foreach (Component part in new Component[] { popup.TitleLabel, popup.MessageLabel, popup.OkButtonLabel, popup.CancelButton.transform })
@@ -275,7 +321,8 @@ public static class Scenes
 	static GameObject[] BonusCrates(Transform parent)
 	{
 		GameObject[] crates = new GameObject[12];
-		for (int i = 0; i < crates.Length; i++) {
+		for (int i = 0; i < crates.Length; i++)
+		{
 			crates[i] = new GameObject(string.Format("Spawn{0:D2}", i + 1));
 			crates[i].transform.parent = parent;
 			new GameObject("Completed").transform.parent = crates[i].transform;
@@ -320,7 +367,8 @@ public static class Scenes
 	static T[] Parts<T>(Component owner, string name, int count) where T : Component
 	{
 		T[] parts = new T[count];
-		for (int i = 0; i < count; i++) {
+		for (int i = 0; i < count; i++)
+		{
 			GameObject part = new GameObject(name + i);
 			part.transform.parent = owner.transform;
 			parts[i] = part.GetComponent<T>() ?? part.AddComponent<T>();
@@ -334,9 +382,12 @@ public static class Scenes
 		GameObject probe = new GameObject("SceneNames");
 		probe.SetActive(false);
 		SceneFlowManager flow = probe.AddComponent<SceneFlowManager>();
-		try {
+		try
+		{
 			typeof(SceneFlowManager).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(flow, null);
-		} catch (TargetInvocationException) {
+		}
+		catch (TargetInvocationException)
+		{
 		}
 		string[] names = (string[])typeof(SceneFlowManager).GetField("mSceneMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(flow);
 		EngineLoop.Reset();
@@ -354,12 +405,14 @@ public static class Scenes
 		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + server + "\" " + port) { RedirectStandardOutput = true, UseShellExecute = false };
 		Process process = Process.Start(start);
 		process.StandardOutput.ReadLine();
-		new System.Threading.Thread(() => {
+		new System.Threading.Thread(() =>
+		{
 			string line;
 			while ((line = process.StandardOutput.ReadLine()) != null)
 				if (echo)
 					Console.WriteLine("server: " + line);
-		}) { IsBackground = true }.Start();
+		})
+		{ IsBackground = true }.Start();
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + port + "/");
 		return process;
 	}

@@ -8,7 +8,7 @@ using Xunit;
 /// <summary>The jobs' tests share one run of the program, as the host starts it: the game server stand-in on a free port,
 /// the scene table, the front end loaded and booted up to the quest map.</summary>
 [CollectionDefinition("Jobs")]
-public class JobsCollection : ICollectionFixture<GameSession> {}
+public class JobsCollection : ICollectionFixture<GameSession> { }
 
 public class GameSession : IDisposable
 {
@@ -34,7 +34,8 @@ public class GameSession : IDisposable
 	{
 		Stopwatch clock = Stopwatch.StartNew();
 		double last = 0;
-		while (!done()) {
+		while (!done())
+		{
 			if (clock.Elapsed.TotalSeconds > seconds)
 				throw new TimeoutException("the game did not get there in " + seconds + " s");
 			Thread.Sleep(1);

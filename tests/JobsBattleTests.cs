@@ -105,7 +105,8 @@ public class JobsBattleTests
 	/// Continue button comes up.</summary>
 	void OpenTheCrates(StageResultController results)
 	{
-		mGame.RunUntil(() => {
+		mGame.RunUntil(() =>
+		{
 			mGame.Tap("StageResultController", "OnScreenTap");
 			mGame.Tap("StageResultController", "OnOpenCratesClicked");
 			return results.ContinueButtons[0].activeSelf;

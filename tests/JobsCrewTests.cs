@@ -110,7 +110,8 @@ public class JobsCrewTests
 		GearData worn = captain.Weapon;
 		GearData other = GearDataManager.Instance.GetDatabase().First(g => g.Group == worn.Group && g != worn);
 		int coins = Save.Coins, keys = Save.StandardKeys, rubies = Treasure("Gem_Ruby"), xp = captain.WeaponXP;
-		try {
+		try
+		{
 			Grant(RewardType.Coins, 1001, 25, -1, -1);
 			Grant(RewardType.SilverKeys, 2001, 2, -1, -1);
 			Grant(RewardType.CraftItem, 4001, 2, -1, -1);
@@ -131,15 +132,23 @@ public class JobsCrewTests
 			Grant(other.Type, other.DeNAID, 1, -1, -1);
 			Assert.Equal("NEW GEAR!", popup.BetterGearName.text);
 			Assert.Same(other, captain.Weapon);
-		} finally {
+		}
+		finally
+		{
 			Reload();
 		}
 	}
 
 	void Grant(RewardType type, int id, int quantity, int xp, int coins)
 	{
-		BridaFenInterface.ReceivedItem reward = new BridaFenInterface.ReceivedItem {
-			mItemType = type, mItemIDBridaFen = id, mQuantityChange = quantity, mExpChange = xp, mSilverCoinsChange = coins };
+		BridaFenInterface.ReceivedItem reward = new BridaFenInterface.ReceivedItem
+		{
+			mItemType = type,
+			mItemIDBridaFen = id,
+			mQuantityChange = quantity,
+			mExpChange = xp,
+			mSilverCoinsChange = coins
+		};
 		if (reward.IsGear() || type == RewardType.CraftItem)
 			AddGearController.Instance.FillExistingGearData(reward);
 		AddGearController.Instance.GrantReward(reward);
@@ -250,7 +259,8 @@ public class JobsCrewTests
 		List<Ship.AssignedPirate> crew = ship.AssignedPirates.ToList();
 		CrewListDragDropItem card = deck.CrewListReparentTarget.GetComponentsInChildren<CrewListDragDropItem>().First(c => c.GetPirateData() == crew[0].mPirate);
 		Transform spot = deck.EditDeckShipSpawnNode.GetComponentsInChildren<Transform>().First(t => t.name == "Button_Postion_" + (crew[1].mSlot + 1) + "_CrewMate");
-		try {
+		try
+		{
 			Vector3 move = spot.position - card.transform.position;
 			Program.Drag(new[] { "drag", "CrewListDragDropItem", Array.IndexOf(UnityEngine.Object.FindObjectsOfType(typeof(CrewListDragDropItem)), card).ToString(),
 				move.x.ToString(CultureInfo.InvariantCulture), move.y.ToString(CultureInfo.InvariantCulture), "UIDragDropContainer", "0" });
@@ -277,7 +287,9 @@ public class JobsCrewTests
 			Assert.Equal(premium, Save.PremiumCoins);
 			Assert.Equal(premium.ToString(), deck.EditDeckPlayerCoins.text);
 			mGame.Tap("EditDeckController", "OnPrevShipClicked");
-		} finally {
+		}
+		finally
+		{
 			ship.AssignedPirates.Clear();
 			crew.ForEach(a => ship.AssignPirate(a.mPirate, a.mSlot));
 			PlayerInfoScript.GetInstance().Save();

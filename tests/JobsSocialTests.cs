@@ -196,7 +196,8 @@ public class JobsSocialTests
 		mGame.Tap("DuelScreenController", "OnMatchmakeClicked");
 		mGame.RunUntil(() => Live<OpponentListItem>(DuelScreenController.Instance.OpponentPickerList).Length > 0 && !LoadIconController.IsShowing());
 		// An opponent fought lately is shielded and cannot be challenged; the first one open is.
-		OpponentListItem opponent = Live<OpponentListItem>(DuelScreenController.Instance.OpponentPickerList).First(o => {
+		OpponentListItem opponent = Live<OpponentListItem>(DuelScreenController.Instance.OpponentPickerList).First(o =>
+		{
 			o.gameObject.SendMessage("OnFightClicked");
 			return DuelScreenController.Instance.PrepName2.text == o.Name.text;
 		});

@@ -14,14 +14,17 @@ public delegate void FacebookDelegate(FBResult result);
 /// <summary>
 /// The answer handed to a FacebookDelegate; Text is the JSON the SDK returns.
 /// </summary>
-public class FBResult {
+public class FBResult
+{
 	string mText;
 
-	internal FBResult(string text) {
+	internal FBResult(string text)
+	{
 		mText = text;
 	}
 
-	public string Text {
+	public string Text
+	{
 		get { return mText; }
 	}
 }
@@ -29,8 +32,10 @@ public class FBResult {
 /// <summary>
 /// The SDK's log: writes to the engine log.
 /// </summary>
-public class FbDebug {
-	public static void Log(string msg) {
+public class FbDebug
+{
+	public static void Log(string msg)
+	{
 		UnityEngine.Debug.Log("FB: " + msg);
 	}
 }
@@ -39,7 +44,8 @@ public class FbDebug {
 /// Facebook sign-in: Init always succeeds, Login signs in a generated user with a generated token (kept until the
 /// process ends), AppRequest answers with a generated request id and its recipients. Callbacks are called at once.
 /// </summary>
-public static class FB {
+public static class FB
+{
 	static readonly Random sRandom = new Random();
 	static int sRequestCount = 0;
 
@@ -48,12 +54,15 @@ public static class FB {
 	/// <summary>The signed-in user's access token, or null; read by the Mobage stand-in.</summary>
 	internal static string AccessToken;
 
-	public static bool IsLoggedIn {
+	public static bool IsLoggedIn
+	{
 		get { return UserId != null; }
 	}
 
-	public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null) {
-		if (onInitComplete != null) {
+	public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null)
+	{
+		if (onInitComplete != null)
+		{
 			onInitComplete();
 		}
 	}
@@ -61,8 +70,10 @@ public static class FB {
 	/// <summary>
 	/// Signs in (the same user again if already signed in) and answers with the SDK's login JSON.
 	/// </summary>
-	public static void Login(string scope = "", FacebookDelegate callback = null) {
-		if (UserId == null) {
+	public static void Login(string scope = "", FacebookDelegate callback = null)
+	{
+		if (UserId == null)
+		{
 			UserId = "1000" + sRandom.Next(10000000, 100000000).ToString();
 			AccessToken = "FBTOKEN" + Guid.NewGuid().ToString("N");
 		}
@@ -72,7 +83,8 @@ public static class FB {
 		result.Add("access_token", AccessToken);
 		result.Add("granted_scopes", scope ?? "");
 		result.Add("expiration_timestamp", DateTimeOffset.UtcNow.AddDays(60).ToUnixTimeSeconds().ToString());
-		if (callback != null) {
+		if (callback != null)
+		{
 			callback(new FBResult(Json.Serialize(result)));
 		}
 	}
@@ -82,24 +94,31 @@ public static class FB {
 	/// is signed in.
 	/// </summary>
 	public static void AppRequest(string message, string[] to = null, string filters = "", string[] excludeIds = null,
-		int? maxRecipients = null, string data = "", string title = "", FacebookDelegate callback = null) {
+		int? maxRecipients = null, string data = "", string title = "", FacebookDelegate callback = null)
+	{
 		Dictionary<string, object> result = new Dictionary<string, object>();
-		if (UserId == null) {
+		if (UserId == null)
+		{
 			result.Add("error_code", 190);
 			result.Add("error", "The user is not logged in.");
-		} else {
+		}
+		else
+		{
 			sRequestCount++;
 			result.Add("request", (UserId + sRequestCount.ToString("D4")));
 			result.Add("to", new List<string>(to ?? new string[0]));
 		}
-		if (callback != null) {
+		if (callback != null)
+		{
 			callback(new FBResult(Json.Serialize(result)));
 		}
 	}
 }
 
-namespace Facebook {
+namespace Facebook
+{
 	/// <summary>Keeps the namespace in the assembly so the game's `using Facebook;` resolves; nothing uses it.</summary>
-	internal static class NamespaceAnchor {
+	internal static class NamespaceAnchor
+	{
 	}
 }

@@ -5,13 +5,16 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using static GameServer.MasterData;
 
-namespace GameServer {
-	public partial class Game {
+namespace GameServer
+{
+	public partial class Game
+	{
 		/// <summary>
 		/// A started battle: its stage, the crew that plays, the loot each enemy (or bonus chest) will drop when
 		/// beaten (null: none), the loot crates, and the PvP opponent or the bonus stage instance.
 		/// </summary>
-		class Battle {
+		class Battle
+		{
 			public int StageId;
 			public int[] Crew;
 			public (string, int, int)?[] Drops;
@@ -39,8 +42,10 @@ namespace GameServer {
 		int mDeckShip;
 		List<int> mDeckCrew = new List<int>();
 
-		Reply Play(Request req) {
-			switch (req.Path) {
+		Reply Play(Request req)
+		{
+			switch (req.Path)
+			{
 			case "stage/start":
 				return StageStart(req);
 			case "stage/end":
@@ -54,14 +59,16 @@ namespace GameServer {
 			case "bonusstage/end":
 				return BonusEnd(req);
 			case "bonusstage/sendhelprequest":
-				if (!mPlayedBonus.Contains(req.Param("bonusStageInstanceId") ?? string.Empty) || !mFakes.Any(f => f.Id == req.Int("targetGamerId") && f.Fbid != string.Empty)) {
+				if (!mPlayedBonus.Contains(req.Param("bonusStageInstanceId") ?? string.Empty) || !mFakes.Any(f => f.Id == req.Int("targetGamerId") && f.Fbid != string.Empty))
+				{
 					return Refuse("No such bonus stage or friend.");
 				}
 				mLastHelpRequested = Now();
 				mChanged.Add("help");
 				return Ok(null);
 			case "bonusstage/sendpendinghelprequest":
-				if (!mPlayedBonus.Contains(req.Param("bonusStageInstanceId") ?? string.Empty) || !mNotInstalled.Any(f => f.Item1 == req.Param("targetFbid"))) {
+				if (!mPlayedBonus.Contains(req.Param("bonusStageInstanceId") ?? string.Empty) || !mNotInstalled.Any(f => f.Item1 == req.Param("targetFbid")))
+				{
 					return Refuse("No such bonus stage or friend.");
 				}
 				return Ok(null);
@@ -73,13 +80,16 @@ namespace GameServer {
 		/// Reads the deck of a start request: an owned ship and one to three recruited characters. Returns why it is
 		/// refused, or null.
 		/// </summary>
-		string ReadDeck(Request req, out int[] crew) {
+		string ReadDeck(Request req, out int[] crew)
+		{
 			crew = req.Ints("characterIds").Where(id => id != 0).ToArray();
 			Character character;
-			if (mShips.GetValueOrDefault(req.Int("shipId")) != 2) {
+			if (mShips.GetValueOrDefault(req.Int("shipId")) != 2)
+			{
 				return "That ship is not yours.";
 			}
-			if (crew.Length == 0 || crew.Length > 3 || crew.Any(id => !mCharacters.TryGetValue(id, out character) || character.Status != 2)) {
+			if (crew.Length == 0 || crew.Length > 3 || crew.Any(id => !mCharacters.TryGetValue(id, out character) || character.Status != 2))
+			{
 				return "That crew is not yours.";
 			}
 			mDeckShip = req.Int("shipId");
@@ -88,33 +98,40 @@ namespace GameServer {
 		}
 
 		/// <summary>A stage is open once the stage before it (in table order, PvP stages aside) has a star.</summary>
-		bool StageUnlocked(int stageId) {
+		bool StageUnlocked(int stageId)
+		{
 			List<int> ids = Master.Rows("Stage").Where(row => !Bool(row, "isPvp")).Select(row => Int(row, "id")).ToList();
 			int index = ids.IndexOf(stageId);
 			return index == 0 || mStars.ContainsKey(stageId) || (index > 0 && mStars.ContainsKey(ids[index - 1]));
 		}
 
 		/// <summary>Rolls the stage's loot table for each enemy slot and its crate probability for the crates.</summary>
-		Battle NewBattle(int stageId, int[] crew, int slots) {
+		Battle NewBattle(int stageId, int[] crew, int slots)
+		{
 			JsonObject stage = Master.Find("Stage", "id", stageId);
 			Battle battle = new Battle { StageId = stageId, Crew = crew, Drops = new (string, int, int)?[slots] };
-			for (int i = 0; i < slots; ++i) {
+			for (int i = 0; i < slots; ++i)
+			{
 				battle.Drops[i] = RollLoot(Str(stage, "LootTable"));
 			}
-			for (int i = 0; i < 3; ++i) {
+			for (int i = 0; i < 3; ++i)
+			{
 				battle.Chests[i] = mRandom.NextDouble() < Num(stage, "lootCratesProbability");
 			}
 			return battle;
 		}
 
-		static JsonArray Flags(IEnumerable<bool> flags) {
+		static JsonArray Flags(IEnumerable<bool> flags)
+		{
 			return new JsonArray(flags.Select(flag => (JsonNode)flag).ToArray());
 		}
 
 		/// <summary>Grants the loot every beaten enemy drops: one lootDropRewards entry each.</summary>
-		JsonArray GrantDrops(Battle battle) {
+		JsonArray GrantDrops(Battle battle)
+		{
 			JsonArray rewards = new JsonArray();
-			foreach ((string, int, int)? drop in battle.Drops.Where(d => d != null)) {
+			foreach ((string, int, int)? drop in battle.Drops.Where(d => d != null))
+			{
 				rewards.Add(Grant(drop.Value.Item1, drop.Value.Item2, drop.Value.Item3));
 			}
 			return rewards;
@@ -123,32 +140,39 @@ namespace GameServer {
 		/// <summary>
 		/// xp and coins of a cleared stage: its coefficients times its first enemy level, times 20 xp and 10 coins.
 		/// </summary>
-		(int, int) StagePay(JsonObject stage) {
+		(int, int) StagePay(JsonObject stage)
+		{
 			int level = Math.Max(1, Int(stage, "enemyLevel1", Int(stage, "enemyLevel", 1)));
 			return (Int(stage, "xpCoefficient", 1) * level * 20, Int(stage, "coinCoefficient", 1) * level * 10);
 		}
 
 		/// <summary>HP of a character rank at a level, from min at level 1 to max at its maxLevel.</summary>
-		int Hp(JsonObject rank, int level) {
+		int Hp(JsonObject rank, int level)
+		{
 			int maxLevel = Math.Max(2, Int(rank, "maxLevel", 2));
 			return Int(rank, "minHp") + (level - 1) * (Int(rank, "maxHp") - Int(rank, "minHp")) / (maxLevel - 1);
 		}
 
-		Reply StageStart(Request req) {
+		Reply StageStart(Request req)
+		{
 			int stageId = req.Int("stageId");
 			JsonObject stage = Master.Find("Stage", "id", stageId);
 			int[] crew;
-			if (stage == null || Bool(stage, "isPvp") || !StageUnlocked(stageId)) {
+			if (stage == null || Bool(stage, "isPvp") || !StageUnlocked(stageId))
+			{
 				return Refuse("That stage is not open.");
 			}
 			string refusal = ReadDeck(req, out crew);
-			if (refusal != null) {
+			if (refusal != null)
+			{
 				return Refuse(refusal);
 			}
 			JsonObject enemies = Master.Find("Crew", "KFFID", Str(stage, "EnemyCrew"));
 			mOpenStage = NewBattle(stageId, crew, 3);
-			for (int i = 0; i < 3; ++i) {
-				if (enemies != null && Str(enemies, "Pirate" + (i + 1)) == null) {
+			for (int i = 0; i < 3; ++i)
+			{
+				if (enemies != null && Str(enemies, "Pirate" + (i + 1)) == null)
+				{
 					mOpenStage.Drops[i] = null;
 				}
 			}
@@ -159,26 +183,31 @@ namespace GameServer {
 		/// A clear pays xp and coins, drops the promised loot and crates, and adds one star (at most three) with that
 		/// star's reward; the stage's UnveilPirate is unveiled. Any other outcome pays nothing.
 		/// </summary>
-		Reply StageEnd(Request req) {
+		Reply StageEnd(Request req)
+		{
 			Battle battle = mOpenStage;
-			if (battle == null || battle.StageId != req.Int("stageId")) {
+			if (battle == null || battle.StageId != req.Int("stageId"))
+			{
 				return Refuse("That stage was not started.");
 			}
 			mOpenStage = null;
 			JsonObject stage = Master.Find("Stage", "id", battle.StageId);
 			int stars = mStars.GetValueOrDefault(battle.StageId);
 			JsonObject result = new JsonObject { ["xp"] = 0, ["coin"] = 0, ["stars"] = stars };
-			if (req.Param("outcome") != "Cleared") {
+			if (req.Param("outcome") != "Cleared")
+			{
 				return Ok(result);
 			}
 			(int xp, int coin) = StagePay(stage);
 			GrantItem(CoinsId, coin);
 			JsonArray starRewards = new JsonArray();
-			if (stars < 3) {
+			if (stars < 3)
+			{
 				int type = Int(stage, "starRewardType" + (stars + 1));
 				int id = Int(stage, "starRewardId" + (stars + 1));
 				int quantity = Int(stage, "starRewardQuantity" + (stars + 1));
-				if (quantity > 0) {
+				if (quantity > 0)
+				{
 					starRewards.Add(type == 7 ? Grant("PremiumCoins", id, quantity) : Master.Find("Gear", "id", id) != null ? Grant("Weapon", id, 1) : Grant("Item", id, quantity));
 				}
 				mStars[battle.StageId] = ++stars;
@@ -186,7 +215,8 @@ namespace GameServer {
 			}
 			JsonArray unveiled = new JsonArray();
 			JsonObject unveil = Master.Find("Character", "KFFID", Str(stage, "UnveilPirate"));
-			if (unveil != null && mCharacters[Int(unveil, "characterId")].Status == 0) {
+			if (unveil != null && mCharacters[Int(unveil, "characterId")].Status == 0)
+			{
 				mCharacters[Int(unveil, "characterId")].Status = 1;
 				unveiled.Add(Int(unveil, "characterId"));
 			}
@@ -197,49 +227,59 @@ namespace GameServer {
 			result["starRewards"] = starRewards;
 			result["unlockedShipIds"] = AddXp(xp, battle.Crew);
 			result["unveiledCharacterIds"] = unveiled;
-			if (battle.Chests.Any(chest => chest)) {
+			if (battle.Chests.Any(chest => chest))
+			{
 				result["lootChestReward"] = SpinChest(false, battle.Chests.Count(chest => chest));
 			}
 			return Ok(result);
 		}
 
 		/// <summary>Battle energy now: the maximum less one for each recovery period still to run.</summary>
-		int Energy() {
+		int Energy()
+		{
 			int recover = Math.Max(1, KeyValue("BattleEnergyRecoverTime"));
 			return KeyValue("MaxBattleEnergy") - (int)Math.Ceiling(Math.Max(0, mEnergyFullAt - Now()) / (double)recover);
 		}
 
 		/// <summary>How many worlds, from the first on, have a PvP stage; the client picks its PvP map among them.</summary>
-		int PvpWorlds() {
+		int PvpWorlds()
+		{
 			int worlds = 0;
-			while (Master.Rows("Stage").Any(row => Bool(row, "isPvp") && Int(row, "World") == worlds + 1)) {
+			while (Master.Rows("Stage").Any(row => Bool(row, "isPvp") && Int(row, "World") == worlds + 1))
+			{
 				++worlds;
 			}
 			return Math.Max(1, worlds);
 		}
 
-		Reply PvpStart(Request req) {
+		Reply PvpStart(Request req)
+		{
 			Fake opponent = mFakes.FirstOrDefault(f => f.Id == req.Int("opponentId"));
 			JsonObject stage = Master.Rows("Stage").FirstOrDefault(row => Bool(row, "isPvp"));
 			int[] crew;
-			if (opponent == null || stage == null) {
+			if (opponent == null || stage == null)
+			{
 				return Refuse("No such opponent.");
 			}
-			if (opponent.ShieldUntil > Now()) {
+			if (opponent.ShieldUntil > Now())
+			{
 				return Refuse("That player is shielded from attacks for now.");
 			}
 			string refusal = ReadDeck(req, out crew);
-			if (refusal != null) {
+			if (refusal != null)
+			{
 				return Refuse(refusal);
 			}
-			if (Energy() < 1) {
+			if (Energy() < 1)
+			{
 				return Refuse("Not enough battle energy.");
 			}
 			mEnergyFullAt = Math.Max(mEnergyFullAt, Now()) + Math.Max(1, KeyValue("BattleEnergyRecoverTime"));
 			mChanged.Add("stats");
 			mOpenPvp = NewBattle(Int(stage, "id"), crew, 3);
 			mOpenPvp.Opponent = opponent;
-			return Ok(new JsonObject {
+			return Ok(new JsonObject
+			{
 				["lootDrops"] = Flags(mOpenPvp.Drops.Select(d => d != null)),
 				["worldId"] = PvpWorlds(),
 				["opponentInfo"] = new JsonObject { ["shipId"] = opponent.ShipId, ["characters"] = new JsonArray(opponent.Crew.Select(c => (JsonNode)c.ToJson()).ToArray()) }
@@ -251,9 +291,11 @@ namespace GameServer {
 		/// week's recommended pirates in the crew, xp and the promised loot; a loss costs half that rep; a draw nothing.
 		/// The opponent is then shielded for a while, and a newly reached PvP class sends its reward as a gift.
 		/// </summary>
-		Reply PvpEnd(Request req) {
+		Reply PvpEnd(Request req)
+		{
 			Battle battle = mOpenPvp;
-			if (battle == null || battle.Opponent.Id != req.Int("opponentId")) {
+			if (battle == null || battle.Opponent.Id != req.Int("opponentId"))
+			{
 				return Refuse("That match was not started.");
 			}
 			mOpenPvp = null;
@@ -271,23 +313,29 @@ namespace GameServer {
 			mRep += rep;
 			mWeeklyRep = Math.Max(0, mWeeklyRep + rep);
 			mChanged.Add("rep");
-			if (won) {
+			if (won)
+			{
 				++mPvpWins;
 				mPvpBestStreak = Math.Max(mPvpBestStreak, ++mPvpStreak);
-			} else if (outcome != "PvP_draw") {
+			}
+			else if (outcome != "PvP_draw")
+			{
 				++mPvpLosses;
 				mPvpStreak = 0;
 			}
 			mDuels.Insert(0, (opponent, won, true, Now()));
 			opponent.ShieldUntil = Now() + PvpShieldSeconds;
-			foreach (JsonObject row in Master.Rows("PvpClass").Where(row => Int(row, "level") > mPvpClass && Int(row, "xpToLevel") <= mRep)) {
-				if (Int(row, "rewardQuantity") > 0) {
+			foreach (JsonObject row in Master.Rows("PvpClass").Where(row => Int(row, "level") > mPvpClass && Int(row, "xpToLevel") <= mRep))
+			{
+				if (Int(row, "rewardQuantity") > 0)
+				{
 					AddGift(Int(row, "rewardType"), Int(row, "rewardId"), Int(row, "rewardQuantity"), "PvP class reached: " + Str(row, "title"));
 				}
 				mPvpClass = Int(row, "level");
 			}
 			int xp = won ? 10 * opponent.Level : 0;
-			return Ok(new JsonObject {
+			return Ok(new JsonObject
+			{
 				["xp"] = xp,
 				["coin"] = 0,
 				["repPoints"] = rep,
@@ -297,7 +345,8 @@ namespace GameServer {
 		}
 
 		/// <summary>The stage the player's bonus stage ("Golden Ship") runs on: the furthest stage with a star.</summary>
-		int BonusStageId() {
+		int BonusStageId()
+		{
 			return mStars.Count > 0 ? mStars.Keys.Max() : Int(Master.Rows("Stage").FirstOrDefault(row => !Bool(row, "isPvp")), "id");
 		}
 
@@ -306,25 +355,32 @@ namespace GameServer {
 		/// from the activity feed, the friend's one. A refusal is an HTTP error, which the client shows as "not
 		/// available".
 		/// </summary>
-		Reply BonusStart(Request req) {
+		Reply BonusStart(Request req)
+		{
 			string instance = req.Param("bonusStageInstanceId");
 			int stageId = req.Int("stageId");
 			int[] crew = new int[0];
 			bool helping = !string.IsNullOrEmpty(instance);
 			if (helping ? mHelpOffer == null || mHelpOffer.Instance != instance
-				: BonusStarts().Length >= BonusStagesPerDay || Master.Find("Stage", "id", stageId) == null || !StageUnlocked(stageId)) {
+				: BonusStarts().Length >= BonusStagesPerDay || Master.Find("Stage", "id", stageId) == null || !StageUnlocked(stageId))
+			{
 				return Reply.Message(400, "The bonus stage is not available.");
 			}
-			if (req.Param("borrowingGamerDeck")?.ToLowerInvariant() != "true") {
+			if (req.Param("borrowingGamerDeck")?.ToLowerInvariant() != "true")
+			{
 				string refusal = ReadDeck(req, out crew);
-				if (refusal != null) {
+				if (refusal != null)
+				{
 					return Reply.Message(400, refusal);
 				}
 			}
-			if (helping) {
+			if (helping)
+			{
 				stageId = mHelpOffer.StageId;
 				mHelpOffer = null;
-			} else {
+			}
+			else
+			{
 				instance = "bonus-" + mNextInstance++;
 				mBonusStarts.Add(Now());
 			}
@@ -335,10 +391,12 @@ namespace GameServer {
 		}
 
 		/// <summary>A clear pays like a stage clear plus the jackpot chest and the chests' loot; otherwise xp and coins only.</summary>
-		Reply BonusEnd(Request req) {
+		Reply BonusEnd(Request req)
+		{
 			string instance = req.Param("bonusStageInstanceId") ?? string.Empty;
 			Battle battle;
-			if (!mOpenBonus.TryGetValue(instance, out battle)) {
+			if (!mOpenBonus.TryGetValue(instance, out battle))
+			{
 				return Refuse("That bonus stage was not started.");
 			}
 			mOpenBonus.Remove(instance);
@@ -346,7 +404,8 @@ namespace GameServer {
 			(int xp, int coin) = StagePay(Master.Find("Stage", "id", battle.StageId));
 			GrantItem(CoinsId, coin);
 			JsonObject result = new JsonObject { ["xp"] = xp, ["coin"] = coin };
-			if (req.Param("outcome") == "Bonus_Cleared") {
+			if (req.Param("outcome") == "Bonus_Cleared")
+			{
 				result["lootDropRewards"] = GrantDrops(battle);
 				result["lootChestReward"] = SpinChest(true, 1);
 			}

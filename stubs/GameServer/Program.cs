@@ -21,11 +21,13 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
-namespace GameServer {
+namespace GameServer
+{
 	/// <summary>
 	/// One request as the handlers read it: query, form and JSON body fields, and the session cookie.
 	/// </summary>
-	public class Request {
+	public class Request
+	{
 		public string Method;
 		public string Path;
 		public string Body = string.Empty;
@@ -36,32 +38,40 @@ namespace GameServer {
 		public string SessionId;
 
 		/// <summary>The named field from the JSON body, else the form body, else the query; null when absent.</summary>
-		public string Param(string name) {
+		public string Param(string name)
+		{
 			JsonNode node = Json != null ? Json[name] : null;
-			if (node != null) {
+			if (node != null)
+			{
 				return node is JsonValue ? node.ToString() : node.ToJsonString();
 			}
 			return FormPairs.Concat(QueryPairs).FirstOrDefault(pair => pair.Key == name).Value;
 		}
 
 		/// <summary>The named field of the query only.</summary>
-		public string Query(string name) {
+		public string Query(string name)
+		{
 			return QueryPairs.FirstOrDefault(pair => pair.Key == name).Value;
 		}
 
-		public int Int(string name, int fallback = 0) {
+		public int Int(string name, int fallback = 0)
+		{
 			int value;
 			return int.TryParse(Param(name), out value) ? value : fallback;
 		}
 
 		/// <summary>The named field as a list of numbers: a JSON array, or text such as "[ 3,7 ]" or "3,7".</summary>
-		public List<int> Ints(string name) {
+		public List<int> Ints(string name)
+		{
 			List<int> list = new List<int>();
 			string text = Param(name);
-			if (text != null) {
-				foreach (string part in text.Trim('[', ']', ' ').Split(',')) {
+			if (text != null)
+			{
+				foreach (string part in text.Trim('[', ']', ' ').Split(','))
+				{
 					int value;
-					if (int.TryParse(part.Trim().Trim('"'), out value)) {
+					if (int.TryParse(part.Trim().Trim('"'), out value))
+					{
 						list.Add(value);
 					}
 				}
@@ -69,9 +79,11 @@ namespace GameServer {
 			return list;
 		}
 
-		public static List<KeyValuePair<string, string>> ParsePairs(string text) {
+		public static List<KeyValuePair<string, string>> ParsePairs(string text)
+		{
 			List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
-			foreach (string part in text.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries)) {
+			foreach (string part in text.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries))
+			{
 				int eq = part.IndexOf('=');
 				string key = eq < 0 ? part : part.Substring(0, eq);
 				string value = eq < 0 ? string.Empty : part.Substring(eq + 1);
@@ -80,7 +92,8 @@ namespace GameServer {
 			return list;
 		}
 
-		public static string Unescape(string text) {
+		public static string Unescape(string text)
+		{
 			return Uri.UnescapeDataString(text.Replace('+', ' '));
 		}
 	}
@@ -88,7 +101,8 @@ namespace GameServer {
 	/// <summary>
 	/// A reply: status, body, content type and the session cookie to set.
 	/// </summary>
-	public class Reply {
+	public class Reply
+	{
 		/// <summary>JSON as written: only what JSON needs is escaped.</summary>
 		public static readonly JsonSerializerOptions Options = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 		public int Status = 200;
@@ -98,7 +112,8 @@ namespace GameServer {
 		public string ContentType = "application/json";
 		public string SetCookie;
 
-		public static Reply Json(JsonNode node, int status = 200) {
+		public static Reply Json(JsonNode node, int status = 200)
+		{
 			return new Reply { Status = status, Body = node.ToJsonString(Options) };
 		}
 
@@ -106,17 +121,20 @@ namespace GameServer {
 		/// A refused signature or session: HTTP 401 whose reason phrase and body say "Invalid signature", which the
 		/// client takes for "the account has been used in another device".
 		/// </summary>
-		public static Reply InvalidSignature(string detail) {
+		public static Reply InvalidSignature(string detail)
+		{
 			return new Reply { Status = 401, Reason = "Invalid signature", Body = "Invalid signature" + detail, ContentType = "text/plain" };
 		}
 
 		/// <summary>An error as the server's framework writes it: {"message": text}.</summary>
-		public static Reply Message(int status, string text) {
+		public static Reply Message(int status, string text)
+		{
 			return Json(new JsonObject { ["message"] = text }, status);
 		}
 	}
 
-	public static class Program {
+	public static class Program
+	{
 		const string ConsumerKey = "YOUR_CONSUMER_KEY";
 		const string ConsumerSecret = "YOUR_CONSUMER_SECRET";
 
@@ -127,8 +145,10 @@ namespace GameServer {
 		static string sRequestToken;
 		static bool sAuthorized;
 
-		public static int Main(string[] args) {
-			if (args.Length < 1) {
+		public static int Main(string[] args)
+		{
+			if (args.Length < 1)
+			{
 				Console.Error.WriteLine("usage: GameServer <port> [master data file] [client version]");
 				return 2;
 			}
@@ -142,13 +162,17 @@ namespace GameServer {
 			listener.Start();
 			Console.WriteLine("Game server stand-in on http://127.0.0.1:" + port + "/ (master data version " + sGame.Master.Version
 				+ " from " + masterPath + ", client version " + sClientVersion + ")");
-			while (true) {
+			while (true)
+			{
 				HttpListenerContext context = listener.GetContext();
 				Reply reply;
 				string path = context.Request.Url.AbsolutePath;
-				try {
+				try
+				{
 					reply = Handle(context.Request);
-				} catch (Exception e) {
+				}
+				catch (Exception e)
+				{
 					reply = Reply.Message(500, e.GetType().Name + ": " + e.Message);
 				}
 				Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + context.Request.HttpMethod + " " + path + " " + reply.Status);
@@ -159,11 +183,15 @@ namespace GameServer {
 		/// <summary>
 		/// Walks up from the program's folder (then from the current folder) to the one holding the master data file.
 		/// </summary>
-		static string FindMasterData() {
-			foreach (string start in new[] { AppContext.BaseDirectory, Environment.CurrentDirectory }) {
-				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent) {
+		static string FindMasterData()
+		{
+			foreach (string start in new[] { AppContext.BaseDirectory, Environment.CurrentDirectory })
+			{
+				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+				{
 					string path = Path.Combine(dir.FullName, "src", "MasterData", "client_master.json");
-					if (File.Exists(path)) {
+					if (File.Exists(path))
+					{
 						return path;
 					}
 				}
@@ -171,94 +199,122 @@ namespace GameServer {
 			throw new FileNotFoundException("No src/MasterData/client_master.json above " + AppContext.BaseDirectory);
 		}
 
-		static void Send(HttpListenerResponse response, Reply reply) {
+		static void Send(HttpListenerResponse response, Reply reply)
+		{
 			byte[] body = Encoding.UTF8.GetBytes(reply.Body ?? string.Empty);
 			response.StatusCode = reply.Status;
-			if (reply.Reason != null) {
+			if (reply.Reason != null)
+			{
 				response.StatusDescription = reply.Reason;
 			}
 			response.ContentType = reply.ContentType + "; charset=utf-8";
-			if (reply.SetCookie != null) {
+			if (reply.SetCookie != null)
+			{
 				response.Headers.Add("Set-Cookie", reply.SetCookie);
 			}
 			response.ContentLength64 = body.Length;
-			try {
+			try
+			{
 				response.OutputStream.Write(body, 0, body.Length);
 				response.Close();
-			} catch (Exception) {
+			}
+			catch (Exception)
+			{
 				response.Abort();
 			}
 		}
 
-		static bool InMaintenance() {
+		static bool InMaintenance()
+		{
 			string flag = Environment.GetEnvironmentVariable("GAME_SERVER_MAINTENANCE");
 			return !string.IsNullOrEmpty(flag) && (flag == "1" || File.Exists(flag));
 		}
 
-		static Reply Handle(HttpListenerRequest http) {
+		static Reply Handle(HttpListenerRequest http)
+		{
 			Request req = new Request();
 			req.Method = http.HttpMethod.ToUpperInvariant();
 			req.Path = http.Url.AbsolutePath.Trim('/');
 			req.QueryPairs = Request.ParsePairs(http.Url.Query);
-			if (http.HasEntityBody) {
-				using (StreamReader reader = new StreamReader(http.InputStream, Encoding.UTF8)) {
+			if (http.HasEntityBody)
+			{
+				using (StreamReader reader = new StreamReader(http.InputStream, Encoding.UTF8))
+				{
 					req.Body = reader.ReadToEnd();
 				}
 			}
 			req.IsForm = (http.ContentType ?? string.Empty).StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase);
 			string body = req.Body.Trim();
-			if (body.StartsWith("{")) {
-				try {
+			if (body.StartsWith("{"))
+			{
+				try
+				{
 					req.Json = JsonNode.Parse(body) as JsonObject;
-				} catch (Exception) {
+				}
+				catch (Exception)
+				{
 					return Reply.Message(400, "The request body is not valid JSON.");
 				}
-			} else if (body.Contains("=")) {
+			}
+			else if (body.Contains("="))
+			{
 				req.FormPairs = Request.ParsePairs(body);
 			}
 			Cookie cookie = http.Cookies["session"];
 			req.SessionId = cookie != null ? cookie.Value : null;
 
-			if (req.Path.StartsWith("files/")) {
+			if (req.Path.StartsWith("files/"))
+			{
 				return sGame.ServeFile(req.Path);
 			}
-			if (InMaintenance()) {
+			if (InMaintenance())
+			{
 				return Reply.Json(new JsonObject { ["reason"] = "Service Unavailable\nThe game is under maintenance. Please try again later." }, 503);
 			}
 			Dictionary<string, string> oauth = OAuthParameters(http, req);
 			bool login = req.Path == "login" || req.Path == "login/authorize";
-			if (!login && req.Query("clientVersion") != sClientVersion) {
+			if (!login && req.Query("clientVersion") != sClientVersion)
+			{
 				return Reply.Message(412, "Client version " + req.Query("clientVersion") + " is no longer supported. Please update the game.");
 			}
-			if (!SignatureValid(http, req, oauth)) {
+			if (!SignatureValid(http, req, oauth))
+			{
 				return Reply.InvalidSignature(string.Empty);
 			}
-			if (req.Path == "login") {
+			if (req.Path == "login")
+			{
 				sSessionId = RandomHex(16);
 				sRequestToken = RandomHex(20);
 				sAuthorized = false;
-				return new Reply {
+				return new Reply
+				{
 					Body = new JsonObject { ["oauth_token"] = sRequestToken, ["oauth_callback_confirmed"] = "true" }.ToJsonString(Reply.Options),
 					SetCookie = "session=" + sSessionId + "; Path=/; HttpOnly"
 				};
 			}
-			if (sSessionId == null || req.SessionId != sSessionId || (!sAuthorized && req.Path != "login/authorize")) {
+			if (sSessionId == null || req.SessionId != sSessionId || (!sAuthorized && req.Path != "login/authorize"))
+			{
 				return Reply.InvalidSignature(": the session is not valid (signed in on another device?)");
 			}
-			if (req.Path == "login/authorize") {
+			if (req.Path == "login/authorize")
+			{
 				string verifier;
-				if (!oauth.TryGetValue("oauth_verifier", out verifier)) {
+				if (!oauth.TryGetValue("oauth_verifier", out verifier))
+				{
 					verifier = req.Param("verifier");
 				}
-				if (sAuthorized || verifier != Verifier(sRequestToken)) {
+				if (sAuthorized || verifier != Verifier(sRequestToken))
+				{
 					return Reply.Message(401, "Invalid verifier");
 				}
 				sAuthorized = true;
 				sGame.SignIn(req.Param("fbid"));
 				return Reply.Json(sGame.FullUserReply());
 			}
-			if (req.Query("masterVersion") != sGame.Master.Version.ToString()) {
-				return Reply.Json(new JsonObject {
+			if (req.Query("masterVersion") != sGame.Master.Version.ToString())
+			{
+				return Reply.Json(new JsonObject
+				{
 					["error"] = "ConflictError",
 					["message"] = "ConflictError: the master data version has changed.",
 					["masterDataVersion"] = sGame.Master.Version
@@ -270,20 +326,26 @@ namespace GameServer {
 		/// <summary>
 		/// The request's oauth_* parameters: from the Authorization header, else from the query or the form body.
 		/// </summary>
-		static Dictionary<string, string> OAuthParameters(HttpListenerRequest http, Request req) {
+		static Dictionary<string, string> OAuthParameters(HttpListenerRequest http, Request req)
+		{
 			Dictionary<string, string> oauth = new Dictionary<string, string>();
 			string header = http.Headers["Authorization"];
-			if (header != null && header.StartsWith("OAuth ", StringComparison.OrdinalIgnoreCase)) {
-				foreach (string part in header.Substring(6).Split(',')) {
+			if (header != null && header.StartsWith("OAuth ", StringComparison.OrdinalIgnoreCase))
+			{
+				foreach (string part in header.Substring(6).Split(','))
+				{
 					int eq = part.IndexOf('=');
-					if (eq > 0) {
+					if (eq > 0)
+					{
 						oauth[Uri.UnescapeDataString(part.Substring(0, eq).Trim())] = Uri.UnescapeDataString(part.Substring(eq + 1).Trim().Trim('"'));
 					}
 				}
 				oauth.Remove("realm");
 			}
-			foreach (KeyValuePair<string, string> pair in req.QueryPairs.Concat(req.IsForm ? req.FormPairs : new List<KeyValuePair<string, string>>())) {
-				if (pair.Key.StartsWith("oauth_")) {
+			foreach (KeyValuePair<string, string> pair in req.QueryPairs.Concat(req.IsForm ? req.FormPairs : new List<KeyValuePair<string, string>>()))
+			{
+				if (pair.Key.StartsWith("oauth_"))
+				{
 					oauth[pair.Key] = pair.Value;
 				}
 			}
@@ -295,12 +357,14 @@ namespace GameServer {
 		/// form body, OAuth header); the key is the consumer secret and an empty token secret (no token secret is
 		/// handed out: the session cookie identifies the player).
 		/// </summary>
-		static bool SignatureValid(HttpListenerRequest http, Request req, Dictionary<string, string> oauth) {
+		static bool SignatureValid(HttpListenerRequest http, Request req, Dictionary<string, string> oauth)
+		{
 			string signature;
 			string method;
 			if (!oauth.TryGetValue("oauth_signature", out signature) || !oauth.TryGetValue("oauth_signature_method", out method)
 				|| method != "HMAC-SHA1" || !oauth.ContainsKey("oauth_nonce") || !oauth.ContainsKey("oauth_timestamp")
-				|| !oauth.TryGetValue("oauth_consumer_key", out string key) || key != ConsumerKey) {
+				|| !oauth.TryGetValue("oauth_consumer_key", out string key) || key != ConsumerKey)
+			{
 				return false;
 			}
 			IEnumerable<KeyValuePair<string, string>> sent = req.QueryPairs.Concat(req.IsForm ? req.FormPairs : new List<KeyValuePair<string, string>>());
@@ -312,20 +376,25 @@ namespace GameServer {
 				+ Uri.EscapeDataString(string.Join("&", pairs.Select(p => p.Item1 + "=" + p.Item2)));
 			byte[] expected = HMACSHA1.HashData(Encoding.ASCII.GetBytes(Uri.EscapeDataString(ConsumerSecret) + "&"), Encoding.ASCII.GetBytes(baseString));
 			byte[] given;
-			try {
+			try
+			{
 				given = Convert.FromBase64String(signature);
-			} catch (FormatException) {
+			}
+			catch (FormatException)
+			{
 				return false;
 			}
 			return CryptographicOperations.FixedTimeEquals(expected, given);
 		}
 
 		/// <summary>The verifier the platform hands the client for a token: hex SHA-1 of "verifier:" + token.</summary>
-		static string Verifier(string token) {
+		static string Verifier(string token)
+		{
 			return Convert.ToHexStringLower(SHA1.HashData(Encoding.UTF8.GetBytes("verifier:" + token)));
 		}
 
-		static string RandomHex(int bytes) {
+		static string RandomHex(int bytes)
+		{
 			return Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(bytes));
 		}
 	}

@@ -6,8 +6,10 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using static GameServer.MasterData;
 
-namespace GameServer {
-	public partial class Game {
+namespace GameServer
+{
+	public partial class Game
+	{
 		/// <summary>Gacha payment types and store product types, as the client reads them.</summary>
 		const int PayGold = 1;
 		const int PayKeys = 2;
@@ -32,8 +34,10 @@ namespace GameServer {
 		int mNextTransaction = 1;
 		readonly int mStartedAt = Now();
 
-		Reply Shop(Request req) {
-			switch (req.Path) {
+		Reply Shop(Request req)
+		{
+			switch (req.Path)
+			{
 			case "gacha/list":
 				return GachaList();
 			case "gacha/createTransaction":
@@ -61,11 +65,16 @@ namespace GameServer {
 			return null;
 		}
 
-		Reply GachaList() {
+		Reply GachaList()
+		{
 			JsonArray data = new JsonArray();
-			foreach (var chest in GachaOffers) {
-				data.Add(new JsonObject {
-					["id"] = chest.Chest, ["name"] = chest.Name, ["description"] = chest.Premium ? "Better gear, more often." : "Gear and treasure.",
+			foreach (var chest in GachaOffers)
+			{
+				data.Add(new JsonObject
+				{
+					["id"] = chest.Chest,
+					["name"] = chest.Name,
+					["description"] = chest.Premium ? "Better gear, more often." : "Gear and treasure.",
 					["endAt"] = chest.Days > 0 ? mStartedAt + chest.Days * 86400 : 0,
 					["gachaOffers"] = new JsonArray(new JsonObject { ["id"] = chest.Offer, ["name"] = chest.Name, ["price"] = chest.Price, ["paymentType"] = chest.Payment })
 				});
@@ -76,9 +85,11 @@ namespace GameServer {
 		/// <summary>
 		/// The store: each ship not owned from the start, the continue and the battle energy refill, all for gold.
 		/// </summary>
-		List<JsonNode> StoreOffers() {
+		List<JsonNode> StoreOffers()
+		{
 			List<JsonNode> offers = new List<JsonNode>();
-			foreach (JsonObject ship in Master.Rows("Ship").Where(row => !Bool(row, "PurchasedByDefault"))) {
+			foreach (JsonObject ship in Master.Rows("Ship").Where(row => !Bool(row, "PurchasedByDefault")))
+			{
 				offers.Add(Offer(100 + Int(ship, "id"), ProductShip, Int(ship, "id"), 50 * Int(ship, "SortOrder", 1), Str(ship, "name"), "A bigger ship for your crew."));
 			}
 			offers.Add(Offer(201, ProductContinue, 0, 10, "Continue", "Keep fighting with a fresh crew."));
@@ -86,46 +97,66 @@ namespace GameServer {
 			return offers;
 		}
 
-		static JsonObject Offer(int id, int productType, int productId, int price, string name, string description) {
-			return new JsonObject { ["ticketId"] = id, ["id"] = id, ["productType"] = productType, ["paymentType"] = PayGold,
-				["productId"] = productId, ["price"] = price, ["name"] = name, ["description"] = description };
+		static JsonObject Offer(int id, int productType, int productId, int price, string name, string description)
+		{
+			return new JsonObject
+			{
+				["ticketId"] = id,
+				["id"] = id,
+				["productType"] = productType,
+				["paymentType"] = PayGold,
+				["productId"] = productId,
+				["price"] = price,
+				["name"] = name,
+				["description"] = description
+			};
 		}
 
 		/// <summary>A gold purchase starts with a transaction the bank is then asked to pay.</summary>
-		Reply CreateTransaction(string kind, int offerId) {
-			if (kind == "gacha" ? !GachaOffers.Any(o => o.Offer == offerId && o.Payment == PayGold) : !StoreOffers().Any(o => Int(o, "id") == offerId)) {
+		Reply CreateTransaction(string kind, int offerId)
+		{
+			if (kind == "gacha" ? !GachaOffers.Any(o => o.Offer == offerId && o.Payment == PayGold) : !StoreOffers().Any(o => Int(o, "id") == offerId))
+			{
 				return Refuse("No such offer for gold.");
 			}
 			JsonNode offer = StoreOffers().FirstOrDefault(o => Int(o, "id") == offerId);
-			if (kind == "store" && Int(offer, "productType") == ProductShip && mShips.GetValueOrDefault(Int(offer, "productId")) == 2) {
+			if (kind == "store" && Int(offer, "productType") == ProductShip && mShips.GetValueOrDefault(Int(offer, "productId")) == 2)
+			{
 				return Refuse("You own that ship already.");
 			}
-			if (kind == "store" && Int(offer, "productType") == ProductEnergy && Energy() >= KeyValue("MaxBattleEnergy")) {
+			if (kind == "store" && Int(offer, "productType") == ProductEnergy && Energy() >= KeyValue("MaxBattleEnergy"))
+			{
 				return Refuse("Your battle energy is full.");
 			}
-			if (kind == "store" && Int(offer, "productType") == ProductContinue && mOpenStage == null && mOpenPvp == null && mOpenBonus.Count == 0) {
+			if (kind == "store" && Int(offer, "productType") == ProductContinue && mOpenStage == null && mOpenPvp == null && mOpenBonus.Count == 0)
+			{
 				return Refuse("There is no battle to continue.");
 			}
 			return Ok(new JsonObject { ["transactionId"] = "tx" + mNextTransaction++ });
 		}
 
 		/// <summary>A spin paid with silver keys from the player's balance; one paid with gold is refused, unpaid.</summary>
-		Reply Spin(Request req) {
+		Reply Spin(Request req)
+		{
 			int count = Math.Max(1, req.Int("spinCount", 1));
 			var offer = GachaOffers.FirstOrDefault(o => o.Offer == req.Int("offerId"));
-			if (offer.Offer == 0) {
+			if (offer.Offer == 0)
+			{
 				return Refuse("No such offer.");
 			}
-			if (!string.IsNullOrEmpty(req.Param("transactionId")) || offer.Payment == PayGold) {
+			if (!string.IsNullOrEmpty(req.Param("transactionId")) || offer.Payment == PayGold)
+			{
 				return Refuse("The payment for this spin has not been made.");
 			}
-			if (mItems.GetValueOrDefault(KeysId) < offer.Price * count) {
+			if (mItems.GetValueOrDefault(KeysId) < offer.Price * count)
+			{
 				return Refuse("Not enough silver keys.");
 			}
 			mItems[KeysId] -= offer.Price * count;
 			mChanged.Add("items");
 			JsonArray spins = new JsonArray();
-			for (int i = 0; i < count; ++i) {
+			for (int i = 0; i < count; ++i)
+			{
 				spins.Add(SpinChest(offer.Premium, 1));
 			}
 			return Ok(spins);
@@ -134,20 +165,24 @@ namespace GameServer {
 		/// <summary>
 		/// Draws a chest's contents, a gear and a treasure per chest; gold chests favour higher rarities.
 		/// </summary>
-		JsonObject SpinChest(bool premium, int chests) {
+		JsonObject SpinChest(bool premium, int chests)
+		{
 			JsonArray gears = new JsonArray();
 			JsonArray items = new JsonArray();
 			List<JsonObject> pool = Master.Rows("Gear");
 			List<JsonObject> treasures = Master.Rows("CraftItem");
-			for (int i = 0; i < chests; ++i) {
+			for (int i = 0; i < chests; ++i)
+			{
 				List<int> weights = pool.Select(g => premium ? Int(g, "rarity", 1) : Math.Max(1, 3 - Int(g, "rarity", 1))).ToList();
 				int roll = mRandom.Next(weights.Sum());
 				int pick = 0;
-				while (roll >= weights[pick]) {
+				while (roll >= weights[pick])
+				{
 					roll -= weights[pick++];
 				}
 				gears.Add(GrantGear(Int(pool[pick], "id")));
-				if (treasures.Count > 0) {
+				if (treasures.Count > 0)
+				{
 					items.Add(GrantItem(Int(treasures[mRandom.Next(treasures.Count)], "id"), 1));
 				}
 			}
@@ -155,8 +190,10 @@ namespace GameServer {
 		}
 
 		/// <summary>Gives a product (a gift or a pack's content) by its server product type.</summary>
-		void GrantProduct(int type, int id, int quantity) {
-			switch (type) {
+		void GrantProduct(int type, int id, int quantity)
+		{
+			switch (type)
+			{
 			case ProductItem:
 				GrantItem(id, quantity);
 				break;
@@ -165,12 +202,14 @@ namespace GameServer {
 				mChanged.Add("ships");
 				break;
 			case ProductPack:
-				foreach (JsonObject row in Master.Rows("StoreSetProduct").Where(row => Int(row, "setId") == id)) {
+				foreach (JsonObject row in Master.Rows("StoreSetProduct").Where(row => Int(row, "setId") == id))
+				{
 					GrantProduct(Int(row, "productType"), Int(row, "productId"), Int(row, "quantity") * quantity);
 				}
 				break;
 			case ProductPirate:
-				if (mCharacters.ContainsKey(id)) {
+				if (mCharacters.ContainsKey(id))
+				{
 					mCharacters[id].Status = 2;
 					mChanged.Add("characters");
 				}
@@ -179,13 +218,16 @@ namespace GameServer {
 			// Continue and battle energy are sold for gold only, and gold (type 7) is the platform bank's.
 		}
 
-		bool ClaimGift(int id) {
+		bool ClaimGift(int id)
+		{
 			JsonObject gift;
-			if (!mGifts.TryGetValue(id, out gift)) {
+			if (!mGifts.TryGetValue(id, out gift))
+			{
 				return false;
 			}
 			mGifts.Remove(id);
-			if (Int(gift, "expireAt") < Now()) {
+			if (Int(gift, "expireAt") < Now())
+			{
 				return false;
 			}
 			GrantProduct(Int(gift, "type"), Int(gift, "value"), Int(gift, "quantity"));
@@ -193,10 +235,13 @@ namespace GameServer {
 		}
 
 		/// <summary>A rank's recipe (RecipeItem1..3 craft item KFFIDs, RecipeQuantity1..3) as craft item ids and quantities.</summary>
-		List<(int, int)> Recipe(JsonObject rank) {
+		List<(int, int)> Recipe(JsonObject rank)
+		{
 			List<(int, int)> cost = new List<(int, int)>();
-			for (int i = 1; i <= 3; ++i) {
-				if (Str(rank, "RecipeItem" + i) != null) {
+			for (int i = 1; i <= 3; ++i)
+			{
+				if (Str(rank, "RecipeItem" + i) != null)
+				{
 					cost.Add((Int(Master.Find("CraftItem", "KFFID", Str(rank, "RecipeItem" + i)), "id"), Int(rank, "RecipeQuantity" + i)));
 				}
 			}
@@ -204,12 +249,15 @@ namespace GameServer {
 		}
 
 		/// <summary>Takes a rank's recipe; false when short.</summary>
-		bool PayRecipe(JsonObject rank) {
+		bool PayRecipe(JsonObject rank)
+		{
 			List<(int, int)> cost = Recipe(rank);
-			if (cost.Any(c => mItems.GetValueOrDefault(c.Item1) < c.Item2)) {
+			if (cost.Any(c => mItems.GetValueOrDefault(c.Item1) < c.Item2))
+			{
 				return false;
 			}
-			foreach ((int item, int quantity) in cost) {
+			foreach ((int item, int quantity) in cost)
+			{
 				mItems[item] -= quantity;
 			}
 			mChanged.Add("items");
@@ -217,12 +265,15 @@ namespace GameServer {
 		}
 
 		/// <summary>Recruits an unveiled character for its first rank's recipe.</summary>
-		Reply Recruit(int characterId) {
+		Reply Recruit(int characterId)
+		{
 			Character character;
-			if (!mCharacters.TryGetValue(characterId, out character) || character.Status != 1) {
+			if (!mCharacters.TryGetValue(characterId, out character) || character.Status != 1)
+			{
 				return Refuse("That pirate cannot be recruited.");
 			}
-			if (!PayRecipe(Master.Find("Character", "id", character.RankId))) {
+			if (!PayRecipe(Master.Find("Character", "id", character.RankId)))
+			{
 				return Refuse("Not enough treasures.");
 			}
 			character.Status = 2;
@@ -231,17 +282,21 @@ namespace GameServer {
 		}
 
 		/// <summary>Raises a recruited character at its top level to the next rank, for that rank's recipe; xp stays.</summary>
-		Reply Upgrade(int characterId) {
+		Reply Upgrade(int characterId)
+		{
 			Character character;
-			if (!mCharacters.TryGetValue(characterId, out character) || character.Status != 2) {
+			if (!mCharacters.TryGetValue(characterId, out character) || character.Status != 2)
+			{
 				return Refuse("That pirate is not in your crew.");
 			}
 			JsonObject rank = Master.Find("Character", "id", character.RankId);
 			JsonObject next = Master.Find("Character", "KFFID", Str(rank, "UpgradesTo"));
-			if (next == null || LevelOf("CharacterLevel", character.Xp) < Int(rank, "maxLevel", 2)) {
+			if (next == null || LevelOf("CharacterLevel", character.Xp) < Int(rank, "maxLevel", 2))
+			{
 				return Refuse("That pirate cannot be upgraded yet.");
 			}
-			if (!PayRecipe(next)) {
+			if (!PayRecipe(next))
+			{
 				return Refuse("Not enough treasures.");
 			}
 			character.RankId = Int(next, "id");
@@ -253,9 +308,11 @@ namespace GameServer {
 		/// Levels an equipped gear up by count levels (fewer at its top level) for coins: each level costs its
 		/// GearLevel blacksmithItemQuantity, less the share of the level already filled, as the client works it out.
 		/// </summary>
-		Reply Blacksmith(int gearId, int count) {
+		Reply Blacksmith(int gearId, int count)
+		{
 			Character owner = mCharacters.Values.FirstOrDefault(c => c.Status == 2 && c.Gear.Contains(gearId));
-			if (owner == null) {
+			if (owner == null)
+			{
 				return Refuse("That gear is not equipped by your crew.");
 			}
 			int slot = Array.IndexOf(owner.Gear, gearId);
@@ -264,9 +321,11 @@ namespace GameServer {
 			int xp = owner.GearXp[slot];
 			int cost = 0;
 			int levels = 0;
-			for (; levels < count; ++levels) {
+			for (; levels < count; ++levels)
+			{
 				int level = LevelOf("GearLevel", xp);
-				if (level >= maxLevel || level >= rows.Count) {
+				if (level >= maxLevel || level >= rows.Count)
+				{
 					break;
 				}
 				int reach = Int(rows[level - 1], "xpToLevel");
@@ -275,10 +334,12 @@ namespace GameServer {
 				cost += (int)Math.Ceiling(Int(rows[level], "blacksmithItemQuantity") * (1.0f - filled));
 				xp = pass;
 			}
-			if (levels == 0) {
+			if (levels == 0)
+			{
 				return Refuse("That gear is at its top level.");
 			}
-			if (mItems[CoinsId] < cost) {
+			if (mItems[CoinsId] < cost)
+			{
 				return Refuse("Not enough silver coins.");
 			}
 			mItems[CoinsId] -= cost;

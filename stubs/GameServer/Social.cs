@@ -6,9 +6,11 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using static GameServer.MasterData;
 
-namespace GameServer {
+namespace GameServer
+{
 	/// <summary>Another player, made up at start from the master data; the first three are the player's Facebook friends.</summary>
-	public class Fake {
+	public class Fake
+	{
 		public int Id;
 		public string Name;
 		public string Fbid = string.Empty;
@@ -23,7 +25,8 @@ namespace GameServer {
 		public List<Character> Crew = new List<Character>();
 	}
 
-	public partial class Game {
+	public partial class Game
+	{
 		static readonly string[] FakeNames = { "Salty Pete", "Red Anne", "One-Eyed Jack", "Mad Molly", "Barnacle Bill" };
 
 		List<Fake> mFakes = new List<Fake>();
@@ -46,18 +49,29 @@ namespace GameServer {
 		/// Five players with levels, rep points, ships and crews (each character's first rank and gear) taken in turn
 		/// from the master data; one of them attacked the player an hour ago and one friend asks for help.
 		/// </summary>
-		void BuildFakes(int now) {
+		void BuildFakes(int now)
+		{
 			List<JsonObject> ranks = Master.Rows("Character").GroupBy(row => Int(row, "characterId")).Select(g => g.First()).ToList();
 			List<int> stages = Master.Rows("Stage").Where(row => !Bool(row, "isPvp")).Select(row => Int(row, "id")).ToList();
 			List<JsonObject> levels = Master.Rows("Level");
 			List<JsonObject> crewLevels = Master.Rows("CharacterLevel");
-			for (int i = 0; i < FakeNames.Length; ++i) {
-				Fake fake = new Fake { Id = 1001 + i, Name = FakeNames[i], Fbid = i < 3 ? (100000000000001L + i).ToString() : string.Empty,
-					Xp = Int(levels[Math.Min(i + 1, levels.Count - 1)], "xpToLevel"), Rep = 40 + 60 * i,
-					ShipId = Int(Master.Rows("Ship")[i % Master.Rows("Ship").Count], "id"), LastStageId = stages[(2 * i) % stages.Count], LastLogin = now - 3600 * (i + 1) };
+			for (int i = 0; i < FakeNames.Length; ++i)
+			{
+				Fake fake = new Fake
+				{
+					Id = 1001 + i,
+					Name = FakeNames[i],
+					Fbid = i < 3 ? (100000000000001L + i).ToString() : string.Empty,
+					Xp = Int(levels[Math.Min(i + 1, levels.Count - 1)], "xpToLevel"),
+					Rep = 40 + 60 * i,
+					ShipId = Int(Master.Rows("Ship")[i % Master.Rows("Ship").Count], "id"),
+					LastStageId = stages[(2 * i) % stages.Count],
+					LastLogin = now - 3600 * (i + 1)
+				};
 				fake.Level = LevelOf("Level", fake.Xp);
 				fake.WeeklyRep = fake.Rep / 2;
-				for (int k = 0; k < 3; ++k) {
+				for (int k = 0; k < 3; ++k)
+				{
 					Character character = NewCharacter(ranks[(i + k) % ranks.Count]);
 					character.Status = 2;
 					character.Xp = Int(crewLevels[Math.Min(i + 1, crewLevels.Count - 1)], "xpToLevel");
@@ -74,8 +88,10 @@ namespace GameServer {
 			mHelpCratesRemaining = mHelpSpawnedNodes.Skip(2).ToArray();
 		}
 
-		Reply Social(Request req) {
-			switch (req.Path) {
+		Reply Social(Request req)
+		{
+			switch (req.Path)
+			{
 			case "pvp/findOpponent":
 				return Ok(new JsonObject { ["opponentDatas"] = Opponents(mFakes) });
 			case "pvp/findOpponent/friends":
@@ -93,7 +109,8 @@ namespace GameServer {
 				return FriendsList();
 			case "fb/invite":
 				List<string> invitees = (req.Json?["to"] as JsonArray ?? new JsonArray()).Select(id => id?.ToString()).ToList();
-				if (invitees.Count == 0 || invitees.Any(id => !mNotInstalled.Any(f => f.Item1 == id))) {
+				if (invitees.Count == 0 || invitees.Any(id => !mNotInstalled.Any(f => f.Item1 == id)))
+				{
 					return Refuse("Only Facebook friends who do not play yet can be invited.");
 				}
 				mInvited.UnionWith(invitees);
@@ -105,26 +122,40 @@ namespace GameServer {
 		}
 
 		/// <summary>The fakes who are the player's Facebook friends; none while the player is not linked to Facebook.</summary>
-		List<Fake> Friends() {
+		List<Fake> Friends()
+		{
 			return mFbid == string.Empty ? new List<Fake>() : mFakes.Where(f => f.Fbid != string.Empty).ToList();
 		}
 
-		JsonObject Opponent(Fake fake) {
-			return new JsonObject {
-				["opponentId"] = fake.Id, ["nickname"] = fake.Name, ["xp"] = fake.Xp, ["playerPortrait"] = string.Empty, ["pvpRank"] = 0,
-				["repPoints"] = fake.Rep, ["weeklyRepPoints"] = fake.WeeklyRep, ["shipId"] = fake.ShipId, ["pvpShieldTimestamp"] = fake.ShieldUntil,
-				["slotIds"] = new JsonArray(0, 1, 2), ["lastStageId"] = fake.LastStageId,
+		JsonObject Opponent(Fake fake)
+		{
+			return new JsonObject
+			{
+				["opponentId"] = fake.Id,
+				["nickname"] = fake.Name,
+				["xp"] = fake.Xp,
+				["playerPortrait"] = string.Empty,
+				["pvpRank"] = 0,
+				["repPoints"] = fake.Rep,
+				["weeklyRepPoints"] = fake.WeeklyRep,
+				["shipId"] = fake.ShipId,
+				["pvpShieldTimestamp"] = fake.ShieldUntil,
+				["slotIds"] = new JsonArray(0, 1, 2),
+				["lastStageId"] = fake.LastStageId,
 				["characters"] = new JsonArray(fake.Crew.Select(c => (JsonNode)c.ToJson()).ToArray())
 			};
 		}
 
-		JsonArray Opponents(IEnumerable<Fake> fakes) {
+		JsonArray Opponents(IEnumerable<Fake> fakes)
+		{
 			return new JsonArray(fakes.Select(f => (JsonNode)Opponent(f)).ToArray());
 		}
 
-		Reply Rivals() {
+		Reply Rivals()
+		{
 			JsonArray rows = new JsonArray();
-			foreach ((Fake fake, bool won, bool challenger, int time) in mDuels) {
+			foreach ((Fake fake, bool won, bool challenger, int time) in mDuels)
+			{
 				JsonObject row = Opponent(fake);
 				row["gamerId"] = fake.Id;
 				row["isWon"] = won;
@@ -132,45 +163,93 @@ namespace GameServer {
 				row["timestamp"] = time;
 				rows.Add(row);
 			}
-			return Ok(new JsonObject { ["opponentDatas"] = rows, ["pvpStats"] = new JsonObject {
-				["pvpWins"] = mPvpWins, ["pvpLosses"] = mPvpLosses, ["pvpCurrWinStreak"] = mPvpStreak, ["pvpLongestWinStreak"] = mPvpBestStreak } });
+			return Ok(new JsonObject
+			{
+				["opponentDatas"] = rows,
+				["pvpStats"] = new JsonObject
+				{
+					["pvpWins"] = mPvpWins,
+					["pvpLosses"] = mPvpLosses,
+					["pvpCurrWinStreak"] = mPvpStreak,
+					["pvpLongestWinStreak"] = mPvpBestStreak
+				}
+			});
 		}
 
 		/// <summary>Leaderboard rows of the player and the fakes (or only the Facebook friends), best weekly rep first.</summary>
-		List<JsonObject> Ranked(bool friendsOnly) {
+		List<JsonObject> Ranked(bool friendsOnly)
+		{
 			List<Fake> players = friendsOnly ? Friends() : mFakes.ToList();
-			players.Add(new Fake { Id = GamerId, Name = mNickname, Xp = mXp, Rep = mRep, WeeklyRep = mWeeklyRep,
+			players.Add(new Fake
+			{
+				Id = GamerId,
+				Name = mNickname,
+				Xp = mXp,
+				Rep = mRep,
+				WeeklyRep = mWeeklyRep,
 				ShipId = mDeckShip != 0 ? mDeckShip : mShips.FirstOrDefault(s => s.Value == 2).Key,
-				Crew = (mDeckCrew.Count > 0 ? mDeckCrew : mCharacters.Keys.Where(id => mCharacters[id].Status == 2).Take(3)).Select(id => mCharacters[id]).ToList() });
+				Crew = (mDeckCrew.Count > 0 ? mDeckCrew : mCharacters.Keys.Where(id => mCharacters[id].Status == 2).Take(3)).Select(id => mCharacters[id]).ToList()
+			});
 			List<JsonObject> rows = new List<JsonObject>();
-			foreach (Fake player in players.OrderByDescending(p => p.WeeklyRep).ThenBy(p => p.Id)) {
-				rows.Add(new JsonObject {
-					["opponentId"] = player.Id, ["nickname"] = player.Name, ["xp"] = player.Xp, ["playerPortrait"] = string.Empty,
-					["rank"] = rows.Count + 1, ["repPoints"] = player.Rep, ["weeklyRepPoints"] = player.WeeklyRep, ["shipId"] = player.ShipId,
+			foreach (Fake player in players.OrderByDescending(p => p.WeeklyRep).ThenBy(p => p.Id))
+			{
+				rows.Add(new JsonObject
+				{
+					["opponentId"] = player.Id,
+					["nickname"] = player.Name,
+					["xp"] = player.Xp,
+					["playerPortrait"] = string.Empty,
+					["rank"] = rows.Count + 1,
+					["repPoints"] = player.Rep,
+					["weeklyRepPoints"] = player.WeeklyRep,
+					["shipId"] = player.ShipId,
 					["slotIds"] = new JsonArray(player.Crew.Select((c, slot) => (JsonNode)slot).ToArray()),
-					["characters"] = new JsonArray(player.Crew.Select(c => (JsonNode)new JsonObject {
-						["id"] = c.Id, ["rank"] = LevelOf("CharacterLevel", c.Xp), ["characterRankId"] = c.RankId }).ToArray())
+					["characters"] = new JsonArray(player.Crew.Select(c => (JsonNode)new JsonObject
+					{
+						["id"] = c.Id,
+						["rank"] = LevelOf("CharacterLevel", c.Xp),
+						["characterRankId"] = c.RankId
+					}).ToArray())
 				});
 			}
 			return rows;
 		}
 
-		JsonObject PvpInfo(Fake fake) {
-			return new JsonObject { ["opponentId"] = fake.Id, ["nickname"] = fake.Name, ["xp"] = fake.Xp, ["repPoints"] = fake.Rep,
-				["playerPortrait"] = string.Empty, ["lastStageId"] = fake.LastStageId, ["lastLogin"] = fake.LastLogin,
-				["bonusStageStartTimestamps"] = new JsonArray() };
+		JsonObject PvpInfo(Fake fake)
+		{
+			return new JsonObject
+			{
+				["opponentId"] = fake.Id,
+				["nickname"] = fake.Name,
+				["xp"] = fake.Xp,
+				["repPoints"] = fake.Rep,
+				["playerPortrait"] = string.Empty,
+				["lastStageId"] = fake.LastStageId,
+				["lastLogin"] = fake.LastLogin,
+				["bonusStageStartTimestamps"] = new JsonArray()
+			};
 		}
 
-		Reply FriendsList() {
+		Reply FriendsList()
+		{
 			JsonArray notInstalled = new JsonArray();
 			JsonArray installed = new JsonArray();
-			if (mFbid != string.Empty) {
-				foreach ((string fbid, string name) in mNotInstalled) {
+			if (mFbid != string.Empty)
+			{
+				foreach ((string fbid, string name) in mNotInstalled)
+				{
 					notInstalled.Add(new JsonObject { ["fbid"] = fbid, ["fbname"] = name, ["invited"] = mInvited.Contains(fbid) });
 				}
-				foreach (Fake friend in Friends()) {
-					installed.Add(new JsonObject { ["fbid"] = friend.Fbid, ["fbname"] = friend.Name, ["isShownOnMap"] = true,
-						["isInvitingBonusStage"] = mHelpOffer != null && friend == mHelpFriend, ["pvpInfo"] = PvpInfo(friend) });
+				foreach (Fake friend in Friends())
+				{
+					installed.Add(new JsonObject
+					{
+						["fbid"] = friend.Fbid,
+						["fbname"] = friend.Name,
+						["isShownOnMap"] = true,
+						["isInvitingBonusStage"] = mHelpOffer != null && friend == mHelpFriend,
+						["pvpInfo"] = PvpInfo(friend)
+					});
 				}
 			}
 			return Ok(new JsonObject { ["notInstalled"] = notInstalled, ["installed"] = installed });
@@ -181,30 +260,53 @@ namespace GameServer {
 		/// friend's deck and the stage as they left it (clientData in the shape BridaFenInterface.PlayerToPlayerPayload
 		/// reads).
 		/// </summary>
-		Reply FriendActivity() {
+		Reply FriendActivity()
+		{
 			JsonArray feed = new JsonArray();
-			foreach (Fake friend in Friends()) {
+			foreach (Fake friend in Friends())
+			{
 				JsonObject data = new JsonObject { ["type"] = 1 };
-				if (mHelpOffer != null && friend == mHelpFriend) {
+				if (mHelpOffer != null && friend == mHelpFriend)
+				{
 					JsonObject stage = Master.Find("Stage", "id", mHelpOffer.StageId);
 					JsonObject enemies = Master.Find("Crew", "KFFID", Str(stage, "EnemyCrew"));
 					JsonArray crew = new JsonArray();
-					foreach (Character c in friend.Crew) {
-						crew.Add(new JsonObject { ["DataID"] = Str(Master.Find("Character", "id", c.RankId), "KFFID"),
-							["WeaponID"] = Str(Master.Find("Gear", "id", c.Gear[0]), "KFFID"), ["ArmorID"] = Str(Master.Find("Gear", "id", c.Gear[1]), "KFFID"),
-							["AccessoryID"] = Str(Master.Find("Gear", "id", c.Gear[2]), "KFFID"), ["XP"] = c.Xp, ["WeaponXP"] = c.GearXp[0],
-							["ArmorXP"] = c.GearXp[1], ["AccessoryXP"] = c.GearXp[2], ["Unveiled"] = 1, ["Recruited"] = 1, ["WeaponTutorialShown"] = 1 }.ToJsonString(Reply.Options));
+					foreach (Character c in friend.Crew)
+					{
+						crew.Add(new JsonObject
+						{
+							["DataID"] = Str(Master.Find("Character", "id", c.RankId), "KFFID"),
+							["WeaponID"] = Str(Master.Find("Gear", "id", c.Gear[0]), "KFFID"),
+							["ArmorID"] = Str(Master.Find("Gear", "id", c.Gear[1]), "KFFID"),
+							["AccessoryID"] = Str(Master.Find("Gear", "id", c.Gear[2]), "KFFID"),
+							["XP"] = c.Xp,
+							["WeaponXP"] = c.GearXp[0],
+							["ArmorXP"] = c.GearXp[1],
+							["AccessoryXP"] = c.GearXp[2],
+							["Unveiled"] = 1,
+							["Recruited"] = 1,
+							["WeaponTutorialShown"] = 1
+						}.ToJsonString(Reply.Options));
 					}
-					JsonObject payload = new JsonObject { ["bonusStageID"] = mHelpOffer.StageId,
+					JsonObject payload = new JsonObject
+					{
+						["bonusStageID"] = mHelpOffer.StageId,
 						["bonusShipPlayerA"] = new JsonObject { ["DataID"] = Str(Master.Find("Ship", "id", friend.ShipId), "KFFID"), ["Slots"] = new JsonArray(0, 1, 2), ["Crew"] = crew.DeepClone() }.ToJsonString(Reply.Options),
-						["bonusCrewPlayerA"] = crew, ["bonusSpawnedNodes"] = new JsonArray(mHelpSpawnedNodes.Select(n => (JsonNode)n).ToArray()),
-						["bonusCratesRemaining"] = new JsonArray(mHelpCratesRemaining.Select(n => (JsonNode)n).ToArray()) };
-					data = new JsonObject { ["type"] = 2, ["bonusStageInstanceId"] = mHelpOffer.Instance, ["stageId"] = mHelpOffer.StageId,
+						["bonusCrewPlayerA"] = crew,
+						["bonusSpawnedNodes"] = new JsonArray(mHelpSpawnedNodes.Select(n => (JsonNode)n).ToArray()),
+						["bonusCratesRemaining"] = new JsonArray(mHelpCratesRemaining.Select(n => (JsonNode)n).ToArray())
+					};
+					data = new JsonObject
+					{
+						["type"] = 2,
+						["bonusStageInstanceId"] = mHelpOffer.Instance,
+						["stageId"] = mHelpOffer.StageId,
 						["enemyHps"] = new JsonArray(Enumerable.Range(1, 3).Select(i => Master.Find("Character", "KFFID", Str(enemies, "Pirate" + i)))
 							.Select(rank => (JsonNode)(rank == null ? 0 : Hp(rank, Int(stage, "enemyLevel1", 1)))).ToArray()),
 						["end"] = (Now() / 86400 + 1) * 86400,
 						["gamerDeck"] = new JsonObject { ["shipId"] = friend.ShipId, ["characterIds"] = new JsonArray(friend.Crew.Select(c => (JsonNode)c.Id).ToArray()), ["slotIds"] = new JsonArray(0, 1, 2) },
-						["clientData"] = payload.ToJsonString(Reply.Options) };
+						["clientData"] = payload.ToJsonString(Reply.Options)
+					};
 				}
 				feed.Add(new JsonObject { ["id"] = "feed-" + friend.Id, ["data"] = data, ["pvpInfo"] = PvpInfo(friend) });
 			}

@@ -9,42 +9,54 @@ using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 
-namespace MiniJSON {
+namespace MiniJSON
+{
 	/// <summary>
 	/// Reads JSON into objects as Dictionary&lt;string, object&gt;, arrays as List&lt;object&gt;, integers as long,
 	/// other numbers as double, strings, bools and null; writes those shapes (and other dictionaries, lists and
 	/// numbers) back as compact JSON.
 	/// </summary>
-	public static class Json {
+	public static class Json
+	{
 		static readonly JsonWriterOptions sWriterOptions = new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
 		/// <summary>
 		/// Returns the value of the JSON text, or null when the text is null or not valid JSON.
 		/// </summary>
-		public static object Deserialize(string json) {
-			if (json == null) {
+		public static object Deserialize(string json)
+		{
+			if (json == null)
+			{
 				return null;
 			}
-			try {
-				using (JsonDocument doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true })) {
+			try
+			{
+				using (JsonDocument doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true }))
+				{
 					return ToValue(doc.RootElement);
 				}
-			} catch (JsonException) {
+			}
+			catch (JsonException)
+			{
 				return null;
 			}
 		}
 
-		static object ToValue(JsonElement e) {
-			switch (e.ValueKind) {
+		static object ToValue(JsonElement e)
+		{
+			switch (e.ValueKind)
+			{
 			case JsonValueKind.Object:
 				Dictionary<string, object> table = new Dictionary<string, object>();
-				foreach (JsonProperty p in e.EnumerateObject()) {
+				foreach (JsonProperty p in e.EnumerateObject())
+				{
 					table[p.Name] = ToValue(p.Value);
 				}
 				return table;
 			case JsonValueKind.Array:
 				List<object> array = new List<object>();
-				foreach (JsonElement item in e.EnumerateArray()) {
+				foreach (JsonElement item in e.EnumerateArray())
+				{
 					array.Add(ToValue(item));
 				}
 				return array;
@@ -53,7 +65,8 @@ namespace MiniJSON {
 			case JsonValueKind.Number:
 				string raw = e.GetRawText();
 				long integer;
-				if (raw.IndexOfAny(new char[] { '.', 'e', 'E' }) < 0 && e.TryGetInt64(out integer)) {
+				if (raw.IndexOfAny(new char[] { '.', 'e', 'E' }) < 0 && e.TryGetInt64(out integer))
+				{
 					return integer;
 				}
 				return e.GetDouble();
@@ -70,17 +83,22 @@ namespace MiniJSON {
 		/// Writes a value as compact JSON. Dictionaries become objects (keys as text), other enumerables arrays,
 		/// numbers numbers, and any other object its ToString() as a string.
 		/// </summary>
-		public static string Serialize(object obj) {
-			using (MemoryStream stream = new MemoryStream()) {
-				using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, sWriterOptions)) {
+		public static string Serialize(object obj)
+		{
+			using (MemoryStream stream = new MemoryStream())
+			{
+				using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, sWriterOptions))
+				{
 					WriteValue(writer, obj);
 				}
 				return Encoding.UTF8.GetString(stream.ToArray());
 			}
 		}
 
-		static void WriteValue(Utf8JsonWriter writer, object value) {
-			switch (value) {
+		static void WriteValue(Utf8JsonWriter writer, object value)
+		{
+			switch (value)
+			{
 			case null:
 				writer.WriteNullValue();
 				break;
@@ -95,7 +113,8 @@ namespace MiniJSON {
 				break;
 			case IDictionary dict:
 				writer.WriteStartObject();
-				foreach (DictionaryEntry entry in dict) {
+				foreach (DictionaryEntry entry in dict)
+				{
 					writer.WritePropertyName(Convert.ToString(entry.Key, CultureInfo.InvariantCulture));
 					WriteValue(writer, entry.Value);
 				}
@@ -103,7 +122,8 @@ namespace MiniJSON {
 				break;
 			case IEnumerable list:
 				writer.WriteStartArray();
-				foreach (object item in list) {
+				foreach (object item in list)
+				{
 					WriteValue(writer, item);
 				}
 				writer.WriteEndArray();

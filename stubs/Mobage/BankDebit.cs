@@ -2,8 +2,10 @@
 // transaction the game server created. The bank is unpaid: every authorize/continue is refused, and nothing marks it
 // paid. Answers arrive on a later frame through the game's NDKPlugin.
 
-namespace Mobage {
-	public class BankDebit {
+namespace Mobage
+{
+	public class BankDebit
+	{
 		public delegate void getTransaction_onCompleteCallback(SimpleAPIStatus status, Error error, Transaction transaction);
 		public delegate void authorizeTransaction_onCompleteCallback(SimpleAPIStatus status, Error error, Transaction transaction);
 		public delegate void continueTransaction_onCompleteCallback(CancelableAPIStatus status, Error error, Transaction transaction);
@@ -12,17 +14,22 @@ namespace Mobage {
 		/// <summary>
 		/// Answers OK with the transaction of that id (Error and no transaction when the id is empty).
 		/// </summary>
-		public static void getTransaction(string transactionId, getTransaction_onCompleteCallback onComplete) {
+		public static void getTransaction(string transactionId, getTransaction_onCompleteCallback onComplete)
+		{
 			SimpleAPIStatus status = SimpleAPIStatus.SimpleAPIStatusOK;
 			Error error = null;
 			Transaction transaction = null;
-			if (string.IsNullOrEmpty(transactionId)) {
+			if (string.IsNullOrEmpty(transactionId))
+			{
 				status = SimpleAPIStatus.SimpleAPIStatusError;
 				error = new Error(404, "No such transaction.");
-			} else {
+			}
+			else
+			{
 				transaction = new Transaction(transactionId, "new");
 			}
-			NativeCallbacks.Post("BankDebit_getTransactionCallbackPing", delegate {
+			NativeCallbacks.Post("BankDebit_getTransactionCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(status, error, transaction);
 			});
 		}
@@ -30,8 +37,10 @@ namespace Mobage {
 		/// <summary>
 		/// Debits the transaction: refused (Error, no transaction), as the bank is unpaid.
 		/// </summary>
-		public static void authorizeTransaction(Transaction transaction, authorizeTransaction_onCompleteCallback onComplete) {
-			NativeCallbacks.Post("BankDebit_authorizeTransactionCallbackPing", delegate {
+		public static void authorizeTransaction(Transaction transaction, authorizeTransaction_onCompleteCallback onComplete)
+		{
+			NativeCallbacks.Post("BankDebit_authorizeTransactionCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(SimpleAPIStatus.SimpleAPIStatusError, new Error(402, "Payment refused."), null);
 			});
 		}
@@ -39,8 +48,10 @@ namespace Mobage {
 		/// <summary>
 		/// Continues the transaction: refused (Error, no transaction), as the bank is unpaid.
 		/// </summary>
-		public static void continueTransaction(Transaction transaction, continueTransaction_onCompleteCallback onComplete) {
-			NativeCallbacks.Post("BankDebit_continueTransactionCallbackPing", delegate {
+		public static void continueTransaction(Transaction transaction, continueTransaction_onCompleteCallback onComplete)
+		{
+			NativeCallbacks.Post("BankDebit_continueTransactionCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(CancelableAPIStatus.CancelableAPIStatusError, new Error(402, "Payment refused."), null);
 			});
 		}
@@ -48,11 +59,14 @@ namespace Mobage {
 		/// <summary>
 		/// Cancels the transaction and answers OK with it.
 		/// </summary>
-		public static void cancelTransaction(Transaction transaction, cancelTransaction_onCompleteCallback onComplete) {
-			if (transaction != null) {
+		public static void cancelTransaction(Transaction transaction, cancelTransaction_onCompleteCallback onComplete)
+		{
+			if (transaction != null)
+			{
 				transaction.mState = "canceled";
 			}
-			NativeCallbacks.Post("BankDebit_cancelTransactionCallbackPing", delegate {
+			NativeCallbacks.Post("BankDebit_cancelTransactionCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(SimpleAPIStatus.SimpleAPIStatusOK, null, transaction);
 			});
 		}

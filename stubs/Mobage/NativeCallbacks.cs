@@ -7,21 +7,25 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using UnityEngine;
 
-namespace Mobage {
-	internal static class NativeCallbacks {
+namespace Mobage
+{
+	internal static class NativeCallbacks
+	{
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 		delegate void Dispatcher(IntPtr name, IntPtr token);
 
 		[DllImport("NDKPlugin")]
 		static extern void NDK_SetDispatcher(Dispatcher dispatcher);
 
-		struct Message {
+		struct Message
+		{
 			public string handler;
 			public string token;
 			public int frame;
 		}
 
-		struct Pending {
+		struct Pending
+		{
 			public string pingBack;
 			public Action answer;
 		}
@@ -41,9 +45,11 @@ namespace Mobage {
 		/// Keeps the answer under a fresh token and sends the token to NDKPlugin's handler of that name on a later
 		/// frame. handler is a method name of NDKPlugin, e.g. "Auth_authorizeTokenCallbackPing".
 		/// </summary>
-		internal static void Post(string handler, Action answer) {
+		internal static void Post(string handler, Action answer)
+		{
 			EnsureStarted();
-			lock (sLock) {
+			lock (sLock)
+			{
 				string token = "mbcb-" + (++sLastToken);
 				Pending pending = new Pending();
 				pending.pingBack = PingBackName(handler);
@@ -62,28 +68,38 @@ namespace Mobage {
 		/// "MBCAuth_authorizeTokenCallbackPingBack", "MobageProxies_MBMobageUIVisibleNotificationPing" to
 		/// "MBMobageUIVisibleNotificationPingBack".
 		/// </summary>
-		static string PingBackName(string handler) {
+		static string PingBackName(string handler)
+		{
 			int proxies = handler.IndexOf("Proxies_");
-			if (proxies >= 0) {
+			if (proxies >= 0)
+			{
 				return handler.Substring(proxies + "Proxies_".Length) + "Back";
 			}
 			return "MBC" + handler + "Back";
 		}
 
-		static void EnsureStarted() {
-			if (sDispatcher == null) {
+		static void EnsureStarted()
+		{
+			if (sDispatcher == null)
+			{
 				sDispatcher = OnPingBack;
-				try {
+				try
+				{
 					NDK_SetDispatcher(sDispatcher);
-				} catch (Exception e) {
+				}
+				catch (Exception e)
+				{
 					Debug.Log("Mobage: the native library NDKPlugin could not be loaded, no callback will arrive: " + e.Message);
 				}
 			}
-			if (sPump == null) {
+			if (sPump == null)
+			{
 				// A pump that existed and is gone went with the engine's objects (a reset): what it still held
 				// belonged to that run and is dropped.
-				if (!ReferenceEquals(sPump, null)) {
-					lock (sLock) {
+				if (!ReferenceEquals(sPump, null))
+				{
+					lock (sLock)
+					{
 						sQueue.Clear();
 						sPending.Clear();
 						sReady.Clear();
@@ -101,15 +117,20 @@ namespace Mobage {
 		/// device, and its answer never arrives. An exception from the game's callback leaves this Update (the engine
 		/// logs it); the tokens still due go out on the next frame.
 		/// </summary>
-		internal static void DeliverDue() {
+		internal static void DeliverDue()
+		{
 			RunReady();
 			int frame = Time.frameCount;
-			while (true) {
+			while (true)
+			{
 				Message message = new Message();
 				bool found = false;
-				lock (sLock) {
-					for (int i = 0; i < sQueue.Count; i++) {
-						if (sQueue[i].frame < frame) {
+				lock (sLock)
+				{
+					for (int i = 0; i < sQueue.Count; i++)
+					{
+						if (sQueue[i].frame < frame)
+						{
 							message = sQueue[i];
 							sQueue.RemoveAt(i);
 							found = true;
@@ -117,26 +138,33 @@ namespace Mobage {
 						}
 					}
 				}
-				if (!found) {
+				if (!found)
+				{
 					break;
 				}
 				GameObject receiver = FindReceiver();
-				if (receiver != null) {
+				if (receiver != null)
+				{
 					receiver.SendMessage(message.handler, message.token);
 				}
 				// A token is good for one answer: one that did not come back through its ping-back is dropped.
-				lock (sLock) {
+				lock (sLock)
+				{
 					sPending.Remove(message.token);
 				}
 				RunReady();
 			}
 		}
 
-		static void RunReady() {
-			while (true) {
+		static void RunReady()
+		{
+			while (true)
+			{
 				Action answer;
-				lock (sLock) {
-					if (sReady.Count == 0) {
+				lock (sLock)
+				{
+					if (sReady.Count == 0)
+					{
 						return;
 					}
 					answer = sReady[0];
@@ -146,9 +174,12 @@ namespace Mobage {
 			}
 		}
 
-		static GameObject FindReceiver() {
-			foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(GameObject))) {
-				if (o.name == RECEIVER) {
+		static GameObject FindReceiver()
+		{
+			foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
+			{
+				if (o.name == RECEIVER)
+				{
 					return (GameObject)o;
 				}
 			}
@@ -160,14 +191,17 @@ namespace Mobage {
 		/// the token if the ping-back is the one it was sent for; the answer runs as soon as the ping-back has
 		/// returned (same frame), so no game code runs inside native frames.
 		/// </summary>
-		static void OnPingBack(IntPtr name, IntPtr token) {
+		static void OnPingBack(IntPtr name, IntPtr token)
+		{
 			string pingBack = Marshal.PtrToStringAnsi(name);
 			string key = Marshal.PtrToStringAnsi(token);
 			// The token was allocated by Convert.toC for this call and is not used after it.
 			Marshal.FreeHGlobal(token);
-			lock (sLock) {
+			lock (sLock)
+			{
 				Pending pending;
-				if (key != null && sPending.TryGetValue(key, out pending) && pending.pingBack == pingBack) {
+				if (key != null && sPending.TryGetValue(key, out pending) && pending.pingBack == pingBack)
+				{
 					sPending.Remove(key);
 					sReady.Add(pending.answer);
 				}
@@ -178,8 +212,10 @@ namespace Mobage {
 	/// <summary>
 	/// The stand-in's own object (kept across scene loads): its Update delivers the tokens that are due.
 	/// </summary>
-	internal class CallbackPump : MonoBehaviour {
-		void Update() {
+	internal class CallbackPump : MonoBehaviour
+	{
+		void Update()
+		{
 			NativeCallbacks.DeliverDue();
 		}
 	}

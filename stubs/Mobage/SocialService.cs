@@ -5,8 +5,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace Mobage {
-	public class SocialService {
+namespace Mobage
+{
+	public class SocialService
+	{
 		public delegate void executeLoginWithParams_onCompleteCallback(CancelableAPIStatus status, Error error);
 		public delegate void executeLogout_onCompleteCallback(SimpleAPIStatus status, Error error);
 		public delegate void checkFacebookStatus_onCompleteCallback(SimpleAPIStatus status, Error error, string userId, string facebookId, string accessToken);
@@ -25,7 +27,8 @@ namespace Mobage {
 		internal static string sLoginType;
 
 		/// <summary>Where the session is kept on the device, as the SDK keeps it: the user id and the login type.</summary>
-		static string SessionPath {
+		static string SessionPath
+		{
 			get { return Path.Combine(UnityEngine.Application.persistentDataPath, "MobageSession.txt"); }
 		}
 
@@ -36,36 +39,44 @@ namespace Mobage {
 		/// earlier run), else Cancel, as the SDK answers when there is no session to restore. Any other type answers
 		/// Error. A sign-in keeps its session on the device.
 		/// </summary>
-		public static void executeLoginWithParams(List<string> keys, List<string> values, executeLoginWithParams_onCompleteCallback onComplete) {
+		public static void executeLoginWithParams(List<string> keys, List<string> values, executeLoginWithParams_onCompleteCallback onComplete)
+		{
 			string loginType = null;
-			if (keys != null && values != null) {
+			if (keys != null && values != null)
+			{
 				int index = keys.IndexOf("LOGIN_TYPE");
-				if (index >= 0 && index < values.Count) {
+				if (index >= 0 && index < values.Count)
+				{
 					loginType = values[index];
 				}
 			}
 			CancelableAPIStatus status = CancelableAPIStatus.CancelableAPIStatusOK;
 			Error error = null;
-			switch (loginType) {
+			switch (loginType)
+			{
 			case "establish_session":
-				if (sUserId == null && File.Exists(SessionPath)) {
+				if (sUserId == null && File.Exists(SessionPath))
+				{
 					string[] session = File.ReadAllLines(SessionPath);
 					sUserId = session[0];
 					sLoginType = session[1];
 				}
-				if (sUserId == null) {
+				if (sUserId == null)
+				{
 					status = CancelableAPIStatus.CancelableAPIStatusCancel;
 				}
 				break;
 			case "guest":
 			case "mobage":
 			case "facebook":
-				if (loginType == "facebook" && !FB.IsLoggedIn) {
+				if (loginType == "facebook" && !FB.IsLoggedIn)
+				{
 					status = CancelableAPIStatus.CancelableAPIStatusError;
 					error = new Error(401, "Facebook is not logged in.");
 					break;
 				}
-				if (sUserId == null) {
+				if (sUserId == null)
+				{
 					sUserId = sRandom.Next(100000000, 1000000000).ToString();
 				}
 				sLoginType = loginType;
@@ -76,7 +87,8 @@ namespace Mobage {
 				error = new Error(400, "Unknown LOGIN_TYPE: " + loginType);
 				break;
 			}
-			NativeCallbacks.Post("SocialService_executeLoginWithParamsCallbackPing", delegate {
+			NativeCallbacks.Post("SocialService_executeLoginWithParamsCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(status, error);
 			});
 		}
@@ -84,11 +96,13 @@ namespace Mobage {
 		/// <summary>
 		/// Ends the session, also on the device, and answers OK.
 		/// </summary>
-		public static void executeLogout(executeLogout_onCompleteCallback onComplete) {
+		public static void executeLogout(executeLogout_onCompleteCallback onComplete)
+		{
 			sUserId = null;
 			sLoginType = null;
 			File.Delete(SessionPath);
-			NativeCallbacks.Post("SocialService_executeLogoutCallbackPing", delegate {
+			NativeCallbacks.Post("SocialService_executeLogoutCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(SimpleAPIStatus.SimpleAPIStatusOK, null);
 			});
 		}
@@ -97,19 +111,24 @@ namespace Mobage {
 		/// Answers keys userId and facebookId with the signed-in user and the Facebook stand-in's user ("" when
 		/// Facebook is not signed in); Error when nobody is signed in.
 		/// </summary>
-		public static void getSocialAccount(getSocialAccount_onCompleteCallback onComplete) {
+		public static void getSocialAccount(getSocialAccount_onCompleteCallback onComplete)
+		{
 			SimpleAPIStatus status = SimpleAPIStatus.SimpleAPIStatusOK;
 			Error error = null;
 			List<string> keys = null;
 			List<string> values = null;
-			if (sUserId == null) {
+			if (sUserId == null)
+			{
 				status = SimpleAPIStatus.SimpleAPIStatusError;
 				error = new Error(401, "No user is logged in.");
-			} else {
+			}
+			else
+			{
 				keys = new List<string> { "userId", "facebookId" };
 				values = new List<string> { sUserId, FB.IsLoggedIn ? FB.UserId : "" };
 			}
-			NativeCallbacks.Post("SocialService_getSocialAccountCallbackPing", delegate {
+			NativeCallbacks.Post("SocialService_getSocialAccountCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(status, error, keys, values);
 			});
 		}
@@ -118,20 +137,25 @@ namespace Mobage {
 		/// Answers OK with the signed-in user (or "") and the Facebook stand-in's user id and token when Facebook is
 		/// signed in; Error when it is not.
 		/// </summary>
-		public static void checkFacebookStatus(checkFacebookStatus_onCompleteCallback onComplete) {
+		public static void checkFacebookStatus(checkFacebookStatus_onCompleteCallback onComplete)
+		{
 			SimpleAPIStatus status = SimpleAPIStatus.SimpleAPIStatusOK;
 			Error error = null;
 			string userId = sUserId ?? "";
 			string facebookId = null;
 			string accessToken = null;
-			if (FB.IsLoggedIn) {
+			if (FB.IsLoggedIn)
+			{
 				facebookId = FB.UserId;
 				accessToken = FB.AccessToken;
-			} else {
+			}
+			else
+			{
 				status = SimpleAPIStatus.SimpleAPIStatusError;
 				error = new Error(401, "Facebook is not logged in.");
 			}
-			NativeCallbacks.Post("SocialService_checkFacebookStatusCallbackPing", delegate {
+			NativeCallbacks.Post("SocialService_checkFacebookStatusCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(status, error, userId, facebookId, accessToken);
 			});
 		}
@@ -139,8 +163,10 @@ namespace Mobage {
 		/// <summary>
 		/// Answers OK with the bank's balance: 0, as the bank is unpaid and nothing is ever bought.
 		/// </summary>
-		public static void getCurrentBalance(getCurrentBalance_onCompleteCallback onComplete) {
-			NativeCallbacks.Post("SocialService_getCurrentBalanceCallbackPing", delegate {
+		public static void getCurrentBalance(getCurrentBalance_onCompleteCallback onComplete)
+		{
+			NativeCallbacks.Post("SocialService_getCurrentBalanceCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(SimpleAPIStatus.SimpleAPIStatusOK, null, CURRENCY_NAME, "", 0);
 			});
 		}
@@ -148,17 +174,20 @@ namespace Mobage {
 		/// <summary>
 		/// Answers OK with the bank's three gold coin packs (no images: imageUrl is empty).
 		/// </summary>
-		public static void getASCItems(getASCItems_onCompleteCallback onComplete) {
+		public static void getASCItems(getASCItems_onCompleteCallback onComplete)
+		{
 			List<ItemData> items = new List<ItemData>();
 			items.Add(Item("gold_100", 100, 0.99f));
 			items.Add(Item("gold_550", 550, 4.99f));
 			items.Add(Item("gold_1200", 1200, 9.99f));
-			NativeCallbacks.Post("SocialService_getASCItemsCallbackPing", delegate {
+			NativeCallbacks.Post("SocialService_getASCItemsCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(SimpleAPIStatus.SimpleAPIStatusOK, null, items);
 			});
 		}
 
-		static ItemData Item(string id, int coins, float cash) {
+		static ItemData Item(string id, int coins, float cash)
+		{
 			ItemData item = new ItemData();
 			item.itemId = id;
 			item.name = coins + " " + CURRENCY_NAME;
@@ -176,9 +205,11 @@ namespace Mobage {
 		/// <summary>
 		/// Buys a shop item: refused (Error), as the bank is unpaid.
 		/// </summary>
-		public static void purchaseASCItem(ItemData item, purchaseASCItem_onCompleteCallback onComplete) {
+		public static void purchaseASCItem(ItemData item, purchaseASCItem_onCompleteCallback onComplete)
+		{
 			Error error = item == null ? new Error(400, "No item to purchase.") : new Error(402, "Payment refused.");
-			NativeCallbacks.Post("SocialService_purchaseASCItemCallbackPing", delegate {
+			NativeCallbacks.Post("SocialService_purchaseASCItemCallbackPing", delegate
+			{
 				if (onComplete != null) onComplete(CancelableAPIStatus.CancelableAPIStatusError, error);
 			});
 		}
@@ -186,14 +217,16 @@ namespace Mobage {
 		/// <summary>
 		/// Opens the bank's own screen: only the screen's visible notifications follow (nothing is bought).
 		/// </summary>
-		public static void openBankDialog() {
+		public static void openBankDialog()
+		{
 			Mobage.ShowSDKScreen();
 		}
 
 		/// <summary>
 		/// Opens the SDK's community screen: only the screen's visible notifications follow.
 		/// </summary>
-		public static void showCommunityUI() {
+		public static void showCommunityUI()
+		{
 			Mobage.ShowSDKScreen();
 		}
 	}

@@ -80,13 +80,14 @@ public class iTween : MonoBehaviour
 	}
 
 	/// <summary>Paths are drawn only in the editor.</summary>
-	public static void DrawPath(Transform[] path) {}
+	public static void DrawPath(Transform[] path) { }
 
 	void Update()
 	{
 		mElapsed += Time.deltaTime;
 		float t = Mathf.Min(mElapsed / mTime, 1f);
-		switch (mKind) {
+		switch (mKind)
+		{
 		case Kind.Move:
 			transform.position = PointOnPath(mPath, Ease(t));
 			break;
@@ -105,7 +106,8 @@ public class iTween : MonoBehaviour
 	{
 		if (t >= 1f)
 			return 1f;
-		switch (mEase) {
+		switch (mEase)
+		{
 		case "easeInSine": return 1f - Mathf.Cos(t * Mathf.PI * 0.5f);
 		case "easeOutCubic": return 1f - (1f - t) * (1f - t) * (1f - t);
 		default: return 1f - (float)System.Math.Pow(2.0, -10.0 * t);

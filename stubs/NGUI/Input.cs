@@ -75,7 +75,7 @@ public class UIToggle : MonoBehaviour
 }
 
 /// <summary>Scrolls a list when its object is dragged; switched off while an item is dragged out.</summary>
-public class UIDragScrollView : MonoBehaviour {}
+public class UIDragScrollView : MonoBehaviour { }
 
 /// <summary>Where a dragged item may be dropped; the item goes under reparentTarget (this object when none).</summary>
 public class UIDragDropContainer : MonoBehaviour

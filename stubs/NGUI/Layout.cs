@@ -18,7 +18,8 @@ public class UIGrid : MonoBehaviour
 
 	void Update()
 	{
-		if (repositionNow) {
+		if (repositionNow)
+		{
 			repositionNow = false;
 			Reposition();
 		}
@@ -29,7 +30,8 @@ public class UIGrid : MonoBehaviour
 		List<Transform> children = transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToList();
 		if (sorted)
 			children.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-		for (int i = 0; i < children.Count; i++) {
+		for (int i = 0; i < children.Count; i++)
+		{
 			float z = children[i].localPosition.z;
 			children[i].localPosition = arrangement == Arrangement.Horizontal ? new Vector3(cellWidth * i, 0f, z) : new Vector3(0f, -cellHeight * i, z);
 		}
@@ -48,7 +50,8 @@ public class UITable : MonoBehaviour
 			return;
 		repositionNow = false;
 		float y = 0f;
-		foreach (Transform child in transform) {
+		foreach (Transform child in transform)
+		{
 			if (!child.gameObject.activeSelf)
 				continue;
 			child.localPosition = new Vector3(0f, y, child.localPosition.z);
@@ -59,7 +62,7 @@ public class UITable : MonoBehaviour
 }
 
 /// <summary>A scrolled list's frame; only passed around.</summary>
-public class UIScrollView : MonoBehaviour {}
+public class UIScrollView : MonoBehaviour { }
 
 public static class NGUITools
 {
@@ -82,7 +85,8 @@ public static class NGUITools
 
 	public static T FindInParents<T>(Transform trans) where T : Component
 	{
-		for (Transform t = trans; t != null; t = t.parent) {
+		for (Transform t = trans; t != null; t = t.parent)
+		{
 			T comp = t.GetComponent<T>();
 			if (comp != null)
 				return comp;
@@ -91,7 +95,7 @@ public static class NGUITools
 	}
 
 	/// <summary>Widgets here keep no cached parent, so there is nothing to refresh.</summary>
-	public static void MarkParentAsChanged(GameObject go) {}
+	public static void MarkParentAsChanged(GameObject go) { }
 }
 
 public static class RealTime

@@ -71,7 +71,8 @@ public abstract class UITweener : MonoBehaviour
 		if (finished)
 			factor = mDirection > 0 ? 1f : 0f;
 		Sample(factor, finished);
-		if (finished) {
+		if (finished)
+		{
 			enabled = false;
 			mFinished = true;
 			EventDelegate.Execute(onFinished);
@@ -210,7 +211,8 @@ public class UIPlayTween : MonoBehaviour
 	/// <summary>Shows the tweens as a finished play leaves them, without calling the finished callbacks.</summary>
 	public void JumpAllTweensToEnd()
 	{
-		foreach (UITweener tween in Tweens()) {
+		foreach (UITweener tween in Tweens())
+		{
 			tween.Sample(playDirection == Direction.Forward ? 1f : 0f, true);
 			tween.enabled = false;
 		}

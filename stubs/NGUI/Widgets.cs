@@ -21,7 +21,8 @@ public class UIWidget : UIRect
 	public Texture mainTexture;
 
 	/// <summary>The alpha is the colour's.</summary>
-	public override float alpha {
+	public override float alpha
+	{
 		get { return color.a; }
 		set { color.a = value; }
 	}
@@ -63,7 +64,8 @@ public class UIPanel : UIRect
 	public Vector2 clipOffset;
 	float mAlpha = 1f;
 
-	public override float alpha {
+	public override float alpha
+	{
 		get { return mAlpha; }
 		set { mAlpha = value; }
 	}
@@ -72,7 +74,7 @@ public class UIPanel : UIRect
 }
 
 /// <summary>A sprite sheet; only passed around.</summary>
-public class UIAtlas : MonoBehaviour {}
+public class UIAtlas : MonoBehaviour { }
 
 public class UISpriteAnimation : MonoBehaviour
 {

@@ -25,7 +25,8 @@ namespace UnityEngine
 
 		internal void Step(float dt)
 		{
-			if (isKinematic) {
+			if (isKinematic)
+			{
 				m_Force = Vector2.zero;
 				m_Torque = 0f;
 				return;
@@ -71,8 +72,10 @@ namespace UnityEngine
 		{
 			Collider2D[] shapes = live.Where(c => c.enabled && (c is CircleCollider2D || c is BoxCollider2D)).ToArray();
 			HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
-			for (int i = 0; i < shapes.Length; i++) {
-				for (int j = i + 1; j < shapes.Length; j++) {
+			for (int i = 0; i < shapes.Length; i++)
+			{
+				for (int j = i + 1; j < shapes.Length; j++)
+				{
 					Collider2D a = shapes[i], b = shapes[j];
 					Rigidbody2D bodyA = Body(a), bodyB = Body(b);
 					if (bodyA == bodyB || !IsMoving(bodyA) && !IsMoving(bodyB) || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)
@@ -102,7 +105,8 @@ namespace UnityEngine
 		/// <summary>The body a collider belongs to: on its object or the nearest parent.</summary>
 		static Rigidbody2D Body(Collider2D collider)
 		{
-			for (Transform t = collider.transform; t != null; t = t.parent) {
+			for (Transform t = collider.transform; t != null; t = t.parent)
+			{
 				Rigidbody2D body = t.GetComponent<Rigidbody2D>();
 				if (body != null)
 					return body;
@@ -119,8 +123,12 @@ namespace UnityEngine
 			if (self.isTrigger || other.isTrigger)
 				self.gameObject.SendMessage("OnTriggerEnter2D", other, SendMessageOptions.DontRequireReceiver);
 			else
-				self.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D { collider = other, relativeVelocity = relativeVelocity,
-					contacts = new ContactPoint2D[] { new ContactPoint2D(point, self) } }, SendMessageOptions.DontRequireReceiver);
+				self.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D
+				{
+					collider = other,
+					relativeVelocity = relativeVelocity,
+					contacts = new ContactPoint2D[] { new ContactPoint2D(point, self) }
+				}, SendMessageOptions.DontRequireReceiver);
 		}
 	}
 
@@ -137,7 +145,7 @@ namespace UnityEngine
 
 	public class PhysicsMaterial2D : Object
 	{
-		PhysicsMaterial2D() {}
+		PhysicsMaterial2D() { }
 		public PhysicsMaterial2D(string name) { this.name = name; }
 		public float bounciness { get; set; }
 		public float friction { get; set; } = 0.4f;
@@ -157,9 +165,9 @@ namespace UnityEngine
 		public bool isTrigger { get; set; }
 	}
 
-	public class BoxCollider : Collider {}
+	public class BoxCollider : Collider { }
 
-	public class SphereCollider : Collider {}
+	public class SphereCollider : Collider { }
 
 	public class Collider2D : Behaviour
 	{
@@ -217,7 +225,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class EdgeCollider2D : Collider2D {}
+	public class EdgeCollider2D : Collider2D { }
 
 	public class Joint2D : Behaviour
 	{
@@ -229,7 +237,7 @@ namespace UnityEngine
 		public Vector2 anchor { get; set; }
 	}
 
-	public class HingeJoint2D : AnchoredJoint2D {}
+	public class HingeJoint2D : AnchoredJoint2D { }
 
 	public class SpringJoint2D : AnchoredJoint2D
 	{
@@ -246,7 +254,8 @@ namespace UnityEngine
 		public int sortingOrder { get; set; }
 		public Material sharedMaterial { get { return m_Material; } }
 
-		public Material material {
+		public Material material
+		{
 			get { return m_Material ?? (m_Material = new Material((Shader)null)); }
 			set { m_Material = value; }
 		}
@@ -261,15 +270,15 @@ namespace UnityEngine
 		public Sprite sprite { get; set; }
 	}
 
-	public class MeshRenderer : Renderer {}
+	public class MeshRenderer : Renderer { }
 
-	public class SkinnedMeshRenderer : Renderer {}
+	public class SkinnedMeshRenderer : Renderer { }
 
-	public class TrailRenderer : Renderer {}
+	public class TrailRenderer : Renderer { }
 
-	public class ParticleSystemRenderer : Renderer {}
+	public class ParticleSystemRenderer : Renderer { }
 
-	public class ParticleRenderer : Renderer {}
+	public class ParticleRenderer : Renderer { }
 
 	public class LineRenderer : Renderer
 	{
@@ -277,8 +286,8 @@ namespace UnityEngine
 		public bool useWorldSpace { get; set; } = true;
 		public void SetVertexCount(int count) { Array.Resize(ref m_Positions, count); }
 		public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-		public void SetColors(Color start, Color end) {}
-		public void SetWidth(float start, float end) {}
+		public void SetColors(Color start, Color end) { }
+		public void SetWidth(float start, float end) { }
 	}
 
 	public class MeshFilter : Component
@@ -289,8 +298,10 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		public static Camera main {
-			get {
+		public static Camera main
+		{
+			get
+			{
 				Camera[] cameras = FindObjectsOfType(typeof(Camera)).Cast<Camera>().Where(c => c.enabled).ToArray();
 				return cameras.FirstOrDefault(c => c.gameObject.tag == "MainCamera") ?? cameras.FirstOrDefault();
 			}
@@ -364,8 +375,10 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
 
-		public AnimationState this[string name] {
-			get {
+		public AnimationState this[string name]
+		{
+			get
+			{
 				if (name == null)
 					return null;
 				if (!m_States.TryGetValue(name, out AnimationState state))
@@ -376,7 +389,7 @@ namespace UnityEngine
 
 		public bool Play() { return true; }
 		public bool Play(string animation) { return true; }
-		public void Sample() {}
+		public void Sample() { }
 	}
 
 	/// <summary>Keeps what is played: the clip, whether it plays (until stopped) and loops. A one-shot plays over the
@@ -388,7 +401,7 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = clip != null; }
-		public void PlayOneShot(AudioClip clip) {}
+		public void PlayOneShot(AudioClip clip) { }
 		public void Stop() { isPlaying = false; }
 	}
 
@@ -406,7 +419,7 @@ namespace UnityEngine
 		public float startSize { get; set; } = 1f;
 		public float startSpeed { get; set; } = 5f;
 		public int GetParticles(Particle[] particles) { return 0; }
-		public void SetParticles(Particle[] particles, int size) {}
-		public void Stop() {}
+		public void SetParticles(Particle[] particles, int size) { }
+		public void Stop() { }
 	}
 }

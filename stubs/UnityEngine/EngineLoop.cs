@@ -48,7 +48,8 @@ namespace UnityEngine
 			Time.s_DeltaTime = deltaTime * Time.timeScale;
 			Time.s_Time += Time.s_DeltaTime;
 			CallStarts();
-			while (s_FixedTime + Time.fixedDeltaTime <= Time.s_Time) {
+			while (s_FixedTime + Time.fixedDeltaTime <= Time.s_Time)
+			{
 				s_FixedTime += Time.fixedDeltaTime;
 				Broadcast("FixedUpdate");
 				foreach (Rigidbody2D body in LiveComponents<Rigidbody2D>())
@@ -94,7 +95,8 @@ namespace UnityEngine
 
 		internal static Type FindType(string name)
 		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
+			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			{
 				Type t = a.GetType(name);
 				if (t != null)
 					return t;
@@ -119,7 +121,8 @@ namespace UnityEngine
 		static void CallStarts()
 		{
 			foreach (MonoBehaviour mb in LiveComponents<MonoBehaviour>())
-				if (!mb.m_Started && mb.m_Awoken && IsRunning(mb)) {
+				if (!mb.m_Started && mb.m_Awoken && IsRunning(mb))
+				{
 					mb.m_Started = true;
 					object result = Call(mb, "Start", null);
 					if (result is IEnumerator routine)
@@ -140,15 +143,19 @@ namespace UnityEngine
 			if (c.m_Destroyed || !(c is MonoBehaviour mb))
 				return;
 			bool active = c.m_GameObject.activeInHierarchy;
-			if (active && !c.m_Awoken) {
+			if (active && !c.m_Awoken)
+			{
 				c.m_Awoken = true;
 				Call(mb, "Awake", null);
 			}
 			bool running = active && mb.enabled && !c.m_Destroyed;
-			if (running && !c.m_EnableCalled) {
+			if (running && !c.m_EnableCalled)
+			{
 				c.m_EnableCalled = true;
 				Call(mb, "OnEnable", null);
-			} else if (!running && c.m_EnableCalled) {
+			}
+			else if (!running && c.m_EnableCalled)
+			{
 				c.m_EnableCalled = false;
 				Call(mb, "OnDisable", null);
 			}
@@ -160,7 +167,8 @@ namespace UnityEngine
 		{
 			if (s_Methods.TryGetValue((type, name), out MethodInfo found))
 				return found;
-			for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType) {
+			for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+			{
 				found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
 					.FirstOrDefault(m => m.Name == name && m.GetParameters().Length <= 1);
 				if (found != null)
@@ -176,10 +184,13 @@ namespace UnityEngine
 			MethodInfo method = FindMethod(target.GetType(), name);
 			if (method == null)
 				return null;
-			try {
+			try
+			{
 				object[] args = method.GetParameters().Length == 1 ? new object[] { value } : null;
 				return method.Invoke(target, args);
-			} catch (TargetInvocationException e) {
+			}
+			catch (TargetInvocationException e)
+			{
 				LogException(e.InnerException);
 			}
 			return null;
@@ -196,7 +207,8 @@ namespace UnityEngine
 			bool received = false;
 			if (go.activeInHierarchy)
 				foreach (Component c in go.m_Components.ToArray())
-					if (c is MonoBehaviour && !c.m_Destroyed && FindMethod(c.GetType(), name) != null) {
+					if (c is MonoBehaviour && !c.m_Destroyed && FindMethod(c.GetType(), name) != null)
+					{
 						received = true;
 						Call(c, name, value);
 					}
@@ -207,7 +219,8 @@ namespace UnityEngine
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
 			Coroutine co = new Coroutine { m_Owner = owner, m_Routine = routine, m_MethodName = methodName };
-			if (routine == null || !owner.m_GameObject.activeInHierarchy) {
+			if (routine == null || !owner.m_GameObject.activeInHierarchy)
+			{
 				co.m_Done = true;
 				return co;
 			}
@@ -218,7 +231,8 @@ namespace UnityEngine
 
 		internal static void StopCoroutines(MonoBehaviour owner, string methodName)
 		{
-			foreach (Coroutine co in s_Coroutines.Where(c => c.m_Owner == owner && c.m_MethodName == methodName).ToArray()) {
+			foreach (Coroutine co in s_Coroutines.Where(c => c.m_Owner == owner && c.m_MethodName == methodName).ToArray())
+			{
 				co.m_Done = true;
 				s_Coroutines.Remove(co);
 			}
@@ -227,13 +241,17 @@ namespace UnityEngine
 		static void Advance(Coroutine co)
 		{
 			bool more;
-			try {
+			try
+			{
 				more = co.m_Routine.MoveNext();
-			} catch (Exception e) {
+			}
+			catch (Exception e)
+			{
 				LogException(e);
 				more = false;
 			}
-			if (!more) {
+			if (!more)
+			{
 				co.m_Done = true;
 				s_Coroutines.Remove(co);
 				return;
@@ -251,7 +269,8 @@ namespace UnityEngine
 		{
 			if (Time.frameCount < co.m_ResumeFrame)
 				return false;
-			switch (co.m_Wait) {
+			switch (co.m_Wait)
+			{
 			case WaitForSeconds _: return Time.time >= co.m_ResumeTime;
 			case Coroutine other: return other.m_Done;
 			case AsyncOperation op: return op.isDone;
@@ -262,10 +281,12 @@ namespace UnityEngine
 
 		static void RunCoroutines()
 		{
-			foreach (Coroutine co in s_Coroutines.ToArray()) {
+			foreach (Coroutine co in s_Coroutines.ToArray())
+			{
 				if (co.m_Done || !s_Coroutines.Contains(co))
 					continue;
-				if (co.m_Owner.m_Destroyed || !co.m_Owner.m_GameObject.activeInHierarchy) {
+				if (co.m_Owner.m_Destroyed || !co.m_Owner.m_GameObject.activeInHierarchy)
+				{
 					s_Coroutines.Remove(co);
 					continue;
 				}
@@ -282,7 +303,8 @@ namespace UnityEngine
 
 		static void ProcessDestroyQueue()
 		{
-			while (s_DestroyQueue.Count > 0) {
+			while (s_DestroyQueue.Count > 0)
+			{
 				Object obj = s_DestroyQueue[0];
 				s_DestroyQueue.RemoveAt(0);
 				DestroyNow(obj);
@@ -293,19 +315,22 @@ namespace UnityEngine
 		{
 			if (obj.m_Destroyed)
 				return;
-			if (obj is Component c && !(c is Transform)) {
+			if (obj is Component c && !(c is Transform))
+			{
 				DestroyComponent(c);
 				return;
 			}
 			GameObject go = obj as GameObject ?? (obj as Transform)?.gameObject;
-			if (go == null) {
+			if (go == null)
+			{
 				obj.m_Destroyed = true;
 				return;
 			}
 			GameObject[] all = go.SelfAndDescendants().ToArray();
 			foreach (GameObject each in all)
 				foreach (Component comp in each.m_Components.ToArray())
-					if (comp.m_EnableCalled && comp is MonoBehaviour) {
+					if (comp.m_EnableCalled && comp is MonoBehaviour)
+					{
 						comp.m_EnableCalled = false;
 						Call(comp, "OnDisable", null);
 					}
@@ -314,7 +339,8 @@ namespace UnityEngine
 					if (comp.m_Awoken && comp is MonoBehaviour)
 						Call(comp, "OnDestroy", null);
 			go.transform.SetParentRaw(null);
-			foreach (GameObject each in all) {
+			foreach (GameObject each in all)
+			{
 				foreach (Component comp in each.m_Components)
 					comp.m_Destroyed = true;
 				each.m_Destroyed = true;
@@ -325,7 +351,8 @@ namespace UnityEngine
 
 		static void DestroyComponent(Component c)
 		{
-			if (c.m_EnableCalled) {
+			if (c.m_EnableCalled)
+			{
 				c.m_EnableCalled = false;
 				Call(c, "OnDisable", null);
 			}
@@ -347,7 +374,8 @@ namespace UnityEngine
 
 		static void LoadPendingScenes()
 		{
-			if (s_PendingLevel != null) {
+			if (s_PendingLevel != null)
+			{
 				string level = s_PendingLevel;
 				s_PendingLevel = null;
 				foreach (GameObject go in s_Objects.ToArray())
@@ -356,7 +384,8 @@ namespace UnityEngine
 				Application.s_LoadedLevelName = level;
 				BuildScene(level);
 			}
-			foreach ((string name, AsyncOperation op) in s_PendingAdditive.ToArray()) {
+			foreach ((string name, AsyncOperation op) in s_PendingAdditive.ToArray())
+			{
 				s_PendingAdditive.Remove((name, op));
 				BuildScene(name);
 				op.m_Done = true;
@@ -368,12 +397,14 @@ namespace UnityEngine
 		/// it, then wakes them.</summary>
 		static void BuildScene(string name)
 		{
-			if (!Scenes.TryGetValue(name, out Type[] types)) {
+			if (!Scenes.TryGetValue(name, out Type[] types))
+			{
 				Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
 				return;
 			}
 			List<Component> roots = new List<Component>();
-			foreach (Type type in types) {
+			foreach (Type type in types)
+			{
 				GameObject go = new GameObject(type.Name);
 				go.m_ActiveSelf = false;
 				roots.Add(go.AddComponentRaw(type));
@@ -400,7 +431,8 @@ namespace UnityEngine
 		{
 			if (depth > 2)
 				return;
-			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)) {
+			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
 				Type t = f.FieldType;
 				object value = f.GetValue(c);
 				if (typeof(Object).IsAssignableFrom(t) && !(value is Object))
@@ -419,7 +451,8 @@ namespace UnityEngine
 			Component existing = IsStandInType(t) ? null : scene.FirstOrDefault(root => t.IsInstanceOfType(root));
 			if (existing != null)
 				return existing;
-			if (t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t)) {
+			if (t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t))
+			{
 				Object asset = (Object)Activator.CreateInstance(t, true);
 				asset.name = name;
 				return asset;
@@ -458,8 +491,10 @@ namespace UnityEngine
 		public static bool isPlaying { get { return true; } }
 		public static NetworkReachability internetReachability { get { return EngineLoop.Reachability; } }
 
-		public static string persistentDataPath {
-			get {
+		public static string persistentDataPath
+		{
+			get
+			{
 				System.IO.Directory.CreateDirectory(EngineLoop.PersistentDataPath);
 				return EngineLoop.PersistentDataPath;
 			}
@@ -508,8 +543,10 @@ namespace UnityEngine
 
 		static string FilePath { get { return System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
 
-		static Dictionary<string, string> Values {
-			get {
+		static Dictionary<string, string> Values
+		{
+			get
+			{
 				if (s_Values == null)
 					s_Values = System.IO.File.Exists(FilePath)
 						? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(System.IO.File.ReadAllText(FilePath))
@@ -532,7 +569,7 @@ namespace UnityEngine
 		/// <summary>No asset is shipped: as in the engine, a path that holds nothing gives null.</summary>
 		public static Object Load(string path) { return null; }
 
-		public static void UnloadAsset(Object assetToUnload) {}
+		public static void UnloadAsset(Object assetToUnload) { }
 
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { m_Done = true }; }
 	}

@@ -13,7 +13,7 @@ namespace UnityEngine
 		internal bool m_ActiveSelf = true;
 		Transform m_Transform;
 
-		public GameObject() : this("New Game Object") {}
+		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name)
 		{
@@ -37,8 +37,10 @@ namespace UnityEngine
 		public string tag { get; set; } = "Untagged";
 		public bool activeSelf { get { return m_ActiveSelf; } }
 
-		public bool activeInHierarchy {
-			get {
+		public bool activeInHierarchy
+		{
+			get
+			{
 				if (m_Destroyed)
 					return false;
 				Transform parent = m_Transform.parent;
@@ -203,9 +205,11 @@ namespace UnityEngine
 	{
 		bool m_Enabled = true;
 
-		public bool enabled {
+		public bool enabled
+		{
 			get { return m_Enabled; }
-			set {
+			set
+			{
 				if (m_Enabled == value)
 					return;
 				m_Enabled = value;
@@ -236,9 +240,11 @@ namespace UnityEngine
 		[NonSerialized] internal Transform m_Parent;
 		[NonSerialized] internal List<Transform> m_Children = new List<Transform>();
 
-		public Transform parent {
+		public Transform parent
+		{
 			get { return m_Parent; }
-			set {
+			set
+			{
 				Vector3 position = this.position;
 				Quaternion rotation = this.rotation;
 				Vector3 scale = lossyScale;
@@ -272,12 +278,14 @@ namespace UnityEngine
 		public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
 		public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
 
-		public Vector3 position {
+		public Vector3 position
+		{
 			get { return m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition); }
 			set { m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
 		}
 
-		public Quaternion rotation {
+		public Quaternion rotation
+		{
 			get { return m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
 			set { m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
 		}
@@ -316,7 +324,8 @@ namespace UnityEngine
 		public Transform Find(string name)
 		{
 			Transform current = this;
-			foreach (string part in name.Split('/')) {
+			foreach (string part in name.Split('/'))
+			{
 				current = current.m_Children.FirstOrDefault(c => c.name == part);
 				if (current == null)
 					return null;

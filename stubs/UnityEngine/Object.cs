@@ -11,9 +11,10 @@ namespace UnityEngine
 		string m_Name = "";
 		internal bool m_Destroyed;
 
-		public Object() {}
+		public Object() { }
 
-		public string name {
+		public string name
+		{
 			get { return GetName(); }
 			set { SetName(value); }
 		}
@@ -69,7 +70,8 @@ namespace UnityEngine
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			List<Object> found = new List<Object>();
-			foreach (GameObject go in EngineLoop.AllObjects()) {
+			foreach (GameObject go in EngineLoop.AllObjects())
+			{
 				if (!go.activeInHierarchy)
 					continue;
 				if (type.IsInstanceOfType(go))
@@ -99,7 +101,8 @@ namespace UnityEngine
 			if (IsNull(original))
 				throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-			if (source == null) {
+			if (source == null)
+			{
 				Object asset = (Object)original.MemberwiseClone();
 				asset.name = original.name + "(Clone)";
 				return asset;
@@ -112,10 +115,13 @@ namespace UnityEngine
 					CopyFields(pair.Key, pair.Value, map);
 			Transform t = clone.transform;
 			t.SetParentRaw(null);
-			if (position.HasValue) {
+			if (position.HasValue)
+			{
 				t.localPosition = position.Value;
 				t.localRotation = rotation.Value;
-			} else {
+			}
+			else
+			{
 				t.localPosition = source.transform.position;
 				t.localRotation = source.transform.rotation;
 			}
@@ -127,9 +133,11 @@ namespace UnityEngine
 		/// bookkeeping, the public fields of the game's types; references into the cloned hierarchy point at the clones.</summary>
 		static void CopyFields(Object from, Object to, Dictionary<Object, Object> map)
 		{
-			for (Type t = from.GetType(); t != typeof(Component) && t != null; t = t.BaseType) {
+			for (Type t = from.GetType(); t != typeof(Component) && t != null; t = t.BaseType)
+			{
 				bool own = EngineLoop.IsStandInType(t);
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
 					if (f.IsInitOnly || f.IsNotSerialized || (!own && !f.IsPublic))
 						continue;
 					f.SetValue(to, Remap(f.GetValue(from), map));
@@ -141,13 +149,15 @@ namespace UnityEngine
 		{
 			if (value is Object o)
 				return map.TryGetValue(o, out Object c) ? c : o;
-			if (value is Array array && typeof(Object).IsAssignableFrom(array.GetType().GetElementType())) {
+			if (value is Array array && typeof(Object).IsAssignableFrom(array.GetType().GetElementType()))
+			{
 				Array copy = (Array)array.Clone();
 				for (int i = 0; i < copy.Length; i++)
 					copy.SetValue(Remap(copy.GetValue(i), map), i);
 				return copy;
 			}
-			if (value is IList list && value.GetType().IsGenericType && IsCopiedByValue(value.GetType().GetGenericArguments()[0])) {
+			if (value is IList list && value.GetType().IsGenericType && IsCopiedByValue(value.GetType().GetGenericArguments()[0]))
+			{
 				IList copy = (IList)Activator.CreateInstance(value.GetType());
 				foreach (object item in list)
 					copy.Add(item is Object ? Remap(item, map) : CopyPlain(item, map));
@@ -175,16 +185,16 @@ namespace UnityEngine
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
-	public class HideInInspector : Attribute {}
+	public class HideInInspector : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class)]
-	public class ExecuteInEditMode : Attribute {}
+	public class ExecuteInEditMode : Attribute { }
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	public enum PrimitiveType { Sphere }
 
-	public class YieldInstruction {}
+	public class YieldInstruction { }
 
 	public class WaitForSeconds : YieldInstruction
 	{
@@ -208,6 +218,6 @@ namespace UnityEngine
 		internal object m_Wait;
 		internal int m_ResumeFrame;
 		internal float m_ResumeTime;
-		internal Coroutine() {}
+		internal Coroutine() { }
 	}
 }

@@ -21,11 +21,11 @@ namespace UnityEngine
 		string m_Error;
 		byte[] m_Bytes = new byte[0];
 
-		public WWW(string url) : this(url, (HttpContent)null, null) {}
+		public WWW(string url) : this(url, (HttpContent)null, null) { }
 
-		public WWW(string url, WWWForm form) : this(url, new FormUrlEncodedContent(form.m_Fields), null) {}
+		public WWW(string url, WWWForm form) : this(url, new FormUrlEncodedContent(form.m_Fields), null) { }
 
-		public WWW(string url, byte[] postData, Hashtable headers) : this(url, postData != null ? new ByteArrayContent(postData) : null, headers) {}
+		public WWW(string url, byte[] postData, Hashtable headers) : this(url, postData != null ? new ByteArrayContent(postData) : null, headers) { }
 
 		WWW(string url, HttpContent content, Hashtable headers)
 		{
@@ -34,14 +34,19 @@ namespace UnityEngine
 				foreach (DictionaryEntry header in headers)
 					if (!request.Headers.TryAddWithoutValidation(header.Key.ToString(), header.Value.ToString()) && content != null)
 						content.Headers.TryAddWithoutValidation(header.Key.ToString(), header.Value.ToString());
-			Task.Run(async () => {
-				try {
-					using (HttpResponseMessage response = await s_Client.SendAsync(request)) {
+			Task.Run(async () =>
+			{
+				try
+				{
+					using (HttpResponseMessage response = await s_Client.SendAsync(request))
+					{
 						m_Bytes = await response.Content.ReadAsByteArrayAsync();
 						if (!response.IsSuccessStatusCode)
 							m_Error = (int)response.StatusCode + " " + response.ReasonPhrase;
 					}
-				} catch (Exception e) {
+				}
+				catch (Exception e)
+				{
 					m_Error = e.InnerException != null ? e.InnerException.Message : e.Message;
 				}
 				m_Done = true;
