@@ -34,7 +34,13 @@ public class JobsCrewTests
 	/// <summary>A tap on this very list item, as the host sends it.</summary>
 	void Tap(Component item, string handler)
 	{
-		mGame.Tap(item.GetType().Name, handler, Array.IndexOf(UnityEngine.Object.FindObjectsOfType(item.GetType()), item));
+		mGame.Tap(item.GetType().Name, handler, Index(item));
+	}
+
+	/// <summary>Where the item stands among the live objects of its type, as the host counts them.</summary>
+	static int Index(Component item)
+	{
+		return Array.IndexOf(UnityEngine.Object.FindObjectsOfType(item.GetType()), item);
 	}
 
 	void OpenCrewDetails(string kffid)
@@ -262,7 +268,7 @@ public class JobsCrewTests
 		try
 		{
 			Vector3 move = spot.position - card.transform.position;
-			Program.Drag(new[] { "drag", "CrewListDragDropItem", Array.IndexOf(UnityEngine.Object.FindObjectsOfType(typeof(CrewListDragDropItem)), card).ToString(),
+			Program.Drag(new[] { "drag", "CrewListDragDropItem", Index(card).ToString(),
 				move.x.ToString(CultureInfo.InvariantCulture), move.y.ToString(CultureInfo.InvariantCulture), "UIDragDropContainer", "0" });
 			Assert.True(deck.EditDeckOKButton.gameObject.activeSelf);
 			mGame.Tap("EditDeckController", "OnClickOk");
