@@ -248,7 +248,7 @@ public class JobsBattleTests
 
 	/// <summary>J9: with the account linked to Facebook (through the game's own upgrade when it is not), the golden
 	/// ship's node opens its preparation with the drawn crate spots; the bonus battle puts the crates there. Two broken
-	/// before the crew falls ends the stage on the server, and the results' invite asks a friend who plays for help. A
+	/// and the shots after them pulled out to sea, the stage's rounds run out and it ends on the server, and the results' invite asks a friend who plays for help. A
 	/// friend's request for help, from the activity feed, starts the friend's golden ship with the crates left on it.</summary>
 	[Fact]
 	public void TheBonusStageEndsWithCratesLeftAndAFriendIsAskedForHelp()
@@ -276,7 +276,9 @@ public class JobsBattleTests
 		Hit(battle.GetBonusCrateObjects().Take(2).ToArray(), player);
 		mGame.Frames(2);
 		Assert.Equal(3, battle.GetBonusCratesRemaining().Length);
-		Hit(battle.PlayerCharacters, player);
+		FightToTheEnd(() => Drag(300, -300));
+		Assert.Equal((SeldeTor.GameOverCause.OutOfRounds, stage.RoundLimit), (battle.GetGameOverCause(), battle.GetTotalRoundsTaken()));
+		Assert.Equal(3, battle.GetBonusCratesRemaining().Length);
 		StageResultController results = StageResultController.Instance;
 		mGame.RunUntil(() => results.StageResultsName.text == "Bonus Stage");
 

@@ -97,10 +97,10 @@ namespace GameServer
 			return null;
 		}
 
-		/// <summary>A stage is open once the stage before it (in table order, PvP stages aside) has a star.</summary>
+		/// <summary>A stage is open once the stage before it (in table order, map stages only) has a star.</summary>
 		bool StageUnlocked(int stageId)
 		{
-			List<int> ids = Master.Rows("Stage").Where(row => !Bool(row, "isPvp")).Select(row => Int(row, "id")).ToList();
+			List<int> ids = Master.Rows("Stage").Where(row => Int(row, "World") > 0 && !Bool(row, "isPvp")).Select(row => Int(row, "id")).ToList();
 			int index = ids.IndexOf(stageId);
 			return index == 0 || mStars.ContainsKey(stageId) || (index > 0 && mStars.ContainsKey(ids[index - 1]));
 		}
@@ -344,14 +344,14 @@ namespace GameServer
 			});
 		}
 
-		/// <summary>The stage the player's bonus stage ("Golden Ship") runs on: the furthest stage with a star.</summary>
+		/// <summary>The stage the bonus stage ("Golden Ship") runs on: the stage table's row in no world that is no duel.</summary>
 		int BonusStageId()
 		{
-			return mStars.Count > 0 ? mStars.Keys.Max() : Int(Master.Rows("Stage").FirstOrDefault(row => !Bool(row, "isPvp")), "id");
+			return Int(Master.Rows("Stage").First(row => Int(row, "World") == 0 && !Bool(row, "isPvp")), "id");
 		}
 
 		/// <summary>
-		/// Starts the player's own bonus stage (at most three a day, on an open stage), or, with a friend's instance
+		/// Starts the player's own bonus stage (at most three a day, on its bonus stage row), or, with a friend's instance
 		/// from the activity feed, the friend's one. A refusal is an HTTP error, which the client shows as "not
 		/// available".
 		/// </summary>
@@ -362,7 +362,7 @@ namespace GameServer
 			int[] crew = new int[0];
 			bool helping = !string.IsNullOrEmpty(instance);
 			if (helping ? mHelpOffer == null || mHelpOffer.Instance != instance
-				: BonusStarts().Length >= BonusStagesPerDay || Master.Find("Stage", "id", stageId) == null || !StageUnlocked(stageId))
+				: BonusStarts().Length >= BonusStagesPerDay || stageId != BonusStageId())
 			{
 				return Reply.Message(400, "The bonus stage is not available.");
 			}

@@ -52,7 +52,7 @@ namespace GameServer
 		void BuildFakes(int now)
 		{
 			List<JsonObject> ranks = Master.Rows("Character").GroupBy(row => Int(row, "characterId")).Select(g => g.First()).ToList();
-			List<int> stages = Master.Rows("Stage").Where(row => !Bool(row, "isPvp")).Select(row => Int(row, "id")).ToList();
+			List<int> stages = Master.Rows("Stage").Where(row => Int(row, "World") > 0 && !Bool(row, "isPvp")).Select(row => Int(row, "id")).ToList();
 			List<JsonObject> levels = Master.Rows("Level");
 			List<JsonObject> crewLevels = Master.Rows("CharacterLevel");
 			for (int i = 0; i < FakeNames.Length; ++i)
@@ -82,7 +82,7 @@ namespace GameServer
 			mLastPvpAttacked = now - 3600;
 			mDuels.Add((mFakes[1], true, false, mLastPvpAttacked));
 			mHelpFriend = mFakes[0];
-			mHelpOffer = new Battle { StageId = stages[0], Instance = "help-" + mHelpFriend.Id };
+			mHelpOffer = new Battle { StageId = BonusStageId(), Instance = "help-" + mHelpFriend.Id };
 			// Five crates on distinct nodes among Spawn01 to Spawn12, as the client draws them; the friend broke two.
 			mHelpSpawnedNodes = Enumerable.Range(1, 12).OrderBy(n => mRandom.Next()).Take(5).Select(n => "Spawn" + n.ToString("D2")).ToArray();
 			mHelpCratesRemaining = mHelpSpawnedNodes.Skip(2).ToArray();
