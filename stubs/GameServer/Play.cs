@@ -97,10 +97,16 @@ namespace GameServer
 			return null;
 		}
 
-		/// <summary>A stage is open once the stage before it (in table order, map stages only) has a star.</summary>
+		/// <summary>The story stages' ids in table order: the map's stages, the duel and the bonus stage aside.</summary>
+		List<int> StoryStageIds()
+		{
+			return Master.Rows("Stage").Where(row => Int(row, "World") > 0 && !Bool(row, "isPvp")).Select(row => Int(row, "id")).ToList();
+		}
+
+		/// <summary>A stage is open once the story stage before it has a star.</summary>
 		bool StageUnlocked(int stageId)
 		{
-			List<int> ids = Master.Rows("Stage").Where(row => Int(row, "World") > 0 && !Bool(row, "isPvp")).Select(row => Int(row, "id")).ToList();
+			List<int> ids = StoryStageIds();
 			int index = ids.IndexOf(stageId);
 			return index == 0 || mStars.ContainsKey(stageId) || (index > 0 && mStars.ContainsKey(ids[index - 1]));
 		}

@@ -52,7 +52,7 @@ namespace GameServer
 		void BuildFakes(int now)
 		{
 			List<JsonObject> ranks = Master.Rows("Character").GroupBy(row => Int(row, "characterId")).Select(g => g.First()).ToList();
-			List<int> stages = Master.Rows("Stage").Where(row => Int(row, "World") > 0 && !Bool(row, "isPvp")).Select(row => Int(row, "id")).ToList();
+			List<int> stages = StoryStageIds();
 			List<JsonObject> levels = Master.Rows("Level");
 			List<JsonObject> crewLevels = Master.Rows("CharacterLevel");
 			for (int i = 0; i < FakeNames.Length; ++i)
