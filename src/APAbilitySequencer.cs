@@ -530,8 +530,12 @@ public class APAbilitySequencer : MonoBehaviour {
 		{
 			foreach (SeldeTorCharacter target in targets)
 			{
-				GameObject fxObj = SLOTGame.InstantiateFX(basePropertyPrefab, target.transform.position, Quaternion.Euler(Vector3.zero)) as GameObject;
-				PrintBaseLabel(FindLabel(fxObj, "Base"), FindLabel(fxObj, "PropertyName"), target, ability);
+				GameObject fxObj = null;
+				if (target != null)
+				{
+					fxObj = SLOTGame.InstantiateFX(basePropertyPrefab, target.transform.position, Quaternion.Euler(Vector3.zero)) as GameObject;
+					PrintBaseLabel(FindLabel(fxObj, "Base"), FindLabel(fxObj, "PropertyName"), target, ability);
+				}
 	
 				baseObjects.Add(fxObj);
 			}
