@@ -304,7 +304,7 @@ public class APWeaponInstructionController : Singleton<APWeaponInstructionContro
         SeldeTorWeapon playerWeapon = clonePirate1.weapon;
 		
         GearDescriptionData descData = GearDescriptionDataManager.Instance.GetData(currentPirate.pirateData.Weapon.Group);
-	    string tutPhysicsDataName = descData.WeaponPhysicsName;
+	    string tutPhysicsDataName = descData != null ? descData.WeaponPhysicsName : null;
 
         tutPhysicsData = WeaponPhysicsDataManager.Instance.GetData(tutPhysicsDataName);
 
