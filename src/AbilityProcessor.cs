@@ -341,9 +341,9 @@ public class AbilityProcessor
 
         if (currentAbility.MassScaleDown > 0)
         {
-            // Uses the same 100 * (1 + value) formula as MassScaleUp, so MassScaleDown 0.2 shows
-            // "120".
-            value = ((int)(100 * (1 + currentAbility.MassScaleDown))).ToString();
+            // Shown as a percentage of the original size: MassScaleDown 0.2 gives (int)(100 * 0.8) =
+            // 80.
+            value = ((int)(100 * (1 - currentAbility.MassScaleDown))).ToString();
         }
 
         if (currentAbility.TurnBump > 0)
