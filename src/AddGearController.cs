@@ -442,7 +442,7 @@ public class AddGearController : Singleton<AddGearController>
 				BetterGearLevel.color = Color.white;
 			}
 
-			BetterGearXP.text = gearLevelData.mIsAtMaxLevel ? "Max" : gearLevelData.mCurrentXP + "/" + gearLevelData.mXPToPassCurrentLevel;
+			BetterGearXP.text = gearLevelData.mIsAtMaxLevel ? "Max" : (gearLevelData.mCurrentXP - gearLevelData.mXPToReachCurrentLevel) + "/" + gearLevelData.mXPToPassCurrentLevel;
 			BetterGearXPBar.fillAmount = mFreezeGearXPBarAtFull ? 1.0f : gearLevelData.mPercentThroughCurrentLevel;
 
 			// A level change since the baseline triggers the label update and the level-up
