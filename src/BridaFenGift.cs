@@ -193,7 +193,6 @@ public class BridaFenGift : MonoBehaviour
 			else {
 				gh.mResult = BridaFenInterface.ServerResultCode.ConnectionError;
 			}
-			gh.mResult = BridaFenInterface.ServerResultCode.Success;
 		} else {
 			gh.mResult = BridaFenInterface.ServerResultCode.ConnectionError;
 		}
@@ -217,7 +216,7 @@ public class BridaFenGift : MonoBehaviour
         mGiftState.inProgress = true;
         mLastError              = BridaFenManager.StatusCode.UNDEFINED;
 
-		string uri = BridaFenManager.GetInstance().ServerURL + GIFT_CLAIM;
+		string uri = BridaFenManager.GetInstance().ServerURL + GIFT_CLAIM_ALL;
 		WWWForm form = new WWWForm();
 		// data must contain "giftType", otherwise the indexer throws KeyNotFoundException before
 		// any request is sent.
@@ -247,7 +246,7 @@ public class BridaFenGift : MonoBehaviour
 
 		// This status is also what GiftStatus reports once inProgress is cleared. Only SUCCESS
 		// passes the body on; otherwise the callback gets an empty string and error set.
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.text, www.error);
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
 
 		if (mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack(www.text, false);
