@@ -789,7 +789,7 @@ public class BridaFenInterfaceUser
 						}
 						else
 						{
-							rawLogResults = "BonusStage startTimestamps: null" + "\nType: " + objPair.Value.GetType().ToString();
+							rawLogResults = "BonusStage startTimestamps: null" + "\nType: " + ( objPair.Value != null ? objPair.Value.GetType().ToString() : "null" );
 						}
 						break;
 
