@@ -120,14 +120,14 @@ public class BridaFenItem : MonoBehaviour {
 	public void RequestItemConsumeCB( string ret )
 	{
         // Either an empty body or a non-Success access code counts as a network error; mLastError
-        // is set only on failure and never reset on success, so ItemStatus keeps reporting the
-        // last error until DoRequest overwrites it.
+        // is set to ERROR_NETWORK on failure and to SUCCESS on success.
         if ((ret.Length == 0) || (BridaFenWebApi.gAccessResultCode != BridaFenInterface.ServerResultCode.Success))
         {
 			mLastError = BridaFenManager.StatusCode.ERROR_NETWORK;
 			mConsumeResult = string.Empty;
 		} else {
 			mConsumeResult = ret;
+			mLastError = BridaFenManager.StatusCode.SUCCESS;
 		}
 
 		// inProgress is cleared before the result is published, so a poller can see ItemStatus
@@ -144,7 +144,14 @@ public class BridaFenItem : MonoBehaviour {
         // 応答からの結果を取得する
         if (ret.Length > 0)
         {
-            consumedResult.mResult = BridaFenInterface.ServerResultCode.Success;
+            if (!Utils.CheckTheResult(ret))
+            {
+                consumedResult.mResult = BridaFenInterface.ServerResultCode.ConnectionError;
+            }
+            else
+            {
+                consumedResult.mResult = BridaFenInterface.ServerResultCode.Success;
+            }
         }
         else
         {
@@ -198,6 +205,7 @@ public class BridaFenItem : MonoBehaviour {
 			mBlacksmithResult = string.Empty;
 		} else {
 			mBlacksmithResult = ret;
+			mLastError = BridaFenManager.StatusCode.SUCCESS;
 		}
 		
 		mItemState.currentState = States.STATE_NONE;
@@ -267,6 +275,7 @@ public class BridaFenItem : MonoBehaviour {
 			mCharacterUnlockResult = string.Empty;
 		} else {
 			mCharacterUnlockResult = ret;
+			mLastError = BridaFenManager.StatusCode.SUCCESS;
 		}
 		
 		mItemState.currentState = States.STATE_NONE;
@@ -332,6 +341,7 @@ public class BridaFenItem : MonoBehaviour {
 			mCharacterUpgradeResult = string.Empty;
 		} else {
 			mCharacterUpgradeResult = ret;
+			mLastError = BridaFenManager.StatusCode.SUCCESS;
 		}
 		
 		mItemState.currentState = States.STATE_NONE;
