@@ -633,11 +633,14 @@ public class BridaFenLogin : MonoBehaviour {
 			}
 			break;
 			
-		// On a network error this state is never left, since only success moves on.
+		// On a network error the upgrade is marked failed and the flow returns to LOGGED_IN.
 		case BridaFenLogin.States.SENDING_FBCONNECT:
 			if (!mLoginState.inProgress && mLastError == BridaFenManager.StatusCode.SUCCESS) {
 				mUpgraded = true;
 				ProcessDoneFB();
+			} else if (!mLoginState.inProgress) {
+				mErrorUpgrade = true;
+				processDone();
 			}
 			break;
 			
