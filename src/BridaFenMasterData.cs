@@ -277,8 +277,8 @@ public class BridaFenMasterData : MonoBehaviour
 
 	private void requestAssetManifest()
 	{
-        // Without network the state is left as it is, so Update runs this step again once a retry
-        // sets inProgress back to false.
+        // Without network the step is held as in progress, so Update waits until a retry
+        // restarts the sequence.
         if (!BridaFenLogin.IsNetworkReachable())
         {
             Singleton<SimplePopupController>.Instance.ShowMessage(
@@ -289,6 +289,7 @@ public class BridaFenMasterData : MonoBehaviour
                 false);
 
             okToInitialRetry = true;
+            mAssetsState.inProgress = true;
             return;
         }
 		mAssetsState.currentState	= States.GETTING_ASSETS_MANIFEST;
@@ -312,6 +313,7 @@ public class BridaFenMasterData : MonoBehaviour
                 false);
 
             okToInitialRetry = true;
+            mAssetsState.inProgress = true;
             return;
         }
 		mAssetsState.currentState	= States.GETTING_CLIENT_MASTER;
