@@ -437,11 +437,15 @@ public class BridaFenSocial : MonoBehaviour {
 	private void FBInviteCallback(FBResult response)
 	{ 
 		Dictionary<string, object> res
-			= (Dictionary<string, object>) Json.Deserialize(response.Text);
+			= Json.Deserialize(response.Text) as Dictionary<string, object>;
 
 		var isError = false;
 		// リクエスト送信前、キャンセル時	
-		if (res.ContainsKey("cancelled"))
+		if (res == null)
+		{
+			isError = true;
+		}
+		else if (res.ContainsKey("cancelled"))
 		{
 			var cancelled = Convert.ToBoolean(res["cancelled"]);
 
