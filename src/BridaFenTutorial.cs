@@ -128,8 +128,8 @@ public class BridaFenTutorial : MonoBehaviour
 	
 	/// <summary>
 	/// Unlike the store callbacks, this writes gResultCode without checking gAccessResultCode.
-	/// mResult is set to Success after the empty-response branch, so the published code is always
-	/// Success. Only mLastError carries the network error.
+	/// mResult is set to Success only when a response arrives, so an empty response publishes
+	/// ConnectionError and mLastError carries the network error.
 	/// </summary>
 	public void TutorialCB (string ret)
 	{
@@ -143,13 +143,14 @@ public class BridaFenTutorial : MonoBehaviour
 		}
 		else
 		{
+			mLastError = BridaFenManager.StatusCode.SUCCESS;
 			mTutorialResult = ret;
 		}
 		
 		mTutorialState.currentState = States.STATE_NONE;
 		mTutorialState.inProgress = false;
 		
-		result.mResult = BridaFenInterface.ServerResultCode.Success;
+		if(ret.Length != 0) result.mResult = BridaFenInterface.ServerResultCode.Success;
 		lock (CyreRia.BridaFenWebApi.gResultObj)
 		{
 			CyreRia.BridaFenWebApi.gResultData = result;
