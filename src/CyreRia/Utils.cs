@@ -131,8 +131,8 @@ namespace CyreRia
                                 v = "[";
                                 foreach (object obj2 in a)
                                 {
-                                    int number = Convert.ToInt32(obj2);
-                                    v += Convert.ToString(number);
+                                    if (v.Length > 1) v += ",";
+                                    v += MiniJSON.Json.Serialize(obj2);
                                 }
                                 v += "]";
                             }
@@ -348,9 +348,8 @@ namespace CyreRia
                         // If directory doesn't exists then create
                         if (!destinationFile.Directory.Exists)
                         {
-                            // Passing the file's full path lets CreateDirectory build its parent
-                            // folders and skip the name itself.
-                            Utils.CreateDirectory(destinationFile.FullName);
+                            // Creates the file's parent folders, whatever separator the platform uses.
+                            destinationFile.Directory.Create();
                         }
                         System.IO.File.Copy(fileToCopy.FullName, destinationFile.FullName, true);
                     }
