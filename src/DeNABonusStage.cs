@@ -82,8 +82,7 @@ public class DeNABonusStage : MonoBehaviour
 
 	/// <summary>
 	/// Returns IN_PROGRESS while a request is outstanding, otherwise the last recorded code.
-	/// mLastError is only ever set to SUCCESS here, so a failed reply leaves the previous value in
-	/// place.
+	/// mLastError is set to SUCCESS on a reply; a failed reply resets it to UNDEFINED.
 	/// </summary>
 	public DeNAManager.StatusCode BonusStageStatus()
 	{
@@ -105,12 +104,13 @@ public class DeNABonusStage : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// An empty reply leaves UpdatedUserData empty and mLastError unchanged. The parsed result is
+	/// An empty reply leaves UpdatedUserData empty and mLastError UNDEFINED. The parsed result is
 	/// still published under the shared lock so the waiting side sees this call's data.
 	/// </summary>
 	private void BonusStageStartCB(string res)
 	{
 		mBonusStageState.inProgress = false;
+		mLastError = DeNAManager.StatusCode.UNDEFINED;
 
 		DeNAInterface.UpdatedUserData = string.Empty;
 
@@ -154,6 +154,7 @@ public class DeNABonusStage : MonoBehaviour
 	private void BonusStageEndCB(string res)
 	{
 		mBonusStageState.inProgress = false;
+		mLastError = DeNAManager.StatusCode.UNDEFINED;
 		
 		DeNAInterface.UpdatedUserData = string.Empty;
 
@@ -193,6 +194,7 @@ public class DeNABonusStage : MonoBehaviour
 	private void BonusStageSendHelpRequestCB(string res)
 	{
 		mBonusStageState.inProgress = false;
+		mLastError = DeNAManager.StatusCode.UNDEFINED;
 		
 		DeNAInterface.UpdatedUserData = string.Empty;
 
@@ -243,6 +245,7 @@ public class DeNABonusStage : MonoBehaviour
 	private void BonusStageSendPendingHelpRequestCB(string res)
 	{
 		mBonusStageState.inProgress = false;
+		mLastError = DeNAManager.StatusCode.UNDEFINED;
 		
 		DeNAInterface.UpdatedUserData = string.Empty;
 		
