@@ -380,9 +380,9 @@ public class DuelScreenController : Singleton<DuelScreenController>
                 {
                     RepPirateReward.gameObject.SetActive(false);
                     RepReward.gameObject.SetActive(true);
-                    if (ItemDataManager.Instance.GetData(data.RewardItemID) != null)
+                    if (ItemDataManager.Instance.GetData(nextData.RewardItemID) != null)
                     {
-                        RepReward.spriteName = ItemDataManager.Instance.GetData(data.RewardItemID).UITexture;
+                        RepReward.spriteName = ItemDataManager.Instance.GetData(nextData.RewardItemID).UITexture;
                     }
                 }
 
