@@ -16,6 +16,8 @@ public class FriendActivityItem : MonoBehaviour
 	
 	BridaFenInterface.FriendActivityEntry mEntry;
 
+	Texture2D mDownloadedIcon;
+
     public GameObject AcceptRequestButton;
 
 	public FriendActivityItem()
@@ -77,6 +79,7 @@ public class FriendActivityItem : MonoBehaviour
             Texture2D icon = new Texture2D(1, 1, TextureFormat.RGB24, false);
             icon.LoadImage(result.mBinarydata);
             Portrait.mainTexture = icon;
+            mDownloadedIcon = icon;
         }
     }
 
@@ -87,7 +90,14 @@ public class FriendActivityItem : MonoBehaviour
         {
             Texture texToToss = Portrait.mainTexture;
             Portrait.mainTexture = null;
-            Resources.UnloadAsset(texToToss);
+            if (texToToss == mDownloadedIcon)
+            {
+                Destroy(texToToss);
+            }
+            else
+            {
+                Resources.UnloadAsset(texToToss);
+            }
         }
     }
 
