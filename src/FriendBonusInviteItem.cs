@@ -23,6 +23,8 @@ public class FriendBonusInviteItem : MonoBehaviour, IComparable
 	bool mSentInvite = false;
 	bool mInvalidInvite = false;
 
+	Texture2D mPortraitIcon;
+
 	public FriendBonusInviteItem()
 	{
 	}
@@ -210,6 +212,7 @@ public class FriendBonusInviteItem : MonoBehaviour, IComparable
         {
             Texture2D icon = new Texture2D(1, 1, TextureFormat.RGB24, false);
             icon.LoadImage(result.mBinarydata);
+            mPortraitIcon = icon;
             Portrait.mainTexture = icon;
         }
     }
@@ -220,7 +223,14 @@ public class FriendBonusInviteItem : MonoBehaviour, IComparable
         {
             Texture texToToss = Portrait.mainTexture;
             Portrait.mainTexture = null;
-            Resources.UnloadAsset(texToToss);
+            if (texToToss == mPortraitIcon)
+            {
+                Destroy(texToToss);
+            }
+            else
+            {
+                Resources.UnloadAsset(texToToss);
+            }
         }
     }
 
