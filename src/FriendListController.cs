@@ -247,10 +247,8 @@ public class FriendListController : Singleton<FriendListController>
         if (castedResult.mResult != BridaFenInterface.ServerResultCode.Success)
         {
             Debug.Log("FetchFriendsListCallback result = " + castedResult.mResult);
-            return;
         }
-
-        if (castedResult.mEntries.Count > 0)
+        else if (castedResult.mEntries.Count > 0)
         {
             NoFriendActivityLabel.gameObject.SetActive(false);
 
