@@ -22,6 +22,8 @@ public class FriendListItem : MonoBehaviour, IComparable
 
     private BridaFenInterface.FriendEntry mEntry;
 
+    Texture2D mPortraitIcon;
+
     public string GetName()
     {
         if (mEntry != null)
@@ -106,6 +108,7 @@ public class FriendListItem : MonoBehaviour, IComparable
             Texture2D iconTexture = new Texture2D(1, 1, TextureFormat.RGB24, false);
             iconTexture.LoadImage(castedResult.mBinarydata);
             Portrait.mainTexture = iconTexture;
+            mPortraitIcon = iconTexture;
         }
     }
 
@@ -115,7 +118,14 @@ public class FriendListItem : MonoBehaviour, IComparable
         {
             Texture toDestroy = Portrait.mainTexture;
             Portrait.mainTexture = null;
-            Resources.UnloadAsset(toDestroy);
+            if (toDestroy == mPortraitIcon)
+            {
+                Destroy(toDestroy);
+            }
+            else
+            {
+                Resources.UnloadAsset(toDestroy);
+            }
         }
     }
 
