@@ -133,6 +133,14 @@ public class GachaOpenSequencer : Singleton<GachaOpenSequencer> {
 			UICamera.UnlockInput();
 		}
 
+		// With no treasure pass, the gacha set and crew member are still in the scene.
+		if (treasureData == null) {
+			if (this.spawnChar != null) {
+				Destroy(this.spawnChar);
+			}
+			Destroy(this.gachaObj);
+		}
+
 		// Cleared so the next sequence spawns a fresh crew member. ProcessItem only spawns one
 		// while this is null, so the gear and treasure passes share one character.
 		this.spawnChar = null;
