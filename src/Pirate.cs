@@ -233,10 +233,9 @@ public class Pirate : object
 		{
 			if (this.Weapon != null)
 			{
-				// Percentage boosts scale FlatAttack, not base HP, so HP from gear grows with
-				// attack. For example, FlatAttack 200 with a 0.1 boost adds 20 HP, and the int
-				// cast drops any fraction.
-				return (int)((float)this.FlatAttack * this.Weapon.GetHPBoostAtLevel(this.WeaponLevel));
+				// Percentage boosts scale FlatMaxHP, the HP total before any boosts. For example,
+				// FlatMaxHP 200 with a 0.1 boost adds 20 HP, and the int cast drops any fraction.
+				return (int)((float)this.FlatMaxHP * this.Weapon.GetHPBoostAtLevel(this.WeaponLevel));
 			}
 			return 0;
 		}
@@ -260,7 +259,7 @@ public class Pirate : object
 		{
 			if (this.Armor != null)
 			{
-				return (int)((float)this.FlatAttack * this.Armor.GetHPBoostAtLevel(this.ArmorLevel));
+				return (int)((float)this.FlatMaxHP * this.Armor.GetHPBoostAtLevel(this.ArmorLevel));
 			}
 			return 0;
 		}
@@ -284,7 +283,7 @@ public class Pirate : object
 		{
 			if (this.Accessory != null)
 			{
-				return (int)((float)this.FlatAttack * this.Accessory.GetHPBoostAtLevel(this.AccessoryLevel));
+				return (int)((float)this.FlatMaxHP * this.Accessory.GetHPBoostAtLevel(this.AccessoryLevel));
 			}
 			return 0;
 		}
@@ -441,7 +440,7 @@ public class Pirate : object
 	{
 		get
 		{
-			// This sum has no percentage boosts in it. The *Add properties read FlatAttack, so
+			// This sum has no percentage boosts in it. The *HPAdd properties read FlatMaxHP, so
 			// this must stay free of them to avoid recursion.
 			return this.BaseHP + this.WeaponHP + this.ArmorHP + this.AccessoryHP;
 		}

@@ -138,6 +138,12 @@ public class JobsCrewTests
 			Grant(other.Type, other.DeNAID, 1, -1, -1);
 			Assert.Equal("NEW GEAR!", popup.BetterGearName.text);
 			Assert.Same(other, captain.Weapon);
+
+			// A charm's HP boost is a share of the HP before boosts.
+			GearData charm = GearDataManager.Instance.GetDatabase().First(g => g.Group == captain.Data.AccessoryGroup && g != captain.Accessory);
+			Grant(charm.Type, charm.DeNAID, 1, -1, -1);
+			Assert.Same(charm, captain.Accessory);
+			Assert.Equal(captain.FlatMaxHP + (int)(captain.FlatMaxHP * charm.GetHPBoostAtLevel(captain.AccessoryLevel)), captain.MaxHP);
 		}
 		finally
 		{
