@@ -1605,7 +1605,7 @@ public class QuestMapController : Singleton<QuestMapController>
 		// A quest whose first required slot is empty has no requirement, so every id passes. Crew
 		// presence is read from currentShipPirates, which must be filled by the ship loop above
 		// before this runs.
-		bool hasRequired = (mLastClickedNodeData.RequiredPirates[0] == string.Empty);
+		bool hasRequired = ((mIsBonusPrep ? mCurrentBonusQuest : mLastClickedNodeData).RequiredPirates[0] == string.Empty);
 		
 		foreach (Pirate pirate in currentShipPirates)
 		{
@@ -1620,7 +1620,7 @@ public class QuestMapController : Singleton<QuestMapController>
 
 	private bool HasRecommended(string pirateId)
 	{
-		bool hasRecommended = (mLastClickedNodeData.RecommendedPirates[0] == string.Empty);
+		bool hasRecommended = ((mIsBonusPrep ? mCurrentBonusQuest : mLastClickedNodeData).RecommendedPirates[0] == string.Empty);
 		
 		foreach (Pirate pirate in currentShipPirates)
 		{
