@@ -555,9 +555,10 @@ public class SeldeTorCamera : Singleton<SeldeTorCamera> {
 					}
 				}
 				
-				// The margin is looked up again at the new size because margins are fixed in
-				// pixels and their world width changes with zoom.
-				border = GetBorder(newSize, shooting, launched, shootingOrthoSize);
+				// The margin is looked up at the kept destination size, and again below if that
+				// size changes, because margins are fixed in pixels and their world width changes
+				// with zoom.
+				border = GetBorder(this.dest_orthosize, shooting, launched, shootingOrthoSize);
 							
 				float diff = newSize - oldSize;
 				oldSize = newSize;
