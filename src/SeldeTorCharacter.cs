@@ -108,7 +108,7 @@ public abstract class SeldeTorCharacter : SeldeTorDestructible
 				currentDefense -= (int)(currentDefense * effect.mAbility.DefensePenaltyPct);
 			}
 
-			return 0;
+			return currentDefense;
 		}
 	}
 

@@ -172,7 +172,7 @@ public class JobsBattleTests
 		Fire();
 		Assert.Equal(SeldeTorCharacter.CharacterState.Launched, player.GetState());
 		mGame.RunUntil(() => BattleHudController.Instance.GetCurrentTurnCharacter() is SeldeTorCharacter_Enemy);
-		Assert.Contains(battle.EnemyCharacters, hit => hit.currentHP == hit.maxHP - player.Attack);
+		Assert.Contains(battle.EnemyCharacters, hit => hit.currentHP == hit.maxHP - (player.Attack - hit.pirateData.Defense));
 		SeldeTorCharacter enemy = BattleHudController.Instance.GetCurrentTurnCharacter();
 		mGame.RunUntil(() => enemy.GetState() == SeldeTorCharacter.CharacterState.Launched);
 		PlayerTurn();
