@@ -763,7 +763,7 @@ public class SeldeTorDestructible : SeldeTorObject
                         launchAngle = -launchAngle;
                     }
 
-                    GameObject launchFX = SLOTGame.InstantiateFX(launchFXPrefab, projectileRoot.position, Quaternion.Euler(0.0f, 0.0f, launchAngle)) as GameObject;
+                    GameObject launchFX = SLOTGame.InstantiateFX(launchFXPrefab, projectileParent.position, Quaternion.Euler(0.0f, 0.0f, launchAngle)) as GameObject;
                     // Atan2 takes (x, y) here and returns radians, measured from the up axis
                     // rather than from the x axis.
                     float launchAngleY = Mathf.Atan2(launchVector.x, launchVector.y);
