@@ -201,8 +201,11 @@ public class SeldeTorExplosion : SeldeTorProjectile
 		{
 			return;
 		}
-		// A null root is recorded here as well, but ApplyExplosiveDamage ignores it.
-		collidingObjects[colliderRoot] = Time.time;
+		// A null root is not recorded, and ApplyExplosiveDamage ignores it.
+		if(colliderRoot!=null)
+		{
+			collidingObjects[colliderRoot] = Time.time;
+		}
 		
 		if(destroyOnCollision)
 		{
@@ -233,9 +236,9 @@ public class SeldeTorExplosion : SeldeTorProjectile
 
 	public override void TriggerExit2D (Collider2D other)
 	{
-		// Unlike the other trigger handlers, other is used without a null check.
-		GameObject colliderRoot = SeldeTorColliderChild.FindColliderRoot(other.gameObject);
-		if(collidingObjects.ContainsKey(colliderRoot))
+		// Like the other trigger handlers, a null other or root is tolerated.
+		GameObject colliderRoot = other == null ? null : SeldeTorColliderChild.FindColliderRoot(other.gameObject);
+		if(colliderRoot!=null && collidingObjects.ContainsKey(colliderRoot))
 		{
 			collidingObjects.Remove(colliderRoot);
 		}
