@@ -74,9 +74,9 @@ public class SeldeTorFlag : MonoBehaviour
 				}
 				else
 				{
-					// Moves 3% of the remaining gap each frame, then snaps within 0.01 of the
-					// target.
-					blend = blend + delta * BLEND_SPEED;
+					// Moves 3% of the remaining gap each frame, but at least 0.01, then snaps
+					// within 0.01 of the target.
+					blend = blend + Mathf.Sign(delta) * Mathf.Max(Mathf.Abs(delta) * BLEND_SPEED, BLEND_EPSILON);
 				}
 				// Rounding to hundredths lets the blend land exactly on the target instead of
 				// creeping toward it.
@@ -123,7 +123,7 @@ public class SeldeTorFlag : MonoBehaviour
 		
 		// Flips this scale's signs to match the parent's, so a mirrored parent does not reverse
 		// the flag.
-		this.transform.localScale = new Vector3(this.transform.localScale.x * Mathf.Sign(scale.x), this.transform.localScale.y * Mathf.Sign(scale.y), this.transform.localScale.z * Mathf.Sign(scale.z));
+		this.transform.localScale = new Vector3(Mathf.Abs(this.transform.localScale.x) * Mathf.Sign(scale.x), Mathf.Abs(this.transform.localScale.y) * Mathf.Sign(scale.y), Mathf.Abs(this.transform.localScale.z) * Mathf.Sign(scale.z));
 		float factor = this.maxWind == 0 ? 0 : windForce.magnitude / this.maxWind;
 		// Maps strength 0..maxWind to a blend of -1..1; e.g. half the maximum gives 0.
 		this.destBlend = (factor * 2.0f) - 1.0f;
