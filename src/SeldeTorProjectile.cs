@@ -449,10 +449,9 @@ public class SeldeTorProjectile : SeldeTorObject
 
 							float velocityAngle = Mathf.Atan2(other.relativeVelocity.y, other.relativeVelocity.x) * Mathf.Rad2Deg;
 
-							// The angles are not wrapped. Headings either side of ±180° can differ
-							// by nearly 360° here, and damageAngle is compared against that raw
-							// difference.
-							float deltaAngle = Mathf.Abs(velocityAngle - axisAngle);
+							// The difference is wrapped to the shortest arc, so headings either
+							// side of ±180° compare correctly against damageAngle.
+							float deltaAngle = Mathf.Abs(Mathf.DeltaAngle(axisAngle, velocityAngle));
 
 							validAngle = deltaAngle <= damageAngle;
 						}
@@ -470,7 +469,7 @@ public class SeldeTorProjectile : SeldeTorObject
 								needsCollisionForOtherObject = false;
 							}
 							else if(validAngle) {
-								OnProjectileDamage(other.gameObject, hitChild, other.relativeVelocity, other.contacts, true);
+								OnProjectileDamage(colliderRoot, hitChild, other.relativeVelocity, other.contacts, true);
 								needsCollisionForOtherObject = false;
 							}
 						}
@@ -557,7 +556,7 @@ public class SeldeTorProjectile : SeldeTorObject
 				SeldeTorDestructible destructible = hitRoot.GetComponent(typeof(SeldeTorDestructible)) as SeldeTorDestructible;
 				
 				if (destructible != null) {
-					OnProjectileDamage(other.gameObject, hitChild, other.relativeVelocity, other.contacts, false);
+					OnProjectileDamage(hitRoot, hitChild, other.relativeVelocity, other.contacts, false);
 				}
 			}
 		}

@@ -27,6 +27,8 @@ namespace UnityEngine
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static float Lerp(float from, float to, float t) { return from + (to - from) * Clamp01(t); }
 		public static float Repeat(float t, float length) { return t - (float)Math.Floor(t / length) * length; }
+		// The shortest turn from current to target, in -180..180 degrees.
+		public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360f); return d > 180f ? d - 360f : d; }
 
 		internal static float Clamp01(float value) { return value < 0f ? 0f : (value > 1f ? 1f : value); }
 	}
