@@ -73,19 +73,19 @@ public class SeldeTorTrajectoryRenderer : MonoBehaviour
 		// Alpha moves 1 unit per second, so a full fade in or out takes about one second.
 		float fadeSpeed = 1.0f;
 		
-		if(currAlpha != destAlpha){
-			bool fadeDone = false;
+		if(currAlpha != destAlpha || fadeDoneCallback != null){
+			bool fadeDone = currAlpha == destAlpha;
 			
 			if(currAlpha < destAlpha){
 				currAlpha += fadeSpeed * Time.deltaTime;
-				if(currAlpha > destAlpha){
+				if(currAlpha >= destAlpha){
 					currAlpha = destAlpha;
 					fadeDone = true;
 				}
 			}
 			else if(currAlpha > destAlpha){
 				currAlpha -= fadeSpeed * Time.deltaTime;
-				if(currAlpha < destAlpha){
+				if(currAlpha <= destAlpha){
 					currAlpha = destAlpha;
 					fadeDone = true;
 				}
@@ -96,11 +96,14 @@ public class SeldeTorTrajectoryRenderer : MonoBehaviour
 			
 			// if done, call any fade done callback
 			if(fadeDone && fadeDoneCallback != null){
-				fadeDoneCallback(this, FadeResult.Done, fadeDoneCallbackParam1, fadeDoneCallbackParam2);
-				// Cleared after reporting Done so the callback fires only once.
+				FadeCallback callback = fadeDoneCallback;
+				object callbackParam1 = fadeDoneCallbackParam1;
+				object callbackParam2 = fadeDoneCallbackParam2;
+				// Cleared before reporting Done so the callback fires only once.
 				fadeDoneCallback = null;
 				fadeDoneCallbackParam1 = null;
 				fadeDoneCallbackParam2 = null;
+				callback(this, FadeResult.Done, callbackParam1, callbackParam2);
 			}
 		}
 	}
