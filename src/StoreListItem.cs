@@ -37,7 +37,7 @@ public class StoreListItem : MonoBehaviour
 			GetInstance().LoadResource("UI/" + mShipObject.Data.UIPrefabName);
 		GameObject newShip = ShipSpawnNode.InstantiateAsChild(newShipModel) as GameObject;
 		
-		BoxCollider[] shipColliders = newShipModel.GetComponentsInChildren<BoxCollider>(true);
+		BoxCollider[] shipColliders = newShip.GetComponentsInChildren<BoxCollider>(true);
 		foreach(BoxCollider collider in shipColliders) {
 			collider.enabled = false;
 		}
