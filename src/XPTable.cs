@@ -82,7 +82,7 @@ public class XPTable<T> : DataManager<T> where T : XPTableElement
 			// arithmetic with these.
 			levelData.mXPToPassCurrentLevel = int.MaxValue;
 			levelData.mRemainingXPToLevelUp = int.MaxValue;
-			levelData.mTotalXPInCurrentLevel = levelData.mXPToReachCurrentLevel - GetXPToPassLevel(levelData.mCurrentLevel - 2);
+			levelData.mTotalXPInCurrentLevel = levelData.mXPToReachCurrentLevel - GetXPToPassLevel(Math.Max(levelData.mCurrentLevel - 2, 0));
 			levelData.mPercentThroughCurrentLevel = 1.0f;
 			levelData.mBlacksmithCostToPassCurrentLevel = 0;
 		}
