@@ -1147,7 +1147,7 @@ public class BridaFenLogin : MonoBehaviour {
 
 		yield return BridaFenLoginObject.StartCoroutine( CheckTimeout( www, 32f ) );
 
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.text, www.error );
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout" );
 		if ( mLastError == BridaFenManager.StatusCode.SUCCESS ) {
 			callBack( www.text, false );
 		} else {
@@ -1163,7 +1163,7 @@ public class BridaFenLogin : MonoBehaviour {
 
 		yield return BridaFenLoginObject.StartCoroutine( CheckTimeout( www, 32f ) );
 
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.text, www.error );
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout" );
 		if ( mLastError == BridaFenManager.StatusCode.SUCCESS ) {
 			callBack( www.text, false );
 		} else {
@@ -1173,8 +1173,7 @@ public class BridaFenLogin : MonoBehaviour {
 	
 	/// <summary>
 	/// Waits up to the given number of seconds of game time, one frame at a time; on timeout the
-	/// request is not aborted, so the caller reads whatever text and error the WWW holds at that
-	/// moment.
+	/// request is not aborted, and the caller checks an unfinished WWW as a timeout error.
 	/// </summary>
 	IEnumerator CheckTimeout( WWW www, float timeout ) {
 		float requested = Time.time;

@@ -173,7 +173,7 @@ public class BridaFenNews : MonoBehaviour
 		WWW	www = new WWW(uri, form);
 		
 		yield return BridaFenNewsObject.StartCoroutine(CheckTimeout (www, 32));
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.text, www.error);
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack(www.data, false);
 		}

@@ -169,7 +169,7 @@ public class BridaFenTutorial : MonoBehaviour
 		WWW www = new WWW(uri, form);
 		yield return BridaFenTutorialObject.StartCoroutine(CheckTimeout(www, 32f));
 		
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.text, www.error);
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS)
 		{
 			callBack(www.text, false);
