@@ -30,7 +30,7 @@ public class JobsSocialTests
 			&& !HomeScreenController.Instance.LoadScreen.activeSelf && !LoadIconController.IsShowing(), 30f);
 	}
 
-	/// <summary>J14: the store lists the server's offers and the bank's gold packs; a ship bought for gold goes to the
+	/// <summary>the store lists the server's offers and the bank's gold packs; a ship bought for gold goes to the
 	/// bank, which is unpaid and refuses, so the ship stays unbought and the gold as it was.</summary>
 	[Fact]
 	public void StoreListsOffersAndTheUnpaidBankRefusesAShip()
@@ -55,7 +55,7 @@ public class JobsSocialTests
 		Assert.Empty(Live<StoreListItem>(store.ShipGrid));
 	}
 
-	/// <summary>J14's rows refuse before any purchase: an owned ship does nothing, a locked one says so, and a refill at
+	/// <summary>The store's rows refuse before any purchase: an owned ship does nothing, a locked one says so, and a refill at
 	/// full battle energy is turned down.</summary>
 	[Fact]
 	public void StoreRowsRefuseOwnedAndLockedShipsAndARefillAtFullEnergy()
@@ -80,7 +80,7 @@ public class JobsSocialTests
 		mGame.Tap("StoreScreenController", "OnClose");
 	}
 
-	/// <summary>J15: the bank lists the platform's gold packs; buying one is refused by the unpaid bank and the balance
+	/// <summary>the bank lists the platform's gold packs; buying one is refused by the unpaid bank and the balance
 	/// stays as it was.</summary>
 	[Fact]
 	public void BankListsGoldPacksAndRefusesThePurchase()
@@ -101,7 +101,7 @@ public class JobsSocialTests
 		mGame.Tap("BankScreenController", "OnClose");
 	}
 
-	/// <summary>J16: on a Facebook-linked session the map shows a portrait only on a node where a friend is placed; the
+	/// <summary>on a Facebook-linked session the map shows a portrait only on a node where a friend is placed; the
 	/// friends screen shows the friends' activity and the friends, those who play first; inviting one who does not play
 	/// sends the invite and marks the row invited.</summary>
 	[Fact]
@@ -130,7 +130,7 @@ public class JobsSocialTests
 		mGame.Tap("FriendListController", "HidePanel");
 	}
 
-	/// <summary>J17: a gift's row claims it: the server grants its coins, which the reply brings, and the gift leaves the
+	/// <summary>a gift's row claims it: the server grants its coins, which the reply brings, and the gift leaves the
 	/// inbox.</summary>
 	[Fact]
 	public void ClaimingAGiftGrantsItsRewardAndRemovesIt()
@@ -148,7 +148,7 @@ public class JobsSocialTests
 		Object.Destroy(row);
 	}
 
-	/// <summary>J18: the duel screen, open since the player's PvP tutorial is done, shows the rank and the player's rep;
+	/// <summary>the duel screen, open since the player's PvP tutorial is done, shows the rank and the player's rep;
 	/// matchmaking, friends and rivals fill the opponent list, the history shows past duels and the leaderboards their
 	/// reward history.</summary>
 	[Fact]
@@ -185,9 +185,9 @@ public class JobsSocialTests
 		Assert.Contains(LeaderboardsController.FriendsLeaderboard, e => e.mPlayerName == Save.PlayerName);
 	}
 
-	/// <summary>J18: a fight against a matched opponent, with the crew the ship carries from the start: pvp/start spends a battle
-	/// energy and the duel's battle begins; quitting it loses the duel and brings the player back to the duel screen. J14:
-	/// the store's refill of that energy, for gold, is then refused by the unpaid bank.</summary>
+	/// <summary>a fight against a matched opponent, with the crew the ship carries from the start: pvp/start spends a battle
+	/// energy and the duel's battle begins; quitting it loses the duel and brings the player back to the duel screen.
+	/// The store's refill of that energy, for gold, is then refused by the unpaid bank.</summary>
 	[Fact]
 	public void AFightSpendsBattleEnergyThatTheUnpaidBankWillNotRefill()
 	{
