@@ -129,6 +129,7 @@ public class BridaFenGift : MonoBehaviour
             mGiftClaimResult = string.Empty;
         } else {
             mGiftClaimResult = ret;
+            mLastError       = BridaFenManager.StatusCode.SUCCESS;
         }
         // State is cleared before results are published, so GiftStatus stops reporting IN_PROGRESS
         // from here on.

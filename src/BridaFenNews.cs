@@ -112,6 +112,7 @@ public class BridaFenNews : MonoBehaviour
 		if(ret.Length > 0 && BridaFenWebApi.gAccessResultCode == BridaFenInterface.ServerResultCode.Success)
 		{
 			mReadResult = ret;
+			mLastError = BridaFenManager.StatusCode.SUCCESS;
 		}
 		else
 		{
