@@ -2199,7 +2199,14 @@ public class QuestMapController : Singleton<QuestMapController>
 		        if (dangerTexture != null)
 		        {
 		            tex.mainTexture = null;
-		            Resources.UnloadAsset(dangerTexture);
+		            if (dangerTexture == mDownloadingFriendIconForNode.DownloadedPortrait)
+		            {
+		                Destroy(dangerTexture);
+		            }
+		            else
+		            {
+		                Resources.UnloadAsset(dangerTexture);
+		            }
 		        }
 		        mDownloadingFriendIconForNode.FriendPortraitObject.SetActive(true);
 				if (PlayerInfoScript.GetInstance().IsQuestUnlocked(mDownloadingFriendIconForNode.GetQuestData()))
@@ -2221,6 +2228,7 @@ public class QuestMapController : Singleton<QuestMapController>
 				texture.LoadImage(result.mBinarydata);
 				
 				tex.mainTexture = texture;
+				mDownloadingFriendIconForNode.DownloadedPortrait = texture;
 			}
 		}
 		
@@ -2244,7 +2252,14 @@ public class QuestMapController : Singleton<QuestMapController>
 		        if (dangerTexture != null)
 		        {
 		            tex.mainTexture = null;
-		            Resources.UnloadAsset(dangerTexture);
+		            if (dangerTexture == node.DownloadedPortrait)
+		            {
+		                Destroy(dangerTexture);
+		            }
+		            else
+		            {
+		                Resources.UnloadAsset(dangerTexture);
+		            }
 		        }
 				node.FriendPortraitObject.SetActive(false);
 				node.LockedFriendNodeObject.SetActive(false);

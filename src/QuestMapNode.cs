@@ -20,6 +20,7 @@ public class QuestMapNode : MonoBehaviour
 	
     public string WaitingToLoadFriendIconId { get; set; }
     public string DisplayedFriendId { get; set; }
+    public Texture2D DownloadedPortrait { get; set; }
 
 	/// <summary>
 	/// For UIButtons, notifies the map controller and passes a reference to self.
@@ -38,14 +39,21 @@ public class QuestMapNode : MonoBehaviour
     }
 	
     /// <summary>
-    /// Releases the friend portrait texture along with the node. A null texture is skipped, so a
-    /// node that never loaded a portrait unloads nothing.
+    /// Releases the friend portrait texture along with the node: a downloaded one is destroyed,
+    /// any other unloaded. A null texture is skipped.
     /// </summary>
     void OnDestroy()
     {
         if(FriendPortrait.mainTexture != null)
         {
-            Resources.UnloadAsset(FriendPortrait.mainTexture);
+            if(FriendPortrait.mainTexture == DownloadedPortrait)
+            {
+                Destroy(DownloadedPortrait);
+            }
+            else
+            {
+                Resources.UnloadAsset(FriendPortrait.mainTexture);
+            }
         }
     }
 
