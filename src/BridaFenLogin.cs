@@ -633,11 +633,14 @@ public class BridaFenLogin : MonoBehaviour {
 			}
 			break;
 			
-		// On a network error this state is never left, since only success moves on.
+		// On a network error the upgrade is marked failed and the flow returns to LOGGED_IN.
 		case BridaFenLogin.States.SENDING_FBCONNECT:
 			if (!mLoginState.inProgress && mLastError == BridaFenManager.StatusCode.SUCCESS) {
 				mUpgraded = true;
 				ProcessDoneFB();
+			} else if (!mLoginState.inProgress) {
+				mErrorUpgrade = true;
+				processDone();
 			}
 			break;
 			
@@ -1144,7 +1147,7 @@ public class BridaFenLogin : MonoBehaviour {
 
 		yield return BridaFenLoginObject.StartCoroutine( CheckTimeout( www, 32f ) );
 
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.text, www.error );
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout" );
 		if ( mLastError == BridaFenManager.StatusCode.SUCCESS ) {
 			callBack( www.text, false );
 		} else {
@@ -1160,7 +1163,7 @@ public class BridaFenLogin : MonoBehaviour {
 
 		yield return BridaFenLoginObject.StartCoroutine( CheckTimeout( www, 32f ) );
 
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.text, www.error );
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout" );
 		if ( mLastError == BridaFenManager.StatusCode.SUCCESS ) {
 			callBack( www.text, false );
 		} else {
@@ -1170,8 +1173,7 @@ public class BridaFenLogin : MonoBehaviour {
 	
 	/// <summary>
 	/// Waits up to the given number of seconds of game time, one frame at a time; on timeout the
-	/// request is not aborted, so the caller reads whatever text and error the WWW holds at that
-	/// moment.
+	/// request is not aborted, and the caller checks an unfinished WWW as a timeout error.
 	/// </summary>
 	IEnumerator CheckTimeout( WWW www, float timeout ) {
 		float requested = Time.time;

@@ -277,8 +277,8 @@ public class BridaFenMasterData : MonoBehaviour
 
 	private void requestAssetManifest()
 	{
-        // Without network the state is left as it is, so Update runs this step again once a retry
-        // sets inProgress back to false.
+        // Without network the step is held as in progress, so Update waits until a retry
+        // restarts the sequence.
         if (!BridaFenLogin.IsNetworkReachable())
         {
             Singleton<SimplePopupController>.Instance.ShowMessage(
@@ -289,6 +289,7 @@ public class BridaFenMasterData : MonoBehaviour
                 false);
 
             okToInitialRetry = true;
+            mAssetsState.inProgress = true;
             return;
         }
 		mAssetsState.currentState	= States.GETTING_ASSETS_MANIFEST;
@@ -312,6 +313,7 @@ public class BridaFenMasterData : MonoBehaviour
                 false);
 
             okToInitialRetry = true;
+            mAssetsState.inProgress = true;
             return;
         }
 		mAssetsState.currentState	= States.GETTING_CLIENT_MASTER;
@@ -428,11 +430,11 @@ public class BridaFenMasterData : MonoBehaviour
 		};
 
 		WWW	www = new WWW(uri);
-		// Waits at most 32 seconds of game time; after a timeout the result check runs on whatever
-		// the unfinished WWW holds.
+		// Waits at most 32 seconds of game time; an unfinished WWW is then checked as a timeout
+		// error.
 		yield return BridaFenMasterDataObject.StartCoroutine(CheckTimeout (www, 32));
 
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.text, www.error);
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack(www.text, false);
 		}

@@ -1605,7 +1605,7 @@ public class QuestMapController : Singleton<QuestMapController>
 		// A quest whose first required slot is empty has no requirement, so every id passes. Crew
 		// presence is read from currentShipPirates, which must be filled by the ship loop above
 		// before this runs.
-		bool hasRequired = (mLastClickedNodeData.RequiredPirates[0] == string.Empty);
+		bool hasRequired = ((mIsBonusPrep ? mCurrentBonusQuest : mLastClickedNodeData).RequiredPirates[0] == string.Empty);
 		
 		foreach (Pirate pirate in currentShipPirates)
 		{
@@ -1620,7 +1620,7 @@ public class QuestMapController : Singleton<QuestMapController>
 
 	private bool HasRecommended(string pirateId)
 	{
-		bool hasRecommended = (mLastClickedNodeData.RecommendedPirates[0] == string.Empty);
+		bool hasRecommended = ((mIsBonusPrep ? mCurrentBonusQuest : mLastClickedNodeData).RecommendedPirates[0] == string.Empty);
 		
 		foreach (Pirate pirate in currentShipPirates)
 		{
@@ -2199,7 +2199,14 @@ public class QuestMapController : Singleton<QuestMapController>
 		        if (dangerTexture != null)
 		        {
 		            tex.mainTexture = null;
-		            Resources.UnloadAsset(dangerTexture);
+		            if (dangerTexture == mDownloadingFriendIconForNode.DownloadedPortrait)
+		            {
+		                Destroy(dangerTexture);
+		            }
+		            else
+		            {
+		                Resources.UnloadAsset(dangerTexture);
+		            }
 		        }
 		        mDownloadingFriendIconForNode.FriendPortraitObject.SetActive(true);
 				if (PlayerInfoScript.GetInstance().IsQuestUnlocked(mDownloadingFriendIconForNode.GetQuestData()))
@@ -2221,6 +2228,7 @@ public class QuestMapController : Singleton<QuestMapController>
 				texture.LoadImage(result.mBinarydata);
 				
 				tex.mainTexture = texture;
+				mDownloadingFriendIconForNode.DownloadedPortrait = texture;
 			}
 		}
 		
@@ -2244,7 +2252,14 @@ public class QuestMapController : Singleton<QuestMapController>
 		        if (dangerTexture != null)
 		        {
 		            tex.mainTexture = null;
-		            Resources.UnloadAsset(dangerTexture);
+		            if (dangerTexture == node.DownloadedPortrait)
+		            {
+		                Destroy(dangerTexture);
+		            }
+		            else
+		            {
+		                Resources.UnloadAsset(dangerTexture);
+		            }
 		        }
 				node.FriendPortraitObject.SetActive(false);
 				node.LockedFriendNodeObject.SetActive(false);
