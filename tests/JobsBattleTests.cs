@@ -123,7 +123,7 @@ public class JobsBattleTests
 		mGame.RunUntil(() => !LoadIconController.IsShowing());
 	}
 
-	/// <summary>a stage's node opens its preparation with the stage's name, objective, star rewards and enemy crew;
+	/// <summary>A stage's node opens its preparation with the stage's name, objective, star rewards and enemy crew;
 	/// the forward arrow shows the next world's name under the lock, where a node opens nothing, and the back arrow
 	/// brings the previous world back; each world shows only the arrows that lead somewhere.</summary>
 	[Fact]
@@ -152,7 +152,7 @@ public class JobsBattleTests
 		Assert.Equal((false, true), (map.MapLeftArrow.gameObject.activeSelf, map.MapRightArrow.gameObject.activeSelf));
 	}
 
-	/// <summary>the stage starts on the server, its battle scene spawns both crews and the load time goes to
+	/// <summary>The stage starts on the server, its battle scene spawns both crews and the load time goes to
 	/// analytics; a drag too short to fire leaves the pirate aiming, a long one fires, its shot hits an enemy and the
 	/// turn passes to the enemy, whose AI fires back. From the pause menu a restart begins the stage afresh and quitting ends it on the server and
 	/// goes back to the map.</summary>
@@ -191,7 +191,7 @@ public class JobsBattleTests
 		Assert.Equal((stars, 1f), (Player.GetQuestStars(1), Time.timeScale));
 	}
 
-	/// <summary>shots pulled out to sea miss, and the enemy's fell the crew; the continue offer shows the gold held
+	/// <summary>Shots pulled out to sea miss, and the enemy's fell the crew; the continue offer shows the gold held
 	/// and the price; the continue is paid through the platform's bank, which is unpaid, so it is refused and the defeat
 	/// stands; OK ends the stage.</summary>
 	[Fact]
@@ -217,7 +217,7 @@ public class JobsBattleTests
 		BackOnTheMap();
 	}
 
-	/// <summary>beating the enemy crew with aimed shots ends the stage on the server; the results count the coins and XP into the
+	/// <summary>Beating the enemy crew with aimed shots ends the stage on the server; the results count the coins and XP into the
 	/// player, grant the stage's star and open the loot crates. Retry starts the stage again; the next win's Continue
 	/// goes back to the map, which shows the player's coins.</summary>
 	[Fact]
@@ -246,7 +246,7 @@ public class JobsBattleTests
 		Assert.Equal(Data.Coins.ToString(), QuestMapController.Instance.PlayerStandardCoins.text);
 	}
 
-	/// <summary>with the account linked to Facebook (through the game's own upgrade when it is not), the golden
+	/// <summary>With the account linked to Facebook (through the game's own upgrade when it is not), the golden
 	/// ship's node opens its preparation with the drawn crate spots; the bonus battle puts the crates there. Two broken
 	/// and the shots after them pulled out to sea, the stage's rounds run out and it ends on the server, and the results' invite asks a friend who plays for help. A
 	/// friend's request for help, from the activity feed, starts the friend's golden ship with the crates left on it.</summary>

@@ -8,7 +8,7 @@ public class JobsBootTests
 
 	public JobsBootTests(GameSession game) { mGame = game; }
 
-	/// <summary>the platform starts, the guest signs in, the master data is downloaded and loaded, and the
+	/// <summary>The platform starts, the guest signs in, the master data is downloaded and loaded, and the
 	/// player's data from the server is on the map.</summary>
 	[Fact]
 	public void BootSignsInAsGuestAndShowsThePlayerOnTheMap()

@@ -57,7 +57,7 @@ public class JobsCrewTests
 		mGame.RunUntil(() => !UICamera.IsInputLocked() && !LoadIconController.IsShowing(), 60f);
 	}
 
-	/// <summary>a silver key opens the silver chest, whose gear and treasure fly to the reward popup and are
+	/// <summary>A silver key opens the silver chest, whose gear and treasure fly to the reward popup and are
 	/// granted; the gold chest asks for gold, and the unpaid bank refuses it: nothing is granted.</summary>
 	[Fact]
 	public void GachaSilverKeySpinGrantsGearAndTreasureAndGoldSpinIsRefusedUnpaid()
@@ -105,7 +105,7 @@ public class JobsCrewTests
 		Assert.Equal(gears, Save.Pirates.SelectMany(p => new[] { p.Weapon, p.Armor, p.Accessory }));
 	}
 
-	/// <summary>the reward popup adds coins, keys and treasure, and sells, fuses (XP a little each frame) or equips
+	/// <summary>The reward popup adds coins, keys and treasure, and sells, fuses (XP a little each frame) or equips
 	/// gear as the reward says. It shows what the server has already applied, so the player's data is loaded again
 	/// after.</summary>
 	[Fact]
@@ -166,7 +166,7 @@ public class JobsCrewTests
 		AddGearController.Instance.GrantReward(reward);
 	}
 
-	/// <summary>the crew quarters list the crew; the details recruit the unveiled navigator for his treasure, show
+	/// <summary>The crew quarters list the crew; the details recruit the unveiled navigator for his treasure, show
 	/// the captain's weapon in the demo with a pirate armed as in battle, and upgrade the captain, at his top level, for
 	/// the next rank's, and the server agrees. A new recruit below his top
 	/// level, and the upgraded captain without the next rank's treasure, are refused.</summary>
@@ -209,7 +209,7 @@ public class JobsCrewTests
 		Assert.Equal((pearls - 2, rubies - 3, idols - 1), (Treasure("Gem_Pearl"), Treasure("Gem_Ruby"), Treasure("Gold_Idol")));
 	}
 
-	/// <summary>the blacksmith takes the coins one level of the gunner's armor costs and raises that armor (not the
+	/// <summary>The blacksmith takes the coins one level of the gunner's armor costs and raises that armor (not the
 	/// captain's) to the next level, as the server does; it goes on levelling the gunner's gear until the coins are short
 	/// of the next level's cost, and then refuses.</summary>
 	[Fact]
@@ -258,7 +258,7 @@ public class JobsCrewTests
 		Assert.Equal(kept, (gunner.GetGearXP(slot), Save.Coins));
 	}
 
-	/// <summary>on the stage's edit deck, a crew card dragged onto another's spot swaps the two, OK keeps the ship
+	/// <summary>On the stage's edit deck, a crew card dragged onto another's spot swaps the two, OK keeps the ship
 	/// on the device; the brig is offered for gold, which the unpaid bank refuses.</summary>
 	[Fact]
 	public void EditDeckSwapsTwoCrewmatesKeepsTheShipAndRefusesTheBrigUnpaid()

@@ -62,7 +62,7 @@ public class JobsPlatformTests
 			&& CyreRia.BridaFenWebApi.gResultCode == BridaFenInterface.ServerResultCode.Uninitialized);
 	}
 
-	/// <summary>signing out ends the session; signing in again with the same login type gives a session the server
+	/// <summary>Signing out ends the session; signing in again with the same login type gives a session the server
 	/// takes.</summary>
 	[Fact]
 	public void SigningOutAndInAgainKeepsTheLoginType()
@@ -81,7 +81,7 @@ public class JobsPlatformTests
 		Assert.Equal((BridaFenManager.StatusCode.SUCCESS, false), (Manager.CheckLoginCompleteStatus(), Popup.PopupRoot.activeSelf));
 	}
 
-	/// <summary>a second start, with the platform's memory gone but the same device folder, restores the platform's
+	/// <summary>A second start, with the platform's memory gone but the same device folder, restores the platform's
 	/// session instead of signing in anew, and the server takes the session.</summary>
 	[Fact]
 	public void ASecondStartRestoresThePlatformsSession()
@@ -95,7 +95,7 @@ public class JobsPlatformTests
 		Assert.Equal(Data.PlayerName, ServerGamer()["nickname"]);
 	}
 
-	/// <summary>the server's master data has moved on: a call is refused with the version, the game takes it, goes
+	/// <summary>The server's master data has moved on: a call is refused with the version, the game takes it, goes
 	/// home, signs in again and downloads the master data again.</summary>
 	[Fact]
 	public void AMasterDataVersionConflictSendsTheGameHomeToDownloadItAgain()
@@ -118,7 +118,7 @@ public class JobsPlatformTests
 		Assert.Equal((version, false, true), (Manager.GetMasterVersionNo(), Manager.WasVersionMismatch, QuestDataManager.Instance.IsLoaded));
 	}
 
-	/// <summary>an outdated client is held at the update prompt: its OK opens the store and asks again, and the
+	/// <summary>An outdated client is held at the update prompt: its OK opens the store and asks again, and the
 	/// back key does the same.</summary>
 	[Fact]
 	public void AnOutdatedClientIsHeldAtTheUpdatePrompt()
@@ -147,7 +147,7 @@ public class JobsPlatformTests
 		}
 	}
 
-	/// <summary>a reply's delta (a silver key spin's, as the gacha screen asks for it) changes only what it carries;
+	/// <summary>A reply's delta (a silver key spin's, as the gacha screen asks for it) changes only what it carries;
 	/// a full reload from gamer/state puts back what the device's copy lost.</summary>
 	[Fact]
 	public void ThePlayersDataComesFromTheServerAsADeltaAndWhole()
@@ -170,7 +170,7 @@ public class JobsPlatformTests
 		Assert.Equal((keys - 1).ToString(), QuestMapController.Instance.PlayerStandardKeys.text);
 	}
 
-	/// <summary>linking Facebook from the friends screen goes home, connects the account and signs it in with
+	/// <summary>Linking Facebook from the friends screen goes home, connects the account and signs it in with
 	/// Facebook; the map then shows the player's Facebook friends at their stages. Linking again does the same.</summary>
 	[Fact]
 	public void LinkingFacebookSignsTheAccountInWithFacebook()
@@ -185,7 +185,7 @@ public class JobsPlatformTests
 		Assert.Contains(QuestMapController.Instance.MapNodes.SelectMany(nodes => nodes), node => node.DisplayedFriendId != null);
 	}
 
-	/// <summary>the News table loads with the master data, and the map's news check finds its news unread (the
+	/// <summary>The News table loads with the master data, and the map's news check finds its news unread (the
 	/// game never marks news read).</summary>
 	[Fact]
 	public void TheNewsTableLoadsAndTheMapFindsItsNewsUnread()
@@ -198,7 +198,7 @@ public class JobsPlatformTests
 		Assert.True(Data.AnyUnreadNews);
 	}
 
-	/// <summary>at a new player's first step the popup shows the step's text; its tap moves the tutorial on and saves
+	/// <summary>At a new player's first step the popup shows the step's text; its tap moves the tutorial on and saves
 	/// it on the server (with the PvP tutorial's bit, 2, while that one is under way) and on the device. Finishing the PvP
 	/// tutorial saves its bit.</summary>
 	[Fact]
@@ -237,7 +237,7 @@ public class JobsPlatformTests
 		}
 	}
 
-	/// <summary>a tutorial step reaches the platform's analytics (one reported in the same frame is dropped), and a
+	/// <summary>A tutorial step reaches the platform's analytics (one reported in the same frame is dropped), and a
 	/// server call's request and reply are written to the network log.</summary>
 	[Fact]
 	public void StepsGoToAnalyticsAndServerCallsToTheNetworkLog()
@@ -260,7 +260,7 @@ public class JobsPlatformTests
 		Assert.Contains(" ReceiveJson tutorialstate: {\"success\":true", log);
 	}
 
-	/// <summary>with the server in maintenance the chest list fails; OK on the maintenance popup hands the map
+	/// <summary>With the server in maintenance the chest list fails; OK on the maintenance popup hands the map
 	/// the failed list, and the map stays.</summary>
 	[Fact]
 	public void OkOnTheMaintenancePopupHandsTheMapAFailedChestList()
@@ -284,7 +284,7 @@ public class JobsPlatformTests
 		Assert.Equal((errors, false, false), (EngineLoop.Exceptions.Count, Popup.PopupRoot.activeSelf, LoadIconController.IsShowing()));
 	}
 
-	/// <summary>a call to a server that cannot be reached runs under the busy icon, which locks input, and ends in
+	/// <summary>A call to a server that cannot be reached runs under the busy icon, which locks input, and ends in
 	/// the server error popup; the back key answers it with Quit, and the game goes home and signs in again under the
 	/// load screen and the busy icon.</summary>
 	[Fact]

@@ -30,7 +30,7 @@ public class JobsSocialTests
 			&& !HomeScreenController.Instance.LoadScreen.activeSelf && !LoadIconController.IsShowing(), 30f);
 	}
 
-	/// <summary>the store lists the server's offers and the bank's gold packs; a ship bought for gold goes to the
+	/// <summary>The store lists the server's offers and the bank's gold packs; a ship bought for gold goes to the
 	/// bank, which is unpaid and refuses, so the ship stays unbought and the gold as it was.</summary>
 	[Fact]
 	public void StoreListsOffersAndTheUnpaidBankRefusesAShip()
@@ -80,7 +80,7 @@ public class JobsSocialTests
 		mGame.Tap("StoreScreenController", "OnClose");
 	}
 
-	/// <summary>the bank lists the platform's gold packs; buying one is refused by the unpaid bank and the balance
+	/// <summary>The bank lists the platform's gold packs; buying one is refused by the unpaid bank and the balance
 	/// stays as it was.</summary>
 	[Fact]
 	public void BankListsGoldPacksAndRefusesThePurchase()
@@ -101,7 +101,7 @@ public class JobsSocialTests
 		mGame.Tap("BankScreenController", "OnClose");
 	}
 
-	/// <summary>on a Facebook-linked session the map shows a portrait only on a node where a friend is placed; the
+	/// <summary>On a Facebook-linked session the map shows a portrait only on a node where a friend is placed; the
 	/// friends screen shows the friends' activity and the friends, those who play first; inviting one who does not play
 	/// sends the invite and marks the row invited.</summary>
 	[Fact]
@@ -130,7 +130,7 @@ public class JobsSocialTests
 		mGame.Tap("FriendListController", "HidePanel");
 	}
 
-	/// <summary>a gift's row claims it: the server grants its coins, which the reply brings, and the gift leaves the
+	/// <summary>A gift's row claims it: the server grants its coins, which the reply brings, and the gift leaves the
 	/// inbox.</summary>
 	[Fact]
 	public void ClaimingAGiftGrantsItsRewardAndRemovesIt()
@@ -148,7 +148,7 @@ public class JobsSocialTests
 		Object.Destroy(row);
 	}
 
-	/// <summary>the duel screen, open since the player's PvP tutorial is done, shows the rank and the player's rep;
+	/// <summary>The duel screen, open since the player's PvP tutorial is done, shows the rank and the player's rep;
 	/// matchmaking, friends and rivals fill the opponent list, the history shows past duels and the leaderboards their
 	/// reward history.</summary>
 	[Fact]
@@ -185,7 +185,7 @@ public class JobsSocialTests
 		Assert.Contains(LeaderboardsController.FriendsLeaderboard, e => e.mPlayerName == Save.PlayerName);
 	}
 
-	/// <summary>a fight against a matched opponent, with the crew the ship carries from the start: pvp/start spends a battle
+	/// <summary>A fight against a matched opponent, with the crew the ship carries from the start: pvp/start spends a battle
 	/// energy and the duel's battle begins; quitting it loses the duel and brings the player back to the duel screen.
 	/// The store's refill of that energy, for gold, is then refused by the unpaid bank.</summary>
 	[Fact]
