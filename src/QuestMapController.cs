@@ -2195,19 +2195,7 @@ public class QuestMapController : Singleton<QuestMapController>
 			if (result.mResult == BridaFenInterface.ServerResultCode.Success)
 			{
 				UITexture tex = mDownloadingFriendIconForNode.FriendPortrait;
-		        Texture dangerTexture = tex.mainTexture;
-		        if (dangerTexture != null)
-		        {
-		            tex.mainTexture = null;
-		            if (dangerTexture == mDownloadingFriendIconForNode.DownloadedPortrait)
-		            {
-		                Destroy(dangerTexture);
-		            }
-		            else
-		            {
-		                Resources.UnloadAsset(dangerTexture);
-		            }
-		        }
+		        mDownloadingFriendIconForNode.ReleaseFriendPortrait();
 		        mDownloadingFriendIconForNode.FriendPortraitObject.SetActive(true);
 				if (PlayerInfoScript.GetInstance().IsQuestUnlocked(mDownloadingFriendIconForNode.GetQuestData()))
 				{
@@ -2247,20 +2235,7 @@ public class QuestMapController : Singleton<QuestMapController>
 		{
 			foreach (QuestMapNode node in MapNodes[ff])
 			{
-				UITexture tex = node.FriendPortrait;
-		        Texture dangerTexture = tex.mainTexture;
-		        if (dangerTexture != null)
-		        {
-		            tex.mainTexture = null;
-		            if (dangerTexture == node.DownloadedPortrait)
-		            {
-		                Destroy(dangerTexture);
-		            }
-		            else
-		            {
-		                Resources.UnloadAsset(dangerTexture);
-		            }
-		        }
+		        node.ReleaseFriendPortrait();
 				node.FriendPortraitObject.SetActive(false);
 				node.LockedFriendNodeObject.SetActive(false);
 				node.DisplayedFriendId = null;

@@ -39,20 +39,30 @@ public class QuestMapNode : MonoBehaviour
     }
 	
     /// <summary>
-    /// Releases the friend portrait texture along with the node: a downloaded one is destroyed,
-    /// any other unloaded. A null texture is skipped.
+    /// Releases the friend portrait texture along with the node.
     /// </summary>
     void OnDestroy()
     {
-        if(FriendPortrait.mainTexture != null)
+        ReleaseFriendPortrait();
+    }
+
+    /// <summary>
+    /// Takes the friend portrait texture off the node: a downloaded one is destroyed, any other
+    /// unloaded. A null texture is skipped, so a node that never loaded a portrait unloads nothing.
+    /// </summary>
+    public void ReleaseFriendPortrait()
+    {
+        Texture portrait = FriendPortrait.mainTexture;
+        if(portrait != null)
         {
-            if(FriendPortrait.mainTexture == DownloadedPortrait)
+            FriendPortrait.mainTexture = null;
+            if(portrait == DownloadedPortrait)
             {
-                Destroy(DownloadedPortrait);
+                Destroy(portrait);
             }
             else
             {
-                Resources.UnloadAsset(FriendPortrait.mainTexture);
+                Resources.UnloadAsset(portrait);
             }
         }
     }
