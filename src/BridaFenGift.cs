@@ -247,7 +247,7 @@ public class BridaFenGift : MonoBehaviour
 
 		// This status is also what GiftStatus reports once inProgress is cleared. Only SUCCESS
 		// passes the body on; otherwise the callback gets an empty string and error set.
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www);
 
 		if (mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack(www.text, false);

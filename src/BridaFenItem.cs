@@ -395,7 +395,7 @@ public class BridaFenItem : MonoBehaviour {
 
 		yield return BridaFenItemObject.StartCoroutine(CheckTimeout( www, 32f ));
 		
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout" );
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www );
 		
 		// On failure the callback receives an empty string with error set to true, never a partial
 		// body.

@@ -1147,7 +1147,7 @@ public class BridaFenLogin : MonoBehaviour {
 
 		yield return BridaFenLoginObject.StartCoroutine( CheckTimeout( www, 32f ) );
 
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout" );
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www );
 		if ( mLastError == BridaFenManager.StatusCode.SUCCESS ) {
 			callBack( www.text, false );
 		} else {
@@ -1163,7 +1163,7 @@ public class BridaFenLogin : MonoBehaviour {
 
 		yield return BridaFenLoginObject.StartCoroutine( CheckTimeout( www, 32f ) );
 
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout" );
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult( www );
 		if ( mLastError == BridaFenManager.StatusCode.SUCCESS ) {
 			callBack( www.text, false );
 		} else {
@@ -1173,7 +1173,7 @@ public class BridaFenLogin : MonoBehaviour {
 	
 	/// <summary>
 	/// Waits up to the given number of seconds of game time, one frame at a time; on timeout the
-	/// request is not aborted, and the caller checks an unfinished WWW as a timeout error.
+	/// request is not aborted, and the caller counts an unfinished WWW as a network error.
 	/// </summary>
 	IEnumerator CheckTimeout( WWW www, float timeout ) {
 		float requested = Time.time;

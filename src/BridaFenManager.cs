@@ -1896,6 +1896,20 @@ public class BridaFenManager : MonoBehaviour
     }
 
     /// <summary>
+    /// A request still unfinished when its wait timed out is a network error; a finished one is
+    /// checked by its text and error.
+    /// </summary>
+    public BridaFenManager.StatusCode CheckWWWResult(WWW www)
+    {
+        if(!www.isDone)
+        {
+            return BridaFenManager.StatusCode.ERROR_NETWORK;
+        }
+
+        return CheckWWWResult(www.text, www.error);
+    }
+
+    /// <summary>
     /// An error text makes the result ERROR_NETWORK, unless the body contains "not verified", which
     /// counts as success. resultText must be non-null whenever errorText is non-empty.
     /// </summary>

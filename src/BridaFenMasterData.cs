@@ -430,11 +430,11 @@ public class BridaFenMasterData : MonoBehaviour
 		};
 
 		WWW	www = new WWW(uri);
-		// Waits at most 32 seconds of game time; an unfinished WWW is then checked as a timeout
+		// Waits at most 32 seconds of game time; an unfinished WWW then counts as a network
 		// error.
 		yield return BridaFenMasterDataObject.StartCoroutine(CheckTimeout (www, 32));
 
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www);
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack(www.text, false);
 		}

@@ -174,7 +174,7 @@ public class BridaFenNews : MonoBehaviour
 		WWW	www = new WWW(uri, form);
 		
 		yield return BridaFenNewsObject.StartCoroutine(CheckTimeout (www, 32));
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www);
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack(www.data, false);
 		}

@@ -330,7 +330,7 @@ public class BridaFenPvP : MonoBehaviour
 		WWW	www = new WWW(uri);
 		
 		yield return BridaFenPvPObject.StartCoroutine(CheckTimeout (www, 32));
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www);
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack(www.text, false);
 		}
@@ -344,7 +344,7 @@ public class BridaFenPvP : MonoBehaviour
 		WWW	www = new WWW(uri, form);
 		
 		yield return BridaFenPvPObject.StartCoroutine(CheckTimeout (www, 32));
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www);
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack(www.text, false);
 		}

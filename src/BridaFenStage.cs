@@ -209,12 +209,12 @@ public class BridaFenStage : MonoBehaviour {
 	//===============================================
 	private IEnumerator DoRequest(StageCallback callBack, string uri) {
 		WWW www = new WWW(uri);
-		// The request is abandoned after 32 seconds. A WWW that is still unfinished is then
-		// checked as a timeout error, and CheckWWWResult decides the outcome.
+		// The request is abandoned after 32 seconds. CheckWWWResult counts a WWW that is still
+		// unfinished then as a network error.
 		yield return BridaFenStageObject.StartCoroutine(CheckTimeout(www, 32f)); //タイムアウト設定。設定しない場合、32秒。
 		// mLastError is set before the callback runs, so StageStatus reports it once the callback
 		// clears inProgress.
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : String.Empty, www.isDone ? www.error : "timeout");
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www);
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack(www.text, false);
 		} else {
@@ -227,7 +227,7 @@ public class BridaFenStage : MonoBehaviour {
 	private IEnumerator DoRequest(StageCallback callBack, string uri, WWWForm form) {
 		WWW www = new WWW(uri, form);
 		yield return BridaFenStageObject.StartCoroutine(CheckTimeout(www, 32f)); //タイムアウト設定。設定しない場合、32秒。
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : String.Empty, www.isDone ? www.error : "timeout");
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www);
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS) {
 			callBack( www.text, false );
 		} else {

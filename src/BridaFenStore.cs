@@ -526,7 +526,7 @@ public class BridaFenStore : MonoBehaviour
 		WWW www = new WWW(uri, null, headers);
 		yield return BridaFenStoreObject.StartCoroutine(CheckTimeout(www, 32f));
 		
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www);
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS)
 		{
 			callBack(www.text, false);
@@ -543,7 +543,7 @@ public class BridaFenStore : MonoBehaviour
 		WWW www = new WWW(uri, form);
 		yield return BridaFenStoreObject.StartCoroutine(CheckTimeout(www, 32f));
 		
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www);
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS)
 		{
 			callBack(www.text, false);
@@ -557,7 +557,7 @@ public class BridaFenStore : MonoBehaviour
 	
     /// <summary>
     /// Gives up after timeout seconds of game time but does not abort the request. The caller then
-    /// checks an unfinished WWW as a timeout error. The final yield adds one extra frame.
+    /// counts an unfinished WWW as a network error. The final yield adds one extra frame.
     /// </summary>
     IEnumerator CheckTimeout(WWW www, float timeout) {
 		float requested = Time.time;

@@ -169,7 +169,7 @@ public class BridaFenTutorial : MonoBehaviour
 		WWW www = new WWW(uri, form);
 		yield return BridaFenTutorialObject.StartCoroutine(CheckTimeout(www, 32f));
 		
-		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = BridaFenManager.GetInstance().CheckWWWResult(www);
 		if(mLastError == BridaFenManager.StatusCode.SUCCESS)
 		{
 			callBack(www.text, false);

@@ -158,7 +158,7 @@ public class DeNADeck : MonoBehaviour
 		
 		yield return DeNADeckObject.StartCoroutine(CheckTimeout(www, 32f));
 
-		mLastError = DeNAManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = DeNAManager.GetInstance().CheckWWWResult(www);
 		
 		if(mLastError == DeNAManager.StatusCode.SUCCESS)
 		{
@@ -175,7 +175,7 @@ public class DeNADeck : MonoBehaviour
 		
 		yield return DeNADeckObject.StartCoroutine(CheckTimeout(www, 32f));
 		
-		mLastError = DeNAManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = DeNAManager.GetInstance().CheckWWWResult(www);
 
 		if(mLastError == DeNAManager.StatusCode.SUCCESS)
 		{

@@ -638,7 +638,7 @@ public class DeNAGacha : MonoBehaviour
 		
 		yield return DeNAGachaObject.StartCoroutine(CheckTimeout(www, 32f));
 
-		mLastError = DeNAManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = DeNAManager.GetInstance().CheckWWWResult(www);
 
 		if(mLastError == DeNAManager.StatusCode.SUCCESS)
 		{
@@ -655,7 +655,7 @@ public class DeNAGacha : MonoBehaviour
 		
 		yield return DeNAGachaObject.StartCoroutine(CheckTimeout(www, 32f));
 
-		mLastError = DeNAManager.GetInstance().CheckWWWResult(www.isDone ? www.text : string.Empty, www.isDone ? www.error : "timeout");
+		mLastError = DeNAManager.GetInstance().CheckWWWResult(www);
 		
 		if(mLastError == DeNAManager.StatusCode.SUCCESS)
 		{
