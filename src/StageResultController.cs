@@ -201,7 +201,7 @@ public class StageResultController : Singleton<StageResultController>
             request.mPvpOutcome = BridaFenInterface.StageOutcome.PvP_win;
             if (SeldeTor.Instance.GetGameOverCause() == SeldeTor.GameOverCause.EnemyCrewDied)
             {
-                request.mOutcome = BridaFenInterface.StageOutcome.PlayerCrewDied;
+                request.mOutcome = BridaFenInterface.StageOutcome.Cleared;
             }
             else
             {
