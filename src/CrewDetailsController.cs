@@ -430,11 +430,11 @@ public class CrewDetailsController : Singleton<CrewDetailsController>
 	{
 		LoadIconController.Hide();
 
-		// Input stays locked on success until PlayVictoryAnimFor3Sec finishes.
-		UICamera.LockInput ();
 		BridaFenInterface.CharacterUnlockResult result = resultObj as BridaFenInterface.CharacterUnlockResult;
 		if(result.mResult == BridaFenInterface.ServerResultCode.Success)
 		{
+			// Input stays locked on success until PlayVictoryAnimFor3Sec finishes.
+			UICamera.LockInput ();
 			mCurrentPirate.Recruit();
 			
 			RecruitTitleText.text = mCurrentPirate.Data.Name + " has joined your crew!";
@@ -482,10 +482,10 @@ public class CrewDetailsController : Singleton<CrewDetailsController>
 	{
 		LoadIconController.Hide();
 
-		UICamera.LockInput ();
 		BridaFenInterface.CharacterUpgradeResult result = resultObj as BridaFenInterface.CharacterUpgradeResult;
 		if(result.mResult == BridaFenInterface.ServerResultCode.Success)
 		{
+			UICamera.LockInput ();
 			// These are captured before Upgrade() so the title and model lookup use the
 			// pre-upgrade values.
 			string oldPirateName = mCurrentPirate.Data.Name;

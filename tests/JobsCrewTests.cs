@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using MiniJSON;
 using UnityEngine;
@@ -166,10 +167,32 @@ public class JobsCrewTests
 		AddGearController.Instance.GrantReward(reward);
 	}
 
+	/// <summary>The purchase tapped while the server is in maintenance: OK on its popup hands the details the failed
+	/// reply, and the input is free again.</summary>
+	void PurchaseInMaintenance()
+	{
+		string maintenance = Environment.GetEnvironmentVariable("GAME_SERVER_MAINTENANCE");
+		File.WriteAllText(maintenance, string.Empty);
+		try
+		{
+			mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
+			mGame.RunUntil(() => SimplePopupController.Instance.PopupRoot.activeSelf);
+		}
+		finally
+		{
+			File.Delete(maintenance);
+		}
+		Assert.Equal("Under Mainenance", SimplePopupController.Instance.TitleLabel.text);
+		mGame.Tap("SimplePopupController", "OnOkClicked");
+		mGame.Frames(1);
+		Assert.False(UICamera.IsInputLocked());
+	}
+
 	/// <summary>The crew quarters list the crew; the details recruit the unveiled navigator for his treasure, show
 	/// the captain's weapon in the demo with a pirate armed as in battle, and upgrade the captain, at his top level, for
 	/// the next rank's, and the server agrees. A new recruit below his top
-	/// level, and the upgraded captain without the next rank's treasure, are refused.</summary>
+	/// level, and the upgraded captain without the next rank's treasure, are refused. A recruit or upgrade that meets
+	/// the server's maintenance leaves the input free.</summary>
 	[Fact]
 	public void CrewDetailsRecruitAndUpgradeForTreasureOnlyAtTheTopLevel()
 	{
@@ -178,6 +201,7 @@ public class JobsCrewTests
 		int pearls = Treasure("Gem_Pearl"), rubies = Treasure("Gem_Ruby"), idols = Treasure("Gold_Idol");
 		OpenCrewDetails("Pirate_Navigator");
 		Assert.Equal("RECRUIT", details.UpgradeButtonText.text);
+		PurchaseInMaintenance();
 		mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
 		mGame.RunUntil(() => Crew("Pirate_Navigator").Recruited);
 		WaitIdle();
@@ -194,6 +218,7 @@ public class JobsCrewTests
 		Assert.Equal("Anchor", demo.weaponName.text);
 		Assert.True(demo.mCurrentPirate.weapon != null && demo.mCurrentPirate.projectile != null);
 		mGame.RunUntil(() => { mGame.Tap("CrewDetailsController", "OnWeaponInsturctionHideTweenFinished"); return demo.mCurrentPirate == null; });
+		PurchaseInMaintenance();
 		mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
 		mGame.RunUntil(() => Crew("Pirate_Captain").Data.KFFID == "Pirate_Captain_Up");
 		WaitIdle();
