@@ -79,8 +79,7 @@ public class BridaFenNews : MonoBehaviour
 	}
 
 	/// <summary>
-	/// mLastError only changes on failure, so after a failed call it stays ERROR_NETWORK for later
-	/// calls that succeed.
+	/// The last call's result: SUCCESS, or ERROR_NETWORK after a failed call until one succeeds.
 	/// </summary>
 	public BridaFenManager.StatusCode NewsStatus()
 	{
