@@ -915,9 +915,8 @@ public class SeldeTorDestructible : SeldeTorObject
         if (mPendingLoadFlag)
         {
             currentHP = mPendingLoadHealth;
-            // Runs the damage path with its model update so sprite and death state match the
-            // loaded value. ApplyDamage raises 0 to 1 before subtracting.
-            ApplyDamage(0, null);
+            // Runs the model update so sprite and death state match the loaded value.
+            UpdateModel(null);
             mPendingLoadFlag = false;
             UpdateHPBar(false);
         }
