@@ -78,6 +78,12 @@ public class DataTests : IDisposable
 		DataManager.LoadAll();
 		Assert.Equal(0, QuestDataManager.Instance.GetData(1).QuestIndexInWorld);
 		Assert.Equal(0, QuestDataManager.Instance.GetData(7).QuestIndexInWorld);
+
+		// An empty table, an empty row and a value that is no table do not cost the tables after them.
+		tables.Clear();
+		Assert.Equal(2, CyreRia.Utils.DevideToIndividualJsons("{\"News\":[],\"note\":\"x\",\"World\":[{}],\"Gift\":[{\"id\":1}],\"version\":2}", tables));
+		Assert.Equal(("[\n\n]", "[\n{}\n]", "[\n{\"id\":\"1\"}\n]"), (tables["News"], tables["World"], tables["Gift"]));
+		Assert.False(tables.ContainsKey("note"));
 	}
 
 	[Fact]

@@ -106,9 +106,9 @@ namespace CyreRia
                         continue;
                     }
 
-                    // A key whose value is not a list gives null here, and the foreach below then
-                    // throws.
+                    // A key whose value is not a list is skipped.
                     List<object> data = jsonData[keyStr] as List<object>;
+                    if (data == null) continue;
                     string tempStr = string.Empty;
 
                     foreach (object obj in data)
@@ -143,14 +143,12 @@ namespace CyreRia
                             entryStr += "\"" + keyValue + "\":\"" + v + "\",";
                         }
 
-                        // Drops the trailing comma. An empty object leaves nothing to drop, and
-                        // Substring(0, -1) throws.
-                        tempStr += entryStr.Substring(0, entryStr.Length - 1) + "},\n";
+                        // Drops the trailing comma; an empty object gives {}.
+                        tempStr += entryStr.TrimEnd(',') + "},\n";
                     }
 
-                    // Drops the trailing ",\n" of the last object. An empty list throws here in
-                    // the same way.
-                    jsonStr += tempStr.Substring(0, tempStr.Length - 2) + "\n]";
+                    // Drops the trailing ",\n" of the last object; an empty list gives an empty array.
+                    jsonStr += tempStr.TrimEnd(',', '\n') + "\n]";
 
                     // A key already present in the dictionary makes Add throw.
                     devided.Add(keyStr, jsonStr);
