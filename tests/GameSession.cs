@@ -57,6 +57,22 @@ public class GameSession : IDisposable
 		Program.Tap(new[] { component, handler, index.ToString() });
 	}
 
+	/// <summary>A tap while the server is in maintenance, answered by the maintenance popup.</summary>
+	public void TapInMaintenance(string component, string handler)
+	{
+		string maintenance = Environment.GetEnvironmentVariable("GAME_SERVER_MAINTENANCE");
+		File.WriteAllText(maintenance, string.Empty);
+		try
+		{
+			Tap(component, handler);
+			RunUntil(() => SimplePopupController.Instance.PopupRoot.activeSelf);
+		}
+		finally
+		{
+			File.Delete(maintenance);
+		}
+	}
+
 	public void Dispose()
 	{
 		mServer.Kill();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using MiniJSON;
 using UnityEngine;
@@ -171,17 +170,7 @@ public class JobsCrewTests
 	/// reply, and the input is free again.</summary>
 	void PurchaseInMaintenance()
 	{
-		string maintenance = Environment.GetEnvironmentVariable("GAME_SERVER_MAINTENANCE");
-		File.WriteAllText(maintenance, string.Empty);
-		try
-		{
-			mGame.Tap("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
-			mGame.RunUntil(() => SimplePopupController.Instance.PopupRoot.activeSelf);
-		}
-		finally
-		{
-			File.Delete(maintenance);
-		}
+		mGame.TapInMaintenance("CrewDetailsController", "OnPurchaseClickedAfterTutorial");
 		Assert.Equal("Under Mainenance", SimplePopupController.Instance.TitleLabel.text);
 		mGame.Tap("SimplePopupController", "OnOkClicked");
 		mGame.Frames(1);

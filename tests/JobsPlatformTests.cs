@@ -267,17 +267,7 @@ public class JobsPlatformTests
 	{
 		WaitUntilIdle();
 		int errors = EngineLoop.Exceptions.Count;
-		string maintenance = Environment.GetEnvironmentVariable("GAME_SERVER_MAINTENANCE");
-		File.WriteAllText(maintenance, string.Empty);
-		try
-		{
-			mGame.Tap("QuestMapController", "OnGachaChestClicked");
-			mGame.RunUntil(() => Popup.PopupRoot.activeSelf);
-		}
-		finally
-		{
-			File.Delete(maintenance);
-		}
+		mGame.TapInMaintenance("QuestMapController", "OnGachaChestClicked");
 		Assert.Equal("Under Mainenance", Popup.TitleLabel.text);
 		mGame.Tap("SimplePopupController", "OnOkClicked");
 		mGame.Frames(1);
